@@ -1,0 +1,19 @@
+using EinkaufsMonitor.BL.Managers;
+using EinkaufsMonitor.DataModel;
+using EinkaufsMonitor.Enums;
+using EinkaufsMonitor.Views;
+using Dorbenix.Messaging;
+using Dorbenix.Messaging.Messages;
+
+namespace EinkaufsMonitor.ViewModels {
+    /// <summary>
+    /// Same shape as StatusFilter but keyed by GSFilterTypes. Text is shown as given and may be
+    /// null.
+    /// </summary>
+    public class GSFilter
+    {
+        public string Text { get; set; }
+        public GSFilterTypes GSFilterType { get; set; }
+    }
+
+}

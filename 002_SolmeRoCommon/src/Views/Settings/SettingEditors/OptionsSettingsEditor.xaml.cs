@@ -1,0 +1,23 @@
+using SolmeRo.Common.Data;
+using SolmeRo.Common.Data.Types.Setting;
+using Microsoft.UI.Xaml.Controls;
+using Windows.Foundation;
+using Windows.UI.Core;
+using SolmeRo.Common.ViewModels;
+using SolmeRo.Common.Views.Converter;
+using Window = Microsoft.UI.Xaml.Window;
+
+namespace SolmeRo.Common.Views.Settings.SettingEditors
+{
+    public sealed partial class OptionsSettingsEditor : UserControl
+    {
+        /// <summary>
+        /// Editor for settings of Type "options". The XAML holds one ComboBox.
+        /// </summary>
+        public OptionsSettingsEditor()
+        {
+            // Builds the visual tree from the XAML before the control is shown.
+            InitializeComponent();
+        }
+    }
+}

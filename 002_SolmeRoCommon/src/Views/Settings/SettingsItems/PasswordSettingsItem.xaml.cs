@@ -1,0 +1,21 @@
+using SolmeRo.Common.Data;
+using SolmeRo.Common.Data.Types.Setting;
+using Microsoft.UI.Xaml.Controls;
+using Windows.Foundation;
+using Windows.UI.Core;
+using SolmeRo.Common.ViewModels;
+
+namespace SolmeRo.Common.Views.Settings.SettingsItems
+{
+    public sealed partial class PasswordSettingsItem : UserControl
+    {
+        /// <summary>
+        /// Password row shown in the settings list when a setting's Type is "password".
+        /// </summary>
+        public PasswordSettingsItem()
+        {
+            // Builds the visual tree from the XAML before any named element is used.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SolmeRo.CommonBL.Services
+{
+    public interface ISettingHandler
+    {
+        void EnsureSettings();
+    }
+}

@@ -1,0 +1,31 @@
+using EinkaufsMonitorBL.Data.KWP.Access;
+using EinkaufsMonitorBL.Data.KWP.Types;
+
+namespace EinkaufsMonitorBL.Data.KWP.Data
+{
+    /// <summary>
+    /// Both stock types take the same configured table name, so a non-empty name points the booking
+    /// accessor at the document table too.
+    /// </summary>
+    public class KwpDataAccessBstLager : KwpDataAccessBase
+    {
+        private IKwpAccess<BstLagerBeleg> _bstLagerBelegAccess;
+        private IKwpAccess<BstLagerBuchung> _bstLagerBuchungAccess;
+
+        public IKwpAccess<BstLagerBeleg> BstLagerBelegAccess
+        {
+            get { return _bstLagerBelegAccess; }
+        }
+
+        public IKwpAccess<BstLagerBuchung> BstLagerBuchungAccess
+        {
+            get { return _bstLagerBuchungAccess; }
+        }
+
+        protected override void Init()
+        {
+            _bstLagerBelegAccess = GetGenericAccess<BstLagerBeleg>(TableName);
+            _bstLagerBuchungAccess = GetGenericAccess<BstLagerBuchung>(TableName);
+        }
+    }
+}
