@@ -1,4 +1,4 @@
-namespace SolmeRo.Common.License;
+namespace SolmeRo.CommonBL.Services.License;
 
 /// <summary>
 /// Licence state of the application.
@@ -32,12 +32,12 @@ public interface ILicenseService
     /// <summary>
     /// Takes the licence as an XML string; LicenseChanged notifies listeners.
     /// </summary>
-    void SetNewLicense(string xmlLicense);
+    void SetNewLicense(string xmlLicense, bool onlyFeature, Standard.Licensing.License license);
 
     /// <summary>
     /// Validates without applying; an empty result means no errors.
     /// </summary>
-    string[] CheckLicenseForErrors(string xmlLicense);
+    string[] CheckLicenseForErrors(string xmlLicense, out bool onlyFeature, out Standard.Licensing.License license);
 
     void Init();
     /// <summary>

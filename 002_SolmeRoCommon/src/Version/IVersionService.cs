@@ -1,4 +1,4 @@
-namespace SolmeRo.Common.Version;
+namespace SolmeRo.CommonBL.Services.Version;
 
 /// <summary>
 /// Checks for newer versions online and installs them.
@@ -6,6 +6,7 @@ namespace SolmeRo.Common.Version;
 public interface IVersionService
 {
     System.Version CurrentAppVersion { get; set; }
+    string ApplicationName { get; set; }
     Info.VersionInfo? AvailableVersion { get; }
 
     event EventHandler? UpdateAvailableChanged;

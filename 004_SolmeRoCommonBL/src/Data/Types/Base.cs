@@ -56,7 +56,7 @@ namespace SolmeRo.CommonBL.Data.Types
 
         private Guid _guidID;
 
-        [SqlSugar.SugarColumn(IsPrimaryKey = true)]
+        [global::SqlSugar.SugarColumn(IsPrimaryKey = true)]
         public Guid ID
         {
             get

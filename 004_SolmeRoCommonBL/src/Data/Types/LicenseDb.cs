@@ -9,7 +9,7 @@ namespace SolmeRo.CommonBL.Data.Types
     {
         public Guid LicenseId { get; set; }
 
-        [SqlSugar.SugarColumn(Length = 8192, IsNullable = true)] 
+        [global::SqlSugar.SugarColumn(Length = 8192, IsNullable = true)] 
         public string? LicenseXml { get; set; }
 
         public DateTime ExpirationDate { get; set; }

@@ -16,16 +16,16 @@ namespace SolmeRo.CommonBL.Data.Types
         /// <summary>
         /// Gets or sets the last name.
         /// </summary>
-        [SqlSugar.SugarColumn(IsNullable = true)]
+        [global::SqlSugar.SugarColumn(IsNullable = true)]
         public string LastName { get; set; }
         
-        [SqlSugar.SugarColumn(IsNullable = true)]
+        [global::SqlSugar.SugarColumn(IsNullable = true)]
         public string FirstName { get; set; }
         
         /// <summary>
         /// Gets or sets the department.
         /// </summary>
-        [SqlSugar.SugarColumn(IsNullable = true)]
+        [global::SqlSugar.SugarColumn(IsNullable = true)]
         public string Department { get; set; }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace SolmeRo.CommonBL.Data.Types
         /// is trimmed to an empty entry. Each read builds a new list, so editing it does not change
         /// Department.
         /// </summary>
-        [SqlSugar.SugarColumn(IsIgnore = true)]
+        [global::SqlSugar.SugarColumn(IsIgnore = true)]
         public List<string> Departments
         {
             get
@@ -53,49 +53,49 @@ namespace SolmeRo.CommonBL.Data.Types
         /// <summary>
         /// Gets or sets the abbreviation.
         /// </summary>
-        [SqlSugar.SugarColumn(IsNullable = true)]
+        [global::SqlSugar.SugarColumn(IsNullable = true)]
         public string Abbreviation { get; set; }
         
         /// <summary>
         /// Comma seperated list of Abbreviations (userdata) of substitutes. 
         /// </summary>
-        [SqlSugar.SugarColumn(IsNullable = true)]
+        [global::SqlSugar.SugarColumn(IsNullable = true)]
         public string Substitutes { get; set; }
         
         /// <summary>
         /// Gets or sets the E-Mail Address.
         /// </summary>
-        [SqlSugar.SugarColumn(IsNullable = true)]
+        [global::SqlSugar.SugarColumn(IsNullable = true)]
         public string Email { get; set; }
 
         /// <summary>
         /// Gets or sets the password hash.
         /// </summary>
-        [SqlSugar.SugarColumn(IsNullable = true)]
+        [global::SqlSugar.SugarColumn(IsNullable = true)]
         public string PasswordHash { get; set; }
 
         /// <summary>
         /// Gets or sets the password salt.
         /// </summary>
-        [SqlSugar.SugarColumn(IsNullable = true)]
+        [global::SqlSugar.SugarColumn(IsNullable = true)]
         public string PasswordSalt { get; set; }
 
         /// <summary>
         /// Gets or sets whether the user is allowed to log in.
         /// </summary>
-        [SqlSugar.SugarColumn(IsNullable = true)]
+        [global::SqlSugar.SugarColumn(IsNullable = true)]
         public bool Active { get; set; }
 
-        [SqlSugar.SugarColumn(IsNullable = true)]
+        [global::SqlSugar.SugarColumn(IsNullable = true)]
         public bool ForceNewPassword { get; set; }
         
         /// <summary>
         /// Gets or sets whether the user is administrator.
         /// </summary>
-        [SqlSugar.SugarColumn(IsNullable = true)]
+        [global::SqlSugar.SugarColumn(IsNullable = true)]
         public bool IsAdmin { get; set; }
 
-        [SqlSugar.SugarColumn(IsNullable = true)]
+        [global::SqlSugar.SugarColumn(IsNullable = true)]
         public string UserRoles { get; set; }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace SolmeRo.CommonBL.Data.Types
         /// alone appears without a comma. With both empty, a fixed placeholder text is returned,
         /// never an empty string.
         /// </summary>
-        [SqlSugar.SugarColumn(IsIgnore = true)]
+        [global::SqlSugar.SugarColumn(IsIgnore = true)]
         public string FullName
         {
             get
