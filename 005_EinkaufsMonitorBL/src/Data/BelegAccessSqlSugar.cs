@@ -1,6 +1,5 @@
 using EinkaufsMonitorBL.Data.Types.HT;
 using SolmeRo.CommonBL.Data.SqlSugar;
-using SolmeRo.CommonBL.Extensions;
 using Serilog;
 using SqlSugar;
 

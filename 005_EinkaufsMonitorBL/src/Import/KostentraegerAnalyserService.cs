@@ -2,7 +2,6 @@ using EinkaufsMonitorBL.Data.HT;
 using EinkaufsMonitorBL.Data.KWP.Workflow;
 using EinkaufsMonitorBL.Data.Types.HT;
 using EinkaufsMonitorBL.ZugFerd;
-using SolmeRo.CommonBL.Extensions;
 using SolmeRo.CommonBL.Services;
 using Serilog;
 using System.Text;

@@ -1,4 +1,3 @@
-using EinkaufsMonitorBL.Models;
 using System;
 using System.Threading.Tasks;
 

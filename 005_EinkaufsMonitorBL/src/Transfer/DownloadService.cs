@@ -553,7 +553,18 @@ namespace EinkaufsMonitorBL.Transfer
 
         private List<string> GetUglDownloadFileListFromGH()
         {
-            return _ftpService.GetFileListFromGH(_currentGH, _currentGH.FTPDownloadDirectory);
+            return _ftpService.GetFileListFromGH(_currentGH, _currentGH.FTPDownloadDirectory)
+                ?.Where(IsPlainFileName).ToList();
+        }
+
+        private static bool IsPlainFileName(string name)
+        {
+            // Only bare file names pass: no "." or "..", no path separators and no invalid
+            // characters, so a server listing cannot make Path.Combine write outside the local
+            // download folder.
+            return !string.IsNullOrEmpty(name) && name != "." && name != ".."
+                && Path.GetFileName(name) == name
+                && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
         }
 
         private List<string> GetZugFerdDownloadFileListFromGH()
@@ -565,7 +576,7 @@ namespace EinkaufsMonitorBL.Transfer
             var list = _ftpService.GetFileListFromGH(_currentGH, _currentGH.ZugFerdDownloadDirectory);
 
             // Case-insensitive ".pdf" filter; a null list from the FTP service throws here.
-            return list.Where(s => s.ToLower().EndsWith(".pdf")).ToList(); ;
+            return list.Where(s => IsPlainFileName(s) && s.ToLower().EndsWith(".pdf")).ToList(); ;
         }
 
         private Encoding FromGhEncoding => EncodingHelper.GetEncoding(_currentGH.VomGHEncoding);

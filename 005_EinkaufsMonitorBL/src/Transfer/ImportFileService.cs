@@ -1,7 +1,6 @@
 using EinkaufsMonitorBL.Data;
 using EinkaufsMonitorBL.Data.HT;
 using EinkaufsMonitorBL.Data.KWP;
-using EinkaufsMonitorBL.Data.KWP.Interfaces;
 using EinkaufsMonitorBL.Data.KWP.Workflow;
 using EinkaufsMonitorBL.Data.Types;
 using EinkaufsMonitorBL.Data.Types.HT;
@@ -11,7 +10,6 @@ using EinkaufsMonitorBL.Mandanten;
 using EinkaufsMonitorBL.PDF;
 using EinkaufsMonitorBL.Services;
 using EinkaufsMonitorBL.Setting;
-using EinkaufsMonitorBL.TransferServices;
 using EinkaufsMonitorBL.UGL;
 using EinkaufsMonitorBL.UGL.Processor;
 using EinkaufsMonitorBL.UGL.Processor.Export;

@@ -689,7 +689,7 @@ public static class FromZugferd
                     ? refDate!.Value.AddDays(paymentTerm.DueDays!.Value)
                     : PlausiblesDatum(paymentTerm.MaturityDate),
                 hasStructuredDueDate,
-                paymentTerm.PaymentTermsType == PaymentTermsType.SKONTO);
+                paymentTerm.PaymentTermsType == PaymentTermsType.VERZUG);
         }).ToList();
     }
 
@@ -718,10 +718,10 @@ public static class FromZugferd
             var result = SkontoMapper.From(bedingungen, new SkontoBeleg(
                     rechnung.InvoiceDate,
                     Brutto:              beleg.BruttoGesamtBetrag,
-                    BetragFaelligInclMwSt:    rechnung.DuePayableAmount,
-                    Prepaid: rechnung.TotalPrepaidAmount,
-                    IstGutschrift: beleg.BelegArt == BelegArtHandler.FromBelegArt(BelegArt.Gutschrift),
-                    Hinweise:            rechnung.Notes.Select(n => n.Content).Where(c => !string.IsNullOrWhiteSpace(c)).ToList())
+                    Zahlbetrag:    rechnung.DuePayableAmount,
+                    Anzahlung: rechnung.TotalPrepaidAmount,
+                    Gutschrift: beleg.BelegArt == BelegArtHandler.FromBelegArt(BelegArt.Gutschrift),
+                    Notizen:            rechnung.Notes.Select(n => n.Content).Where(c => !string.IsNullOrWhiteSpace(c)).ToList())
             );
             hinweise.AddRange(result.Hinweise);
             if (result.Skonto1 != null)

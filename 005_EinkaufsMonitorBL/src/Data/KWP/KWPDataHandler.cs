@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 
-using SolmeRo.CommonBL.Data.Interfaces;
 using SolmeRo.CommonBL.Services;
 
 using SqlSugar;

@@ -5,7 +5,6 @@ using Serilog;
 
 using SqlSugar;
 
-using SolmeRo.CommonBL.Data.Interfaces;
 using SolmeRo.CommonBL.Data.SqlSugar;
 using EinkaufsMonitorBL.Data.KWP.Access;
 using EinkaufsMonitorBL.Data.KWP.Connection;

@@ -12,7 +12,7 @@ namespace EinkaufsMonitorBL.UGL.Processor
         public static string GetUglSatzart(string uglZeile)
         {
             // The record type is the first three characters of a line, e.g. "KOP", "POA", "END".
-            return ReadUglDatenText(uglZeile, new UglFeld(from: 1, laenge: 3, art: UglFeldTyp.Text, nachkommastellen: 0, beschreibung: "Satzart", format: ""));
+            return ReadUglDatenText(uglZeile, new UglFeld(1, 3, UglFeldTyp.Text, 0, "Satzart", ""));
         }
 
         /// <summary>

@@ -94,7 +94,7 @@ internal static class SkontoCalculator
 
         // If the Betrag origin is default and the Prozent origin is not, the Basis is derived and
         // the Betrag is left as it is.
-        if (angabe.BetragOrigin == default && angabe.ProzentOrigin != default)
+        if (angabe.BetragSource == default && angabe.ProzentSource != default)
             return (abgeleiteteBasis, prozent, betrag, SkontoConflict.BasisAbgeleitet);
 
         return (basis, prozent, berechnet, SkontoConflict.BetragRecalculated);

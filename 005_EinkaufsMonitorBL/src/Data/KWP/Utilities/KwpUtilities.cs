@@ -110,7 +110,7 @@ namespace EinkaufsMonitorBL.Data.KWP.Utilities
         /// <param name="text"></param>
         /// <param name="length"></param>
         /// <returns></returns>
-        public static string MaxLength(string text, int length)
+        public static string MaxLength(this string text, int length)
         {
             if (string.IsNullOrEmpty(text))
             {
@@ -168,7 +168,7 @@ namespace EinkaufsMonitorBL.Data.KWP.Utilities
         /// <param name="value">The string value to convert</param>
         /// <param name="defaultValue">Default value to return if conversion fails</param>
         /// <returns>The converted integer value or defaultValue if conversion fails</returns>
-        public static int SafeConvertToInt(string value, int defaultValue = 0)
+        public static int SafeConvertToInt(this string value, int defaultValue = 0)
         {
             if (string.IsNullOrEmpty(value))
                 return defaultValue;

@@ -1,11 +1,7 @@
-using CommonBL;
 #nullable enable
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using EinkaufsMonitorBL.Data.DTOs;
 using EinkaufsMonitorBL.Data.Types.HT;
-using EinkaufsMonitorBL.Data.Types.KWP;
-using EinkaufsMonitorBL.Data.Types.WF;
 using EinkaufsMonitorBL.Services;
 using SqlSugar;
 

@@ -167,7 +167,7 @@ public class KwpBestellungHelper
             {
                 // Only real positions become order lines; surcharge lines are folded into their
                 // matching position below and other kinds are dropped.
-                if (belegPosition.PositionsArt != PositionsArt.Position)
+                if (belegPosition.PositionsArt != PositionsArt.Normal)
                 {
                     continue;
                 }
@@ -243,8 +243,8 @@ public class KwpBestellungHelper
     {
         // Keys are built from a 20-character order number and a 9-digit running number into a
         // 30-character key.
-        var bestKey = KwpUtilities.FormatPrimaryKey(bestellnummer, positionsNummer, bestellLaenge: 30,
-            bestellNummerLaenge: 20, bestellLfdNrLaenge: 9);
+        var bestKey = KwpUtilities.FormatPrimaryKey(bestellnummer, positionsNummer, totalLength: 30,
+            orderNumberWidth: 20, positionWidth: 9);
         return bestKey;
     }
 

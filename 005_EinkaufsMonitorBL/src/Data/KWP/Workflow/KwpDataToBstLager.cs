@@ -1,12 +1,10 @@
 using EinkaufsMonitorBL.Data.KWP.Access;
 using EinkaufsMonitorBL.Data.KWP.Data;
-using EinkaufsMonitorBL.Data.KWP.Extensions;
 using EinkaufsMonitorBL.Data.KWP.Settings;
 using EinkaufsMonitorBL.Data.KWP.Types;
 using EinkaufsMonitorBL.Data.KWP.Utilities;
 using EinkaufsMonitorBL.Data.Types;
 using EinkaufsMonitorBL.Data.Types.HT;
-using EinkaufsMonitorBL.Extensions;
 using EinkaufsMonitorBL.Services;
 using SolmeRo.CommonBL.Services;
 using System;

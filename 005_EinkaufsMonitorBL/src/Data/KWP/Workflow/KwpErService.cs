@@ -1873,6 +1873,28 @@ namespace EinkaufsMonitorBL.Data.KWP.Workflow
         }
 
         /// <summary>
+        /// Datei-Export für KWP-bn2OCR: legt die Datei des Belegs unter dem Archiv-Dateinamen im
+        /// Verzeichnis KwpArchivPdfDirectory ab, von wo KWP sie ins Archiv übernimmt. Eine Datei
+        /// gleichen Namens wird überschrieben.
+        /// </summary>
+        private void SaveToKwpArchivDirectory(Beleg beleg, string dateiName)
+        {
+            try
+            {
+                var archivDir = _settingsService.GetValue(KwpKeys.KwpArchivPdfDirectory, "");
+                FileEx.EnsureDirectoryExists(archivDir);
+                File.WriteAllBytes(Path.Combine(archivDir, dateiName), beleg.Datei.DateiDaten);
+                beleg.SetKwpArchivEintragErfolgt(true);
+
+                _sysLogService.Info("KWP", $"Datei {dateiName};Nr:{beleg.BelegNummer} im Verzeichnis für KWP-bn2OCR gespeichert.", "");
+            }
+            catch (Exception e)
+            {
+                Serilog.Log.Error(e, "Fehler bei Übertragung in das Verzeichnis für KWP-bn2OCR.");
+            }
+        }
+
+        /// <summary>
         /// Looks up the order first, then the project, and falls back to the Regie project. Fills
         /// in the clerk, the department number, the project type and the billing address, and
         /// writes the document to the document database when a match is found. It also resets

@@ -245,7 +245,7 @@ namespace EinkaufsMonitorBL.Data.KWP.Workflow
 
 			// Shown after every path that reaches the end, including after a save error, but not
 			// after the early returns.
-			await _userNotificationService.NotifyAsync(NotificationLevel.Information, "Information", "Bitte überprüfen Sie alle Einstellungen der neuen Lieferanten auf Vollständigkeit!");
+			await _userNotificationService.NotifyAsync(NotificationLevel.Info, "Information", "Bitte überprüfen Sie alle Einstellungen der neuen Lieferanten auf Vollständigkeit!");
 		}
 	}
 }

@@ -100,7 +100,7 @@ namespace EinkaufsMonitorBL.Data.KWP.Workflow
 				_kwpDataService.Benutzer.Disconnect();
 			}
 
-			await _userNotificationService.NotifyAsync(NotificationLevel.Information, "Information", "Bitte vervollständigen Sie alle Einstellungen (Rechte) der neuen Benutzer!");
+			await _userNotificationService.NotifyAsync(NotificationLevel.Info, "Information", "Bitte vervollständigen Sie alle Einstellungen (Rechte) der neuen Benutzer!");
 		}
 	}
 }

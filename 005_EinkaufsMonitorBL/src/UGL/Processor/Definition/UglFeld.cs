@@ -1,15 +1,12 @@
 namespace EinkaufsMonitorBL.UGL.Processor.Definition;
 
 /// <summary>
-/// The letter codes describe the field content: N numeric, C date, X free text.
+/// Data type of a UGL field, either text or number.
 /// </summary>
 public enum UglFeldTyp
 {
-    // ReSharper disable InconsistentNaming
-    N,//numerisch
-    C,//Datum
-    X //Zeichen Schriftfeld
-    // ReSharper restore InconsistentNaming
+    Text,
+    Nummer
 }
 
 /// <summary>
