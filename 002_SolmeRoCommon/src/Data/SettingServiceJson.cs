@@ -1,5 +1,6 @@
-using SolmeRo.Common.Data.Types.Setting;
-using SolmeRo.Common.Interfaces;
+using SolmeRo.CommonBL.Data.Types;
+using SolmeRo.Common.Setting;
+using SolmeRo.CommonBL.Services;
 using Newtonsoft.Json;
 using Serilog;
 using System;
@@ -142,6 +143,33 @@ namespace SolmeRo.Common.Data
             return setting.Value;
         }
         
+        /// <summary>
+        /// Reads the value from the file instead of the list in memory, and updates the list with it.
+        /// </summary>
+        public string GetValueUncached(string key, string defaultValue = "")
+        {
+            GetSettingsFromJson(out var fileSettings);
+            var fileSetting = fileSettings.FirstOrDefault(s => s.Key == key);
+            if (fileSetting == null) return defaultValue;
+            var setting = _settings.FirstOrDefault(s => s.Key == key);
+            if (setting != null) setting.Value = fileSetting.Value;
+            return fileSetting.Value;
+        }
+
+        /// <summary>
+        /// Takes the setting out of the list and out of the keys in use, as SettingServiceDb does with
+        /// its cache; the file loses it with the next save.
+        /// </summary>
+        public void RemoveSetting(Settings setting)
+        {
+            var settingToRemove = _settings.FirstOrDefault(s => s.Key == setting.Key);
+            if (settingToRemove != null)
+            {
+                _settings.Remove(settingToRemove);
+                _validSettings.Remove(settingToRemove.Key);
+            }
+        }
+
         /// <summary>
         /// Unknown keys are ignored silently and the group argument is not used; a setting must
         /// first be ensured or set as hidden.

@@ -1,10 +1,9 @@
-using SolmeRo.Common.Data;
+using SolmeRo.CommonBL.Services;
 using Microsoft.UI.Xaml.Controls;
 using MimeKit;
 using System;
 using System.Collections.Generic;
-using SolmeRo.Common.Data.Types.Setting;
-using SolmeRo.Common.Interfaces;
+using SolmeRo.CommonBL.Data.Types;
 using MailKit.Net.Smtp;
 
 namespace SolmeRo.Common.Emailer;

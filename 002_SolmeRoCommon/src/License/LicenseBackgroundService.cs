@@ -1,4 +1,5 @@
 using SolmeRo.Common.Interfaces;
+using SolmeRo.CommonBL.Services.License;
 using Serilog;
 namespace SolmeRo.Common.License;
 

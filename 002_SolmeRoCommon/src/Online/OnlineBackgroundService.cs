@@ -1,5 +1,5 @@
 using SolmeRo.Common.Interfaces;
-using SolmeRo.Common.Version;
+using SolmeRo.CommonBL.Services.Version;
 using Serilog;
 namespace SolmeRo.Common.Online;
 
@@ -9,7 +9,7 @@ public  class OnlineBackgroundService : IOnlineBackgroundService, IBackgroundSer
     private CancellationTokenSource _cancellationTokenSource;
     private readonly TimeSpan CheckInterval = TimeSpan.FromHours(6);
 
-    public OnlineBackgroundService(IVersionService versionService, License.ILicenseService licenseService)
+    public OnlineBackgroundService(IVersionService versionService, CommonBL.Services.License.ILicenseService licenseService)
     {
         _versionService = versionService;
     }

@@ -1,4 +1,5 @@
 using SolmeRo.Common.Interfaces;
+using SolmeRo.CommonBL.Services;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

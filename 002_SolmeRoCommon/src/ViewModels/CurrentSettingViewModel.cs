@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using SolmeRo.Common.Data;
-using SolmeRo.Common.Data.Types.Setting;
+using SolmeRo.CommonBL.Services;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -9,7 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Autofac;
-using SolmeRo.Common.Data.Types;
+using SolmeRo.CommonBL.Data.Types;
 
 namespace SolmeRo.Common.ViewModels
 {

@@ -2,9 +2,9 @@ using System;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using SolmeRo.Common.License;
-using SolmeRo.Common.SysLog;
-using SolmeRo.Common.Version;
+using SolmeRo.CommonBL.Services.License;
+using SolmeRo.CommonBL.Services;
+using SolmeRo.CommonBL.Services.Version;
 using SolmeRo.Common.Views;
 using SolmeRo.Common.Interfaces;
 

@@ -71,7 +71,7 @@ internal partial class UserMasterDetailViewModel : MasterDetailViewModel<User, U
     protected override async Task<bool> BeforeSave()
     {
         // Uniqueness is checked in both insert and edit mode.
-        if (Mode is VMMode.Insert or VMMode.Edit && !_userService.IsUniqueUserName(CurrentViewModel.Model.UserName))
+        if (Mode is VMMode.Create or VMMode.Edit && !_userService.IsUniqueUserName(CurrentViewModel.Model.UserName))
         {
             await ShowMessage("Fehler", "Der Benutzername ist bereits vergeben.", "Schließen");
             return false;

@@ -6,6 +6,8 @@ namespace SolmeRo.CommonBL.Services
 {
     public interface ISettingsService
     {
+        bool FirstStartAfterInstall { get; set; }
+
         event EventHandler<SettingsChangedArgs> SettingChanged;
 
         /// <summary>

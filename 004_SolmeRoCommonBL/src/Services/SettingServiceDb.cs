@@ -228,4 +228,21 @@ public class SettingServiceDb : ISettingsService
 
         return null;
     }
+
+    public bool FirstStartAfterInstall
+    {
+        get
+        {
+            try
+            {
+                // Missing or non-boolean text reads as false instead of throwing.
+                return Convert.ToBoolean(GetValue(SettingDefinitions.FirstStartAfterInstall, ""));
+            }
+            catch (Exception e)
+            {
+                return false;
+            }
+        }
+        set => SetValue(SettingDefinitions.FirstStartAfterInstall, value.ToString());
+    }
 }

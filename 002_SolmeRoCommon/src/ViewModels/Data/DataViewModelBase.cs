@@ -1,6 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using SolmeRo.Common.Data;
-using SolmeRo.Common.Data.Types;
+using SolmeRo.CommonBL.Data.Types;
 using Serilog;
 using System;
 using System.ComponentModel;

@@ -1,5 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using SolmeRo.Common.Data.Types;
+using SolmeRo.CommonBL.Data.Types;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;

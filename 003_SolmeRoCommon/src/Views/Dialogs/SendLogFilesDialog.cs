@@ -1,6 +1,3 @@
-using CommonBL.App;
-using CommonBL.Models.Base;
-using CommonWinUI3.ModelsWinUI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using System;

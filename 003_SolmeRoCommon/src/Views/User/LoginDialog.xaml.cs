@@ -1,6 +1,5 @@
 using System;
 
-using CommonWinUI3;
 
 using SolmeRo.CommonBL.Services;
 using Microsoft.UI.Xaml;

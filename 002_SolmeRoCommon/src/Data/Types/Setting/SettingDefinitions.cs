@@ -1,4 +1,4 @@
-namespace SolmeRo.Common.Data.Types.Setting
+namespace SolmeRo.CommonBL.Services
 {
     /// <summary>
     /// Stellt statische Schlüsselwerte für App-Einstellungen (Settings) bereit.
@@ -14,6 +14,11 @@ namespace SolmeRo.Common.Data.Types.Setting
         /// Schlüssel für die Supportmailadresse.
         /// </summary>
         public static readonly string SupportMail = "SupportMail";
+
+        /// <summary>
+        /// Schlüssel für die zweite Supportmailadresse.
+        /// </summary>
+        public static readonly string SupportMail2 = "SupportMail2";
 
         /// <summary>
         /// Schlüssel für die Vertriebsmailadresse.

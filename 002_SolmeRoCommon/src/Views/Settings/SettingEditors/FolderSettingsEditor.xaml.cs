@@ -1,6 +1,5 @@
 using System;
 using SolmeRo.Common.Data;
-using SolmeRo.Common.Data.Types.Setting;
 using Microsoft.UI.Xaml.Controls;
 using Windows.Foundation;
 using Windows.UI.Core;

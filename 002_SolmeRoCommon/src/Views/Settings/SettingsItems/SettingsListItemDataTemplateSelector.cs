@@ -1,4 +1,4 @@
-using SolmeRo.Common.Data.Types.Setting;
+using SolmeRo.CommonBL.Data.Types;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using System;
@@ -27,7 +27,7 @@ namespace SolmeRo.Common.Views.Settings.SettingsItems
                 return null;
             }
 
-            SolmeRo.Common.Data.Types.Setting.Settings setting = (SolmeRo.Common.Data.Types.Setting.Settings)item;
+            SolmeRo.CommonBL.Data.Types.Settings setting = (SolmeRo.CommonBL.Data.Types.Settings)item;
             if (setting == null)
             {
                 return null;
