@@ -1,5 +1,9 @@
 using System.Runtime.CompilerServices;
 
+// The services keep process-wide state (LieferantenService's supplier list, the KWP archive
+// connection), so test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace EinkaufsMonitor.Tests;
 
 internal static class StubDirectory

@@ -10,6 +10,9 @@ public static class TransferKeys
     public static readonly string DeleteFTPFilesAfterDownload = "DeleteFTPFilesAfterDownload";
     public static readonly string FromGhEncoding = "FromGhEncoding";
     public static readonly string ToGhEncoding = "ToGhEncoding";
+    public static readonly string DownloadActive = "DownloadActive";
+    public static readonly string DownloadIntervalInMinutes = "DownloadIntervalInMinutes";
+    public static readonly string EmailDownloadIntervalInMinutes = "EmailDownloadIntervalInMinutes";
 
     public static readonly string Pop3EmailActive = "Pop3EmailActive";
     public static readonly string Pop3EmailServer = "Pop3EmailServer";

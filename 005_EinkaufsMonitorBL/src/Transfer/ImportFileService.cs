@@ -88,7 +88,7 @@ namespace EinkaufsMonitorBL.Transfer
 
             foreach (var rechnung in _belegDbService.GetRechnungWithoutLieferant())
             {
-                var li = lieferanteninfos.FirstOrDefault(gi => gi.UsStId == rechnung.LieferantUsStId);
+                var li = lieferanteninfos.FirstOrDefault(gi => gi.UsStId == Regex.Replace(rechnung.LieferantUsStId, @"\s+", ""));
                 if (li != null)
                 {
                     rechnung.LieferantAdressKuerzel = li.AdrKuerzel;

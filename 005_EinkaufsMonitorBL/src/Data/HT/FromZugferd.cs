@@ -464,10 +464,10 @@ public static class FromZugferd
         beleg.BelegNummer = SafeTrim(rechnung.InvoiceNo);
         beleg.KundenauftragsNummer = SafeTrim(rechnung.OrderNo);
         beleg.KundenauftragsText = SafeTrim(rechnung.ReferenceOrderNo);
-        // VAT ID precedence is the FC registration from the XML, then the value stored for gh,
-        // then the VA registration. The gh value is used as stored, not trimmed or upper-cased.
+        // VAT ID precedence is the VA registration from the XML, then the value stored for gh,
+        // then the FC registration. The gh value is used as stored, not trimmed or upper-cased.
         TaxRegistration? st = rechnung.SellerTaxRegistration.FirstOrDefault(t =>
-            t.SchemeID == TaxRegistrationSchemeID.FC);
+            t.SchemeID == TaxRegistrationSchemeID.VA);
         if (st != null && !string.IsNullOrEmpty(st.No))
         {
             beleg.LieferantUsStId = SafeTrim(st.No.ToUpper());
@@ -479,7 +479,7 @@ public static class FromZugferd
         else
         {
             st = rechnung.SellerTaxRegistration.FirstOrDefault(t =>
-                t.SchemeID == TaxRegistrationSchemeID.VA);
+                t.SchemeID == TaxRegistrationSchemeID.FC);
             if (st != null && !string.IsNullOrEmpty(st.No))
             {
                 beleg.LieferantUsStId = SafeTrim(st.No.ToUpper());

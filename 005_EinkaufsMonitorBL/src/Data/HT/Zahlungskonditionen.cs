@@ -111,7 +111,7 @@ namespace EinkaufsMonitorBL.Data.HT
 			var result = dateTime;
 			// A day equal to or before today's day moves to next month: on the 15th, day 15 gives
 			// the 15th of next month and day 20 gives the 20th of this month.
-			if(day >= result.Day)
+			if(day <= result.Day)
 			{
 				result = result.AddMonths(1);
 			}

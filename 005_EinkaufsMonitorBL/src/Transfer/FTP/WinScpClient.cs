@@ -214,12 +214,12 @@ namespace EinkaufsMonitorBL.Transfer.FTP
             return directory;
         }
         /// <summary>
-        /// Strips leading and trailing slashes and appends one backslash: "C:\\Temp/" becomes
+        /// Strips trailing slashes and appends one backslash: "C:\\Temp/" becomes
         /// "C:\\Temp\\".
         /// </summary>
         private static string EnsureTrailingBackSlash(string directory)
         {
-            directory = directory.TrimStart('/').TrimStart('\\').TrimEnd('/').TrimEnd('\\');
+            directory = directory.TrimEnd('/').TrimEnd('\\');
             directory += @"\";
             return directory;
         }

@@ -2095,9 +2095,8 @@ namespace EinkaufsMonitorBL.Data.KWP.Workflow
                         //JSON deserialisieren
                         var uebertragungsRegeln = JsonSerializer.Deserialize<UebertragungsRegeln>(script);
 
-                        // The rules write into a BelegData built from the document, and that copy
-                        // is what gets saved. This method does not show whether the changes also
-                        // reach the Beleg instance used by the caller.
+                        // The rules write into a BelegData built from the document; that copy is
+                        // saved and its values go back onto the caller's Beleg.
                         var belegData = new BelegData(beleg);
 
                         RuleEngine engine = new RuleEngine();
@@ -2106,6 +2105,7 @@ namespace EinkaufsMonitorBL.Data.KWP.Workflow
                         if (changed)
                         {
                             _belegDbService.SaveBelegToDB(belegData, false);
+                            foreach (var property in typeof(Beleg).GetProperties()) property.SetValue(beleg, property.GetValue(belegData));
                         }
                     }
                 }

@@ -1,0 +1,226 @@
+using System.Text;
+using System.Text.RegularExpressions;
+using EinkaufsMonitorBL.Data.HT;
+using EinkaufsMonitorBL.Data.KWP.Types;
+using EinkaufsMonitorBL.Data.Types;
+using EinkaufsMonitorBL.Data.Types.HT;
+using EinkaufsMonitorBL.Import;
+using EinkaufsMonitorBL.PDF;
+using EinkaufsMonitorBL.ZugFerd;
+using QuestPDF.Fluent;
+using s2industries.ZUGFeRD;
+
+namespace EinkaufsMonitor.Tests.Import;
+
+/// <summary>
+/// B4 for e-invoices (XRechnung XML, ZUGFeRD PDF, plain PDF) with the visualisation PDF and the
+/// Kostenträger analysis, and B6 (supplier assigned later). One class: the supplier list of
+/// LieferantenService is a static cache.
+/// </summary>
+public class ERechnungJobTests : IDisposable
+{
+    private readonly ImportWorld _w = new();
+
+    public void Dispose() => _w.Dispose();
+
+    /// <summary>A CII invoice (ZUGFeRD 2.x / XRechnung) of 100.00 net, 119.00 gross, dated 2025-03-04.</summary>
+    private static string Rechnung(string nummer = "R-2025-001", string ustId = "DE123456789", string steuerNr = "", string bestellung = "B25-0042",
+        string projekt = "Baustelle Nord P25-0815", string lieferschein = "",
+        string zahlungsbedingung = "#SKONTO#TAGE=14#PROZENT=2.00#\n#SKONTO#TAGE=7#PROZENT=3.00#\n") => $"""
+        <?xml version="1.0" encoding="UTF-8"?>
+        <rsm:CrossIndustryInvoice xmlns:rsm="urn:un:unece:uncefact:data:standard:CrossIndustryInvoice:100" xmlns:ram="urn:un:unece:uncefact:data:standard:ReusableAggregateBusinessInformationEntity:100" xmlns:udt="urn:un:unece:uncefact:data:standard:UnqualifiedDataType:100">
+          <rsm:ExchangedDocument>
+            <ram:ID>{nummer}</ram:ID>
+            <ram:TypeCode>380</ram:TypeCode>
+            <ram:IssueDateTime><udt:DateTimeString format="102">20250304</udt:DateTimeString></ram:IssueDateTime>
+          </rsm:ExchangedDocument>
+          <rsm:SupplyChainTradeTransaction>
+            <ram:IncludedSupplyChainTradeLineItem>
+              <ram:AssociatedDocumentLineDocument><ram:LineID>1</ram:LineID></ram:AssociatedDocumentLineDocument>
+              <ram:SpecifiedTradeProduct><ram:SellerAssignedID>NYM-315</ram:SellerAssignedID><ram:Name>Mantelleitung NYM-J 3x1,5</ram:Name></ram:SpecifiedTradeProduct>
+              <ram:SpecifiedLineTradeAgreement><ram:NetPriceProductTradePrice><ram:ChargeAmount>0.50</ram:ChargeAmount></ram:NetPriceProductTradePrice></ram:SpecifiedLineTradeAgreement>
+              <ram:SpecifiedLineTradeDelivery><ram:BilledQuantity unitCode="MTR">200</ram:BilledQuantity></ram:SpecifiedLineTradeDelivery>
+              <ram:SpecifiedLineTradeSettlement>
+                <ram:ApplicableTradeTax><ram:RateApplicablePercent>19</ram:RateApplicablePercent></ram:ApplicableTradeTax>
+                <ram:SpecifiedTradeSettlementLineMonetarySummation><ram:LineTotalAmount>100.00</ram:LineTotalAmount></ram:SpecifiedTradeSettlementLineMonetarySummation>
+              </ram:SpecifiedLineTradeSettlement>
+            </ram:IncludedSupplyChainTradeLineItem>
+            <ram:ApplicableHeaderTradeAgreement>
+              <ram:BuyerReference>{projekt}</ram:BuyerReference>
+              <ram:SellerTradeParty>
+                <ram:Name>ABC Elektrogroßhandel</ram:Name>
+                <ram:PostalTradeAddress><ram:PostcodeCode>54321</ram:PostcodeCode><ram:LineOne>Industriestr. 5</ram:LineOne><ram:CityName>Handelstadt</ram:CityName></ram:PostalTradeAddress>
+                <ram:SpecifiedTaxRegistration><ram:ID schemeID="FC">{steuerNr}</ram:ID></ram:SpecifiedTaxRegistration>
+                <ram:SpecifiedTaxRegistration><ram:ID schemeID="VA">{ustId}</ram:ID></ram:SpecifiedTaxRegistration>
+              </ram:SellerTradeParty>
+              <ram:BuyerTradeParty>
+                <ram:ID>4711</ram:ID>
+                <ram:Name>Elektro Muster GmbH</ram:Name>
+                <ram:PostalTradeAddress><ram:PostcodeCode>12345</ram:PostcodeCode><ram:LineOne>Hauptstr. 1</ram:LineOne><ram:CityName>Musterstadt</ram:CityName></ram:PostalTradeAddress>
+              </ram:BuyerTradeParty>
+              <ram:BuyerOrderReferencedDocument><ram:IssuerAssignedID>{bestellung}</ram:IssuerAssignedID></ram:BuyerOrderReferencedDocument>
+            </ram:ApplicableHeaderTradeAgreement>
+            <ram:ApplicableHeaderTradeDelivery><ram:DeliveryNoteReferencedDocument><ram:IssuerAssignedID>{lieferschein}</ram:IssuerAssignedID></ram:DeliveryNoteReferencedDocument></ram:ApplicableHeaderTradeDelivery>
+            <ram:ApplicableHeaderTradeSettlement>
+              <ram:InvoiceCurrencyCode>EUR</ram:InvoiceCurrencyCode>
+              <ram:SpecifiedTradePaymentTerms>
+                <ram:Description>{zahlungsbedingung}</ram:Description>
+                <ram:DueDateDateTime><udt:DateTimeString format="102">20250403</udt:DateTimeString></ram:DueDateDateTime>
+              </ram:SpecifiedTradePaymentTerms>
+              <ram:SpecifiedTradeSettlementHeaderMonetarySummation>
+                <ram:LineTotalAmount>100.00</ram:LineTotalAmount>
+                <ram:TaxBasisTotalAmount>100.00</ram:TaxBasisTotalAmount>
+                <ram:TaxTotalAmount currencyID="EUR">19.00</ram:TaxTotalAmount>
+                <ram:GrandTotalAmount>119.00</ram:GrandTotalAmount>
+                <ram:DuePayableAmount>119.00</ram:DuePayableAmount>
+              </ram:SpecifiedTradeSettlementHeaderMonetarySummation>
+            </ram:ApplicableHeaderTradeSettlement>
+          </rsm:SupplyChainTradeTransaction>
+        </rsm:CrossIndustryInvoice>
+        """;
+
+    private void GrosshaendlerAbc() => _w.Ghs.SaveGh(new Grosshaendler
+    {
+        Aktiv = true, AdrKuerzel = "ABC", KatalogName = "ABCKAT", Info = "ABC Elektrogroßhandel",
+        KundenNrHW = "4711", LieferantenNrGH = "70001", UsStId = "DE 123 456 789"
+    });
+
+    /// <summary>A ZUGFeRD PDF made by the program's own writer: the visualisation of the invoice with its XML attached.</summary>
+    private static byte[] ZugferdPdf(string xml)
+    {
+        var bytes = Encoding.UTF8.GetBytes(xml);
+        var beleg = FromZugferd.Get(InvoiceDescriptor.Load(new MemoryStream(bytes)), null);
+        using var pdf = PdfFromBeleg.CreatePdfFromBeleg(beleg, new MemoryStream(bytes), "factur-x.xml");
+        return ((MemoryStream)pdf).ToArray();
+    }
+
+    private static void AssertRechnungR2025001(Beleg beleg)
+    {
+        Assert.Equal(("RNG", "ABC", "ABCKAT", "70001"), (beleg.BelegArt, beleg.LieferantAdressKuerzel, beleg.LieferantKatalogName, beleg.LieferantenNummer));
+        Assert.Equal(new DateTime(2025, 3, 4), beleg.BelegDatum);
+        Assert.Equal((100.00m, 19.00m, 119.00m), (beleg.NettoGesamtBetrag, beleg.MwStGesamtBetrag, beleg.BruttoGesamtBetrag));
+        Assert.Equal(("ABC Elektrogroßhandel", "Industriestr. 5", "DE123456789"), (beleg.LieferantName1, beleg.LieferantAdresseStrasse, beleg.LieferantUsStId));
+        var position = Assert.Single(beleg.Positionen);
+        Assert.Equal(("NYM-315", 200m, 0.50m, 100.00m, 19m), (position.ArtikelNummerLieferant, position.Menge, position.NettoBetragEinzelpreisJePE, position.NettoBetragGesamt, position.MwStProzent));
+        Assert.Equal(new DateTime(2025, 4, 3), beleg.FaelligkeitsDatum);
+        Assert.Equal((3.00m, 3.57m, new DateTime(2025, 3, 11)), (beleg.SkontoProzent1, beleg.SkontoBetrag1, beleg.SkontoDatum1));
+        Assert.Equal((2.00m, 2.38m, new DateTime(2025, 3, 18)), (beleg.SkontoProzent2, beleg.SkontoBetrag2, beleg.SkontoDatum2));
+    }
+
+    [Fact]
+    public void An_XRechnung_becomes_a_Beleg_with_its_visualisation_PDF_carrying_the_XML()
+    {
+        GrosshaendlerAbc();
+        var xml = Rechnung();
+        var inbox = _w.Drop("R-2025-001.xml", xml);
+
+        _w.NewImportFileService().ImportFiles();
+
+        var beleg = _w.Stored(b => b.BelegNummer == "R-2025-001");
+        AssertRechnungR2025001(beleg);
+        Assert.Equal(1, beleg.EingangStatus);
+        Assert.Equal(("R-2025-001.xml.pdf", "R-2025-001_GH_ABC.pdf.pdf"), (beleg.DateiNameOriginal, beleg.DateiNameNeu));
+        var pdf = Assert.Single(beleg.Dateien, d => d.DateiTyp == "XRechnung_PDF").DateiDaten;
+        Assert.Equal(xml, new StreamReader(PDFtoXML.GetXmlStreamFromByteArray(pdf)).ReadToEnd());
+        var dokument = PdfSharp.Pdf.IO.PdfReader.Open(new MemoryStream(pdf), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import);
+        Assert.Equal("Rechnung R-2025-001", dokument.Info.Title);
+        Assert.False(File.Exists(inbox));
+        Assert.Single(Directory.GetFiles(Path.Combine(_w.DatenDir, "Archiv"), "R-2025-001.xml", SearchOption.AllDirectories));
+    }
+
+    [Fact]
+    public void A_ZUGFeRD_PDF_becomes_a_Beleg_and_a_PDF_without_invoice_data_goes_to_Erfassung()
+    {
+        GrosshaendlerAbc();
+        var zugferd = ZugferdPdf(Rechnung());
+        var ohneDaten = new InvoiceDocument(new BelegData(new Beleg { BelegNummer = "Scan 7", Positionen = new() })).GeneratePdf();
+        _w.Drop("R-2025-001.pdf", zugferd);
+        _w.Drop("scan7.pdf", ohneDaten);
+
+        _w.NewImportFileService().ImportFiles();
+
+        var beleg = _w.Stored(b => true);
+        AssertRechnungR2025001(beleg);
+        var datei = Assert.Single(beleg.Dateien);
+        Assert.Equal("ZUGFeRD", datei.DateiTyp);
+        Assert.Equal(zugferd, datei.DateiDaten);
+        Assert.Equal(ohneDaten, File.ReadAllBytes(Path.Combine(_w.DatenDir, "Erfassung", "scan7.pdf")));
+        Assert.Empty(Directory.GetFiles(_w.Inbox));
+    }
+
+    [Fact]
+    public void A_ZUGFeRD_invoice_without_payment_terms_takes_those_of_the_KWP_supplier()
+    {
+        _w.Kwp.Insertable(new adrAdressen { AdrNrGes = "ABC", AdressArt = 1, Name = "ABC Handel", DebitKreditNr = 70001, UmsatzSteuerID = "DE123456789", ZahlungsKondition = 3 }).ExecuteCommand();
+        _w.Kwp.Insertable(new adrKonditionen { KonditionsNr = 3, Skonto = 2, SkontoTage = 10, NettoTage = 25, SkontoArt = 1 }).ExecuteCommand();
+        var ohneBedingungen = Regex.Replace(Rechnung(), "<ram:SpecifiedTradePaymentTerms>.*</ram:SpecifiedTradePaymentTerms>", "", RegexOptions.Singleline);
+        _w.Drop("R-2025-001.pdf", ZugferdPdf(ohneBedingungen));
+
+        _w.NewImportFileService().ImportFiles();
+
+        var beleg = _w.Stored(b => true);
+        Assert.Equal(("ABC", "70001"), (beleg.LieferantAdressKuerzel, beleg.LieferantenNummer));
+        Assert.Equal(new DateTime(2025, 3, 25), beleg.FaelligkeitsDatum);
+        Assert.Equal((2m, 119.00m, 2.38m, new DateTime(2025, 3, 10)), (beleg.SkontoProzent1, beleg.SkontoBasis, beleg.SkontoBetrag1, beleg.SkontoDatum1));
+    }
+
+    [Fact]
+    public void The_import_assigns_the_KWP_project_and_order_that_the_invoice_or_its_delivery_note_names()
+    {
+        GrosshaendlerAbc();
+        _w.Kwp.Insertable(new Projekt { ProjNr = "P25-0815" }).ExecuteCommand();
+        _w.Kwp.Insertable(new Bestellung { BestellNr = "B25-0042", VorgangsNr = "P25-0815" }).ExecuteCommand();
+        _w.Kwp.Insertable(new Bestellung { BestellNr = "B25-0043", VorgangsNr = "P25-0815" }).ExecuteCommand();
+        _w.Belege.SaveBelegToDB(new Beleg { BelegArt = "LF", VorgangsNummer = "V-1001", LieferantAdressKuerzel = "ABC", BestellNummer = "B25-0043" });
+        _w.Drop("R-1.xml", Rechnung(nummer: "R-1", projekt: "Baustelle Nord p 25 0815"));
+        _w.Drop("R-2.pdf", ZugferdPdf(Rechnung(nummer: "R-2", projekt: "Baustelle Nord", bestellung: "", lieferschein: "V-1001")));
+
+        _w.NewImportFileService().ImportFiles();
+
+        var mitNummern = _w.Stored(b => b.BelegNummer == "R-1");
+        Assert.Equal(("P25-0815", "B25-0042"), (mitNummern.ProjektNummer, mitNummern.BestellNummer));
+        var ausLieferschein = _w.Stored(b => b.BelegNummer == "R-2");
+        Assert.Equal(("P25-0815", "B25-0043"), (ausLieferschein.ProjektNummer, ausLieferschein.BestellNummer));
+    }
+
+    [Fact]
+    public void An_invoice_without_a_known_supplier_gets_the_KWP_supplier_with_its_VAT_ID_later_not_its_tax_number()
+    {
+        _w.Drop("R-2025-009.xml", Rechnung(nummer: "R-2025-009", ustId: "DE 999 888 777", steuerNr: "123/456/78901"));
+        _w.NewImportFileService().ImportFiles();
+        var ohneLieferant = _w.Stored(b => true);
+        Assert.Equal(("", "DE 999 888 777"), (ohneLieferant.LieferantAdressKuerzel, ohneLieferant.LieferantUsStId));
+        _w.Kwp.Insertable(new adrAdressen { AdrNrGes = "XYZ", AdressArt = 1, Name = "XYZ Handel", DebitKreditNr = 70099, UmsatzSteuerID = "de999888777" }).ExecuteCommand();
+
+        _w.NewImportFileService().AssignRechnungWithoutLieferant();
+
+        var beleg = _w.Stored(b => true);
+        Assert.Equal(("XYZ", "70099"), (beleg.LieferantAdressKuerzel, beleg.LieferantenNummer));
+        Assert.Single(beleg.Positionen);
+    }
+
+    [Fact]
+    public void The_analysis_finds_numbers_by_the_configured_formats_and_keeps_the_first_one_KWP_knows()
+    {
+        // The program's default settings: Pjj-xxxx, Sxx-xxxx, Bxx-xxxx and the general cost carrier "Lager".
+        _w.Kwp.Insertable(new Projekt { ProjNr = "Lager" }).ExecuteCommand();
+        _w.Kwp.Insertable(new Bestellung { BestellNr = "B25-0042" }).ExecuteCommand();
+        var ugl = new Beleg { KundenauftragsNummer = "p25 0999", KundenauftragsText = "Lag er Nachschub, Best. b 25 0042" };
+        ugl.SetDatei(new byte[] { 1 }, "UGL", "a.ugl", "");
+
+        _w.Kostentraeger.AnalyzeUgl(ugl);
+
+        Assert.Equal(new[] { "P25-0999", "Lager" }, _w.Kostentraeger.AnalyseInfos.ProjektNrListFixed);
+        Assert.Equal(new[] { "B25-0042" }, _w.Kostentraeger.AnalyseInfos.BestellNrListFixed);
+        Assert.True(_w.Kostentraeger.HandleKostentraegerAnalyseResult(ugl));
+        Assert.Equal(("Lager", "B25-0042"), (ugl.ProjektNummer, ugl.BestellNummer));
+    }
+
+    [Fact]
+    public void Pattern_placeholders_match_spaced_and_unpunctuated_numbers_but_not_parts_of_longer_ones()
+    {
+        Assert.Equal(new[] { "P25-0815", "P25-0816", "P25-0817" },
+            PatternMatcher.FindMatches("Projekt P25-0815, p 25 0816; P250817; XP25-0818; P25-08199", "Pjj-xxxx"));
+        Assert.Equal(new[] { "241234" }, PatternMatcher.FindMatches("Auftrag 241234 und 1241234", "24xxxx"));
+    }
+}
