@@ -1,19 +1,20 @@
 using Autofac;
-using EinkaufsMonitor.BL.Data.KWP.Data;
-using EinkaufsMonitor.BL.Data.KWP.Workflow;
+using EinkaufsMonitorBL.Data.KWP.Data;
+using EinkaufsMonitorBL.Data.KWP.Workflow;
 using EinkaufsMonitor.BL.Transfer;
-using EinkaufsMonitor.BL.Transfer.EMail;
-using EinkaufsMonitor.Mandanten;
+using EinkaufsMonitorBL.Transfer.EMail;
+using EinkaufsMonitorBL.Mandanten;
 using EinkaufsMonitor.Misc;
 using EinkaufsMonitor.ViewModels;
+using EinkaufsMonitor.Views;
 using EinkaufsMonitor.Views.Controls;
 using EinkaufsMonitor.Views.Dialog;
 using SolmeRo.Common;
+using SolmeRo.CommonBL.Services;
+using SolmeRo.CommonBL.Data.Types;
 using SolmeRo.Common.Data;
-using SolmeRo.Common.Data.Types;
-using SolmeRo.Common.Interfaces;
-using SolmeRo.Common.License;
-using SolmeRo.Common.Misc;
+using SolmeRo.CommonBL.Services.License;
+using SolmeRo.CommonBL.Helper;
 using SolmeRo.Common.Updater;
 using SolmeRo.Common.ViewModels;
 using SolmeRo.Common.Views;
@@ -187,7 +188,7 @@ namespace EinkaufsMonitor
         {
             var userAccess = AppCommon.DataStorage.GetGenericAccess<User>();
             var allUser = userAccess.GetWhere(u => true);
-            var licenseService = AppCommon.Container.Resolve<SolmeRo.Common.License.ILicenseService>();
+            var licenseService = AppCommon.Container.Resolve<ILicenseService>();
 
             // Ersetzen der alten Rollen
             var licenseCount = licenseService.Count;
@@ -298,28 +299,33 @@ namespace EinkaufsMonitor
         private void OnSetupContainer(object sender, OnSetupContainerEventArgs e)
         {
             var builder = e.Builder;
-            builder.RegisterType<EinkaufsMonitor.BL.Data.GHServiceLocalDb>().As<EinkaufsMonitor.BL.Interfaces.IGHService>().SingleInstance();
-            builder.RegisterType<EinkaufsMonitor.BL.Data.KWP.Data.KwpDataService>().As<EinkaufsMonitor.BL.Data.KWP.Data.IKwpDataService>().SingleInstance();
-            builder.RegisterType<EinkaufsMonitor.BL.Data.BelegDbService>().As<EinkaufsMonitor.BL.Interfaces.IBelegDbService>().SingleInstance();
-            builder.RegisterType<EinkaufsMonitor.BL.Transfer.BackgroundTransferService>().As<EinkaufsMonitor.BL.Transfer.IBackgroundTransferService>().SingleInstance();
-            builder.RegisterType<EinkaufsMonitor.Mandanten.MandantenService>().As<EinkaufsMonitor.Mandanten.IMandantenService>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitorBL.Services.GHServiceLocalDb>().As<EinkaufsMonitorBL.Services.IGHService>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitorBL.Data.KWP.Data.KwpDataService>().As<EinkaufsMonitorBL.Data.KWP.Data.IKwpDataService>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitorBL.Services.BelegDbService>().As<EinkaufsMonitorBL.Services.IBelegDbService>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitor.Services.BackgroundTransferService>().As<EinkaufsMonitor.BL.Transfer.IBackgroundTransferService>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitorBL.Mandanten.MandantenService>().As<EinkaufsMonitorBL.Mandanten.IMandantenService>().SingleInstance();
             builder.RegisterType<KwpErService>().As<IKwpErService>().SingleInstance();
             builder.RegisterType<KwpDataToBstLager>().As<IKwpDataToBstLager>().SingleInstance();
-            builder.RegisterType<ImportFileService>().As<IImportFileService>().SingleInstance();
+            builder.RegisterType<KwpBestellungAbgleichService>().As<IKwpBestellungAbgleichService>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitorBL.Services.LieferantenService>().As<EinkaufsMonitorBL.Services.ILieferantenService>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitorBL.Transfer.ImportFileService>().As<EinkaufsMonitorBL.Transfer.IImportFileService>().SingleInstance();
             builder.RegisterType<EmailService>().As<IEmailService>().SingleInstance();
-            builder.RegisterType<EinkaufsMonitor.BL.Transfer.FTP.FTPService>().As<EinkaufsMonitor.BL.Interfaces.IFTPService>().SingleInstance();
-            builder.RegisterType<EinkaufsMonitor.BL.Transfer.DownloadService>().AsSelf().SingleInstance();
-            builder.RegisterType<EinkaufsMonitor.BL.Transfer.EMail.GoogleIdentityHandler>().As<EinkaufsMonitor.BL.Transfer.EMail.IGoogleIdentityHandler>().SingleInstance();
-            builder.RegisterType<EinkaufsMonitor.BL.Transfer.EMail.GoogleIdentityDataStore>().As<Google.Apis.Util.Store.IDataStore>().SingleInstance();
-            builder.RegisterType<EinkaufsMonitor.BL.Transfer.EMail.MicrosoftIdentityHandler>().As<EinkaufsMonitor.BL.Transfer.EMail.IMicrosoftIdentityHandler>().SingleInstance();
-            builder.RegisterType<EinkaufsMonitor.BL.Transfer.EMail.MicrosoftIdentiyTokenCacheHelper>().As<EinkaufsMonitor.BL.Transfer.EMail.IMicrosoftIdentiyTokenCacheHelper>().SingleInstance();
-            builder.RegisterType<EinkaufsMonitor.BL.UGL.Processor.UglProcessService>().As<EinkaufsMonitor.BL.Interfaces.IUglProcessService>().SingleInstance();
-            builder.RegisterType<EinkaufsMonitor.BL.Import.KostentraegerAnalyserService>().As<EinkaufsMonitor.BL.Import.IKostentraegerAnalyserService>().SingleInstance();
+            builder.RegisterType<EmailSendService>().As<IEmailSendService>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitorBL.Transfer.DailyMailNotificationService>().As<EinkaufsMonitorBL.Transfer.IDailyMailNotificationService>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitorBL.Transfer.FTP.FTPService>().As<EinkaufsMonitorBL.Transfer.FTP.IFTPService>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitorBL.Transfer.DownloadService>().AsSelf().SingleInstance();
+            builder.RegisterType<MicrosoftIdentityHandler>().As<IMicrosoftIdentityHandler>().SingleInstance();
+            builder.RegisterType<MicrosoftIdentiyTokenCacheHelper>().As<IMicrosoftIdentiyTokenCacheHelper>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitorBL.UGL.Processor.UglProcessService>().As<EinkaufsMonitorBL.UGL.Processor.IUglProcessService>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitorBL.Import.KostentraegerAnalyserService>().As<EinkaufsMonitorBL.Import.IKostentraegerAnalyserService>().SingleInstance();
+            builder.RegisterType<EmailPrepareService>().As<IEmailPrepareService>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitor.Services.BestellungErzeugenService>().As<EinkaufsMonitor.Services.IBestellungErzeugenService>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitor.Services.BelegVersandService>().As<EinkaufsMonitor.Services.IBelegVersandService>().SingleInstance();
             // Settings
-            builder.RegisterType<EinkaufsMonitor.Setting.TransferSettingHandler>().As<EinkaufsMonitor.Setting.ISettingHandler>().SingleInstance();
-            builder.RegisterType<EinkaufsMonitor.Setting.BelegErfassung.BelegErfassungSettingsHandler>().As<EinkaufsMonitor.Setting.ISettingHandler>().SingleInstance();
-            builder.RegisterType<EinkaufsMonitor.BL.Data.KWP.Settings.KwpSettingHandler>().As<EinkaufsMonitor.Setting.ISettingHandler>().SingleInstance();
-            builder.RegisterType<EinkaufsMonitor.BL.Data.KWP.Settings.EmSettingHandler>().As<EinkaufsMonitor.Setting.ISettingHandler>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitor.Setting.TransferSettingHandler>().As<ISettingHandler>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitor.Setting.BelegErfassung.BelegErfassungSettingsHandler>().As<ISettingHandler>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitorBL.Data.KWP.Settings.KwpSettingHandler>().As<ISettingHandler>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitorBL.Data.HT.EmSettingHandler>().As<ISettingHandler>().SingleInstance();
             // Views
             builder.RegisterType<GhMasterDetailViewModel>().AsSelf().SingleInstance();
             builder.RegisterType<BelegDataViewModel>().AsSelf().SingleInstance();
@@ -382,8 +388,8 @@ namespace EinkaufsMonitor
         {
             try
             {
-                var settingKey = BL.Data.KWP.Settings.EmKeys.DatenVerzeichnis;
-                var datenVerzeichnis = _settingService.GetValue<string>(settingKey, "");
+                var settingKey = EinkaufsMonitorBL.Data.HT.EmKeys.DatenVerzeichnis;
+                var datenVerzeichnis = _settingService.GetValue(settingKey, "");
                 if (_mandantenService.CurrentMandant != null)
                 {
                     var di = new DirectoryInfo(Path.GetDirectoryName(datenVerzeichnis));
@@ -453,7 +459,7 @@ namespace EinkaufsMonitor
         /// <returns>Wenn keine Einstellung für FolderMonitoring abgelegt wurde, gibt es auch keinen Vorschlag für den Verzeichnispfad</returns>
         private string GetBelegErfassungDirectory()
         {
-            string directory = Path.Combine(_settingService.GetValue(BL.Data.KWP.Settings.EmKeys.DatenVerzeichnis, ""), "Erfassung");
+            string directory = Path.Combine(_settingService.GetValue(EinkaufsMonitorBL.Data.HT.EmKeys.DatenVerzeichnis, ""), "Erfassung");
             return directory;
         }
 
@@ -570,31 +576,31 @@ namespace EinkaufsMonitor
                 {
                     s = server;
                 }
-                _settingService.SetValue(BL.Data.KWP.Settings.KwpKeys.KwpDbServer, s, "Standard");
+                _settingService.SetValue(EinkaufsMonitorBL.Data.KWP.Settings.KwpKeys.KwpDbServer, s, "Standard");
                 var d = _mandantenService.CurrentMandant.KwpDbName;
                 if (string.IsNullOrEmpty(d))
                 {
                     d = database;
                 }
-                _settingService.SetValue(BL.Data.KWP.Settings.KwpKeys.KwpDbDatabase, d, "Standard");
+                _settingService.SetValue(EinkaufsMonitorBL.Data.KWP.Settings.KwpKeys.KwpDbDatabase, d, "Standard");
                 var u = _mandantenService.CurrentMandant.KwpDbUser;
                 if (string.IsNullOrEmpty(u))
                 {
                     u = user;
                 }
-                _settingService.SetValue(BL.Data.KWP.Settings.KwpKeys.KwpDbUser, u, "Standard");
+                _settingService.SetValue(EinkaufsMonitorBL.Data.KWP.Settings.KwpKeys.KwpDbUser, u, "Standard");
                 var p = _mandantenService.CurrentMandant.KwpDbPassword;
                 if (string.IsNullOrEmpty(p))
                 {
                     p = password;
                 }
-                _settingService.SetValue(BL.Data.KWP.Settings.KwpKeys.KwpDbPassword, PasswordHelper.Encode(p), "Standard");
+                _settingService.SetValue(EinkaufsMonitorBL.Data.KWP.Settings.KwpKeys.KwpDbPassword, PasswordHelper.Encode(p), "Standard");
                 return;
             }
-            _settingService.SetValue(BL.Data.KWP.Settings.KwpKeys.KwpDbServer, server, "Standard");
-            _settingService.SetValue(BL.Data.KWP.Settings.KwpKeys.KwpDbDatabase, database, "Standard");
-            _settingService.SetValue(BL.Data.KWP.Settings.KwpKeys.KwpDbUser, user, "Standard");
-            _settingService.SetValue(BL.Data.KWP.Settings.KwpKeys.KwpDbPassword, PasswordHelper.Encode(password), "Standard");
+            _settingService.SetValue(EinkaufsMonitorBL.Data.KWP.Settings.KwpKeys.KwpDbServer, server, "Standard");
+            _settingService.SetValue(EinkaufsMonitorBL.Data.KWP.Settings.KwpKeys.KwpDbDatabase, database, "Standard");
+            _settingService.SetValue(EinkaufsMonitorBL.Data.KWP.Settings.KwpKeys.KwpDbUser, user, "Standard");
+            _settingService.SetValue(EinkaufsMonitorBL.Data.KWP.Settings.KwpKeys.KwpDbPassword, PasswordHelper.Encode(password), "Standard");
         }
 
         /// <summary>
@@ -612,11 +618,11 @@ namespace EinkaufsMonitor
                 return;
             }
             var root = Path.GetPathRoot(Path.Combine(AppCommon.KwpDriveLetter, "Dummy"));
-            ChangeDirectoryRoot(BL.Data.KWP.Settings.EmKeys.DatenVerzeichnis, root);
-            ChangeDirectoryRoot(BL.Data.KWP.Settings.EmKeys.RechnungsVerzeichnis, root);
-            ChangeDirectoryRoot(BL.Data.KWP.Settings.KwpKeys.KwpArchivPdfDirectory, root);
-            ChangeDirectoryRoot(BL.Data.KWP.Settings.KwpKeys.KwpUglOutDir, root);
-            ChangeDirectoryRoot(BL.Data.KWP.Settings.KwpKeys.KwpeRechnungskontrolleDir, root);
+            ChangeDirectoryRoot(EinkaufsMonitorBL.Data.HT.EmKeys.DatenVerzeichnis, root);
+            ChangeDirectoryRoot(EinkaufsMonitorBL.Data.HT.EmKeys.RechnungsVerzeichnis, root);
+            ChangeDirectoryRoot(EinkaufsMonitorBL.Data.KWP.Settings.KwpKeys.KwpArchivPdfDirectory, root);
+            ChangeDirectoryRoot(EinkaufsMonitorBL.Data.KWP.Settings.KwpKeys.KwpUglOutDir, root);
+            ChangeDirectoryRoot(EinkaufsMonitorBL.Data.KWP.Settings.KwpKeys.KwpeRechnungskontrolleDir, root);
         }
 
         /// <summary>
@@ -628,7 +634,7 @@ namespace EinkaufsMonitor
         {
             try
             {
-                var value = _settingService.GetValue<string>(settingsKey, "");
+                var value = _settingService.GetValue(settingsKey, "");
                 if (string.IsNullOrEmpty(value))
                 {
                     return;
@@ -676,13 +682,13 @@ namespace EinkaufsMonitor
                 var md = _mandantenService.GetMainDirectory();
                 if (!string.IsNullOrEmpty(md))
                 {
-                    _settingService.SetValue(BL.Data.KWP.Settings.EmKeys.DatenVerzeichnis, md, "Standard");
+                    _settingService.SetValue(EinkaufsMonitorBL.Data.HT.EmKeys.DatenVerzeichnis, md, "Standard");
                     // The invoice folder is derived from the main directory only on the first
                     // start after an install. Later changes a user makes to it are left alone.
                     if (_settingService.FirstStartAfterInstall)
                     {
                         string rechungsverzeichnis = Path.Combine(md, "Rechnungen");
-                        _settingService.SetValue(BL.Data.KWP.Settings.EmKeys.RechnungsVerzeichnis, rechungsverzeichnis, "Standard");
+                        _settingService.SetValue(EinkaufsMonitorBL.Data.HT.EmKeys.RechnungsVerzeichnis, rechungsverzeichnis, "Standard");
                     }
                 }
             }
@@ -701,7 +707,7 @@ namespace EinkaufsMonitor
         private void EnsureSettings()
         {
             _settingService = AppCommon.Container.Resolve<ISettingsService>();
-            var settingHandlers = AppCommon.Container.Resolve<IEnumerable<Setting.ISettingHandler>>();
+            var settingHandlers = AppCommon.Container.Resolve<IEnumerable<ISettingHandler>>();
             foreach (var handler in settingHandlers.ToList())
             {
                 handler.EnsureSettings();
@@ -732,10 +738,10 @@ namespace EinkaufsMonitor
 
         private static void InitDbTables()
         {
-            AppCommon.DataStorage.InitTable(typeof(BL.Data.Types.Grosshaendler));
-            AppCommon.DataStorage.InitTable(typeof(BL.Data.Types.HT.Beleg));
-            AppCommon.DataStorage.InitTable(typeof(BL.Data.Types.HT.BelegPosition));
-            AppCommon.DataStorage.InitTable(typeof(BL.Data.Types.HT.Datei));
+            AppCommon.DataStorage.InitTable(typeof(EinkaufsMonitorBL.Data.Types.Grosshaendler));
+            AppCommon.DataStorage.InitTable(typeof(EinkaufsMonitorBL.Data.Types.HT.Beleg));
+            AppCommon.DataStorage.InitTable(typeof(EinkaufsMonitorBL.Data.Types.HT.BelegPosition));
+            AppCommon.DataStorage.InitTable(typeof(EinkaufsMonitorBL.Data.Types.HT.Datei));
         }
 
         /// <summary>
@@ -796,14 +802,14 @@ namespace EinkaufsMonitor
             }
             try
             {
-                var ghService = AppCommon.Container.Resolve<EinkaufsMonitor.BL.Interfaces.IGHService>();
+                var ghService = AppCommon.Container.Resolve<EinkaufsMonitorBL.Services.IGHService>();
                 var al = ghService.GetAllGhs();
                 // Als "Grundlage" eine Sicherungsdatei anlegen
                 File.WriteAllText(exportfilepath, Newtonsoft.Json.JsonConvert.SerializeObject(al, Newtonsoft.Json.Formatting.Indented));
 
                 if (File.Exists(filepath))
                 {
-                    var searchlist = Newtonsoft.Json.JsonConvert.DeserializeObject<List<BL.Data.Types.Grosshaendler>>(File.ReadAllText(filepath)).ToList();
+                    var searchlist = Newtonsoft.Json.JsonConvert.DeserializeObject<List<EinkaufsMonitorBL.Data.Types.Grosshaendler>>(File.ReadAllText(filepath)).ToList();
                     foreach (var item in searchlist)
                     {
                         var found = al.FirstOrDefault(g => g.AdrKuerzel == item.AdrKuerzel);

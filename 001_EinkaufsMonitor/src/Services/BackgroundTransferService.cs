@@ -5,7 +5,7 @@ using EinkaufsMonitorBL.Transfer;
 using EinkaufsMonitorBL.Transfer.EMail;
 using SolmeRo.Common.Interfaces;
 using SolmeRo.CommonBL.Helper;
-using SolmeRo.CommonBL.Repository;
+using EinkaufsMonitor.BL.Transfer;
 using SolmeRo.CommonBL.Services;
 using SolmeRo.CommonBL.Services.License;
 using SolmeRo.CommonBL.Services.Version;
@@ -242,6 +242,7 @@ namespace EinkaufsMonitor.Services
                         HandleDownloadService();
                         await HandleEMailTransfer();
                         HandleFileImportService();
+                        HandleRechnungenWithoutLieferant();
                         HandleKWP_UGLfiles();
                         await HandleDailyMailNotificationService();
                     }

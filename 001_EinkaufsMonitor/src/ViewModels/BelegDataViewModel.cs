@@ -7,23 +7,21 @@ namespace EinkaufsMonitor.ViewModels
     using System.Threading.Tasks;
     using Windows.Foundation;
 
-    using BL;
-    using BL.Data.KWP;
-    using BL.Data.KWP.Workflow;
-    using BL.Data.Types;
-    using BL.Data.Types.HT;
+    using EinkaufsMonitorBL.Data.KWP;
+    using EinkaufsMonitorBL.Data.KWP.Workflow;
+    using EinkaufsMonitorBL.Data.Types;
+    using EinkaufsMonitorBL.Data.Types.HT;
     using CommunityToolkit.Mvvm.ComponentModel;
     using CommunityToolkit.Mvvm.Input;
     using SolmeRo.Common;
-    using SolmeRo.Common.Interfaces;
+    using SolmeRo.CommonBL.Services;
     using SolmeRo.Common.ViewModels;
     using SolmeRo.Common.Views;
-    using BL.Interfaces;
+    using EinkaufsMonitorBL.Services;
     using Serilog;
     using Views.Dialog;
-    using ViewModels.Data;
     using Windows.System;
-    using BL.Data.KWP.Data;
+    using EinkaufsMonitorBL.Data.KWP.Data;
 
     [ObservableObject]
     public partial class BelegDataViewModel : ViewModelBase
@@ -175,7 +173,7 @@ namespace EinkaufsMonitor.ViewModels
                     return;
                 }
 
-                var bestellHelper = new KwpBestellungHelper(_kwpDataService);
+                var bestellHelper = new KwpBestellungHelper(_kwpDataService, _settingsService);
 
                 var belegData = new BelegData(CurrentBeleg);
 

@@ -10,23 +10,22 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using EinkaufsMonitor.BL.Data.KWP.Settings;
-using EinkaufsMonitor.BL.Data.KWP.Workflow;
-using EinkaufsMonitor.BL.Data.Types;
-using EinkaufsMonitor.BL.Data.Types.HT;
-using EinkaufsMonitor.BL.Extensions;
-using EinkaufsMonitor.BL.Interfaces;
+using EinkaufsMonitorBL.Data.KWP.Settings;
+using EinkaufsMonitorBL.Data.KWP.Workflow;
+using EinkaufsMonitorBL.Data.Types;
+using EinkaufsMonitorBL.Data.Types.HT;
+using EinkaufsMonitorBL.Services;
 using EinkaufsMonitor.Setting.BelegErfassung;
 using EinkaufsMonitor.Views.Dialog;
 using SolmeRo.Common;
-using SolmeRo.Common.Interfaces;
-using SolmeRo.Common.Misc;
-using SolmeRo.Common.Setting.KeyBase;
+using SolmeRo.CommonBL.Services;
+using SolmeRo.CommonBL.Helper;
 using SolmeRo.Common.Views;
 using Microsoft.UI.Xaml.Controls;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using Serilog;
+using EinkaufsMonitorBL.Data.HT;
 
 #endregion
 

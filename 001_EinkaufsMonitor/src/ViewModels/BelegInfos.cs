@@ -7,6 +7,7 @@ namespace EinkaufsMonitor.ViewModels {
     {
         public string SummeBestellWert { get; set; }
         public string BestellFortschritt { get; set; }
+        public bool BestellwertMatch { get; set; }
     }
 
 }

@@ -1,16 +1,18 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using EinkaufsMonitor.BL.Data.KWP.Settings;
-using EinkaufsMonitor.BL.Data.Types;
-using EinkaufsMonitor.BL.Interfaces;
-using EinkaufsMonitor.Mandanten;
+using EinkaufsMonitorBL.Data.KWP.Settings;
+using EinkaufsMonitorBL.Data.Types;
+using EinkaufsMonitorBL.Services;
+using EinkaufsMonitorBL.Mandanten;
 using EinkaufsMonitor.Setting;
 using SolmeRo.Common;
-using SolmeRo.Common.Interfaces;
+using SolmeRo.CommonBL.Services;
 using SolmeRo.Common.ViewModels;
 using Serilog;
 using System;
 using System.Linq;
 using System.Timers;
+using EinkaufsMonitorBL.Data.HT;
+using EinkaufsMonitorBL.Setting;
 
 namespace EinkaufsMonitor.ViewModels
 {

@@ -1,9 +1,4 @@
-using EinkaufsMonitor.BL.Managers;
-using EinkaufsMonitor.DataModel;
-using EinkaufsMonitor.Enums;
 using EinkaufsMonitor.Views;
-using Dorbenix.Messaging;
-using Dorbenix.Messaging.Messages;
 
 namespace EinkaufsMonitor.ViewModels {
     /// <summary>

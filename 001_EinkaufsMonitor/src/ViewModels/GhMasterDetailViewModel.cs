@@ -1,16 +1,19 @@
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
 using CommunityToolkit.Mvvm.Input;
-using EinkaufsMonitor.BL.Data.KWP.Data;
-using EinkaufsMonitor.BL.Data.Types;
-using EinkaufsMonitor.BL.Interfaces;
+using EinkaufsMonitorBL.Data.KWP.Data;
+using EinkaufsMonitorBL.Data.Types;
+using EinkaufsMonitorBL.Services;
 using EinkaufsMonitor.ViewModels.DataViewModels;
 using EinkaufsMonitor.Views.Dialog;
 using SolmeRo.Common;
-using SolmeRo.Common.Data;
+using SolmeRo.CommonBL.Services;
 using SolmeRo.Common.ViewModels;
 using SolmeRo.Common.Views;
 using Serilog;
+using EinkaufsMonitorBL.Transfer.FTP;
+using SolmeRo.CommonBL.Data.Interface;
+using SolmeRo.CommonBL.Helper;
 
 namespace EinkaufsMonitor.ViewModels
 {

@@ -1,19 +1,18 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using EinkaufsMonitor.BL.Data.HT;
-using EinkaufsMonitor.BL.Data.KWP;
-using EinkaufsMonitor.BL.Data.KWP.Data;
-using EinkaufsMonitor.BL.Data.KWP.Settings;
-using EinkaufsMonitor.BL.Data.KWP.Workflow;
-using EinkaufsMonitor.BL.Data.Types;
-using EinkaufsMonitor.BL.Data.Types.HT;
-using EinkaufsMonitor.BL.Interfaces;
-using EinkaufsMonitor.ViewModels.Data;
+using EinkaufsMonitorBL.Data.HT;
+using EinkaufsMonitorBL.Data.KWP;
+using EinkaufsMonitorBL.Data.KWP.Data;
+using EinkaufsMonitorBL.Data.KWP.Settings;
+using EinkaufsMonitorBL.Data.KWP.Workflow;
+using EinkaufsMonitorBL.Data.Types;
+using EinkaufsMonitorBL.Data.Types.HT;
+using EinkaufsMonitorBL.Services;
 using EinkaufsMonitor.Views.Dialog;
 using SolmeRo.Common;
-using SolmeRo.Common.Data.Types;
-using SolmeRo.Common.Interfaces;
-using SolmeRo.Common.Misc;
+using SolmeRo.CommonBL.Data.Types;
+using SolmeRo.CommonBL.Services;
+using SolmeRo.CommonBL.Helper;
 using SolmeRo.Common.ViewModels;
 using SolmeRo.Common.Views;
 using Microsoft.UI.Xaml;
@@ -35,6 +34,7 @@ namespace EinkaufsMonitor.ViewModels
         private readonly ILocalSettingsService _localSettingsService;
         private readonly IKwpErService _kwpErService;
         private readonly IKwpDataService _kwpDataService;
+        private readonly ILieferantenService _lieferantenService;
 
         #region ObservableProperties
 
@@ -183,7 +183,7 @@ namespace EinkaufsMonitor.ViewModels
 
         # endregion
 
-        public InvoiceControlViewModel(IBelegDbService belegDbService, IUserService userService, ISettingsService settingsService, ILocalSettingsService localSettingsService, IKwpErService kwpErService, IKwpDataService kwpDataService)
+        public InvoiceControlViewModel(IBelegDbService belegDbService, IUserService userService, ISettingsService settingsService, ILocalSettingsService localSettingsService, IKwpErService kwpErService, IKwpDataService kwpDataService, ILieferantenService lieferantenService)
         {
             // _init stays true past the constructor. From here on only NavigatedTo clears it, so
             // filter changes made while settings load do not trigger filtering.
@@ -194,6 +194,7 @@ namespace EinkaufsMonitor.ViewModels
             _localSettingsService = localSettingsService;
             _kwpErService = kwpErService;
             _kwpDataService = kwpDataService;
+            _lieferantenService = lieferantenService;
 
             PdfWebViewSource = new Uri("about:blank");
             InitSearchList();
@@ -302,7 +303,7 @@ namespace EinkaufsMonitor.ViewModels
                     return;
                 }
 
-                var bestellHelper = new KwpBestellungHelper(_kwpDataService);
+                var bestellHelper = new KwpBestellungHelper(_kwpDataService, _settingsService);
                 bestellHelper.SetBestellungfinalized(SelectedRechnungen);
                 GetBelege();
                 SetFilteredRechnungsList();
@@ -359,7 +360,7 @@ namespace EinkaufsMonitor.ViewModels
                     rechnung.LieferantenNummer = lieferant.KreditorenNummer;
                     // The payment terms are taken from the supplier master data before saving, so
                     // the saved entry matches its new supplier.
-                    Zahlungskonditionen.ZkAusLieferantenstamm(rechnung);
+                    Zahlungskonditionen.ZkAusLieferantenstamm(rechnung, _lieferantenService);
 
                     _belegDbService.SaveBelegToDB(rechnung, false);
 
@@ -424,7 +425,7 @@ namespace EinkaufsMonitor.ViewModels
         {
             // Only entries whose ERP booking status is still ErBelegBeschrieben can be changed.
             // Every other status is treated as already booked.
-            if(_kwpErService.GetERBBuchungsStatus(rechnung) != KwpErBuchungsstatus.ErBelegBeschrieben)
+            if(_kwpErService.GetERBBuchungsStatus(rechnung) != 0)
             {
                 await ModalView.MessageDialogAsync(AppCommon.MainRoot, "Fehler", "Die Rechnung " + rechnung.BelegNummer+" kann nicht geändert werden, da sie bereits gebucht ist.");
                 return false;
@@ -1509,8 +1510,8 @@ namespace EinkaufsMonitor.ViewModels
 
                 if(!string.IsNullOrEmpty(beleg.BestellNummer))
                 {
-                    KwpBestellungHelper bhelper = new KwpBestellungHelper(_kwpDataService);
-                    if(bhelper.GetBestellungForBeleg(beleg, out EinkaufsMonitor.BL.Data.KWP.Types.Bestellung? bestellung))
+                    KwpBestellungHelper bhelper = new KwpBestellungHelper(_kwpDataService, _settingsService);
+                    if(bhelper.GetBestellungForBeleg(beleg, out EinkaufsMonitorBL.Data.KWP.Types.Bestellung? bestellung))
                     {
                         var summeBestellwert = bestellung.SummeBestellWert;
                         var bestellFortschritt = bestellung.BestellFortschritt;

@@ -1,13 +1,13 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using EinkaufsMonitor.BL.Data.Types;
-using EinkaufsMonitor.BL.Data.Types.HT;
-using EinkaufsMonitor.BL.Interfaces;
+using EinkaufsMonitorBL.Data.Types;
+using EinkaufsMonitorBL.Data.Types.HT;
+using EinkaufsMonitorBL.Services;
 using EinkaufsMonitor.Setting.BelegErfassung;
 using EinkaufsMonitor.Views.Dialog;
 using SolmeRo.Common;
-using SolmeRo.Common.Interfaces;
-using SolmeRo.Common.Misc;
+using SolmeRo.CommonBL.Services;
+using SolmeRo.CommonBL.Helper;
 using SolmeRo.Common.Views;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml.Controls;
@@ -21,9 +21,10 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Path = System.IO.Path;
-using EinkaufsMonitor.BL.Data.KWP.Data;
-using EinkaufsMonitor.BL.Data.KWP.Workflow;
-using EinkaufsMonitor.BL.Data.KWP.Settings;
+using EinkaufsMonitorBL.Data.KWP.Data;
+using EinkaufsMonitorBL.Data.KWP.Workflow;
+using EinkaufsMonitorBL.Data.KWP.Settings;
+using EinkaufsMonitorBL.Data.HT;
 
 namespace EinkaufsMonitor.ViewModels
 {
@@ -539,7 +540,7 @@ namespace EinkaufsMonitor.ViewModels
 
                 _belegDbService.SaveBelegToDB(beleg, true);
 
-                KwpArchivDb.MoveToKwpArchivDb(_kwpDataService, beleg, null);
+                KwpArchivDb.MoveToKwpArchivDb(_kwpDataService, _settingsService, beleg, null);
 
                 /* CheckBoxen als bearbeitet markieren. */
                 if (PageCBs != null)

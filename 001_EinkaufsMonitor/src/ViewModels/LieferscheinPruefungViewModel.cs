@@ -298,7 +298,7 @@ namespace EinkaufsMonitor.ViewModels
 				beleg.StatusAbgleich = new(result.HeaderStatus, result.Hinweis, _userService.CurrentUser?.Abbreviation ?? string.Empty);
 				// A failure anywhere in load, match or save is logged and returns null, so callers
 				// treat it as "no result".
-				_belegDbService.SaveBelegToDB(beleg, updateDateien: true);
+				_belegDbService.SaveBelegToDB(beleg, saveAll: true);
 				Log.Information("Auto-Abgleich {Beleg}/{Best}: HeaderStatus={Status}, Eintraege={Anz}", beleg.BelegNummer, beleg.BestellNummer, result.HeaderStatus, result.Eintraege.Count);
 				return result;
 			}
@@ -434,7 +434,7 @@ namespace EinkaufsMonitor.ViewModels
 					BelegPosition newPos = new BelegPosition
 					{
 						BelegId = SelectedLieferschein.ID,
-						PositionsArt = PositionsArt.Artikel,
+						PositionsArt = PositionsArt.Normal,
 						PositionsNummerLieferant = posNr,
 						ArtikelNummerLieferant = bst.sArtNr ?? string.Empty,
 						ArtikelName = bst.ArtLText ?? string.Empty,
@@ -457,7 +457,7 @@ namespace EinkaufsMonitor.ViewModels
                     // EffektiveMenge is set only when it actually differs.
                     row.UglPosition!.EffektiveMenge = neueMenge == original ? null : neueMenge;
 				}
-				_belegDbService.SaveBelegToDB(SelectedLieferschein, updateDateien: true);
+				_belegDbService.SaveBelegToDB(SelectedLieferschein, saveAll: true);
 				// A full re-match after saving recomputes the statuses, because the changed
 				// quantity can change a row between partial delivery, match and over-delivery.
 				AutoAbgleich();
@@ -632,7 +632,7 @@ namespace EinkaufsMonitor.ViewModels
 				string? abgleichMitarb = null;
 				// A stored match status of Fehler triggers a new automatic match before booking,
 				// so stale errors do not block it.
-				if (lieferschein.GetAbgleichStatus(ref abgleichText, ref abgleichMitarb) == BestellungAbgleichStatus.Fehler)
+				if (lieferschein.GetAbgleichStatus(out abgleichText, out abgleichMitarb) == BestellungAbgleichStatus.Fehlerhaft)
 				{
 					AutoAbgleichForBeleg(lieferschein);
 					if (SelectedLieferschein != null && SelectedLieferschein.ID == lieferschein.ID)
@@ -715,7 +715,7 @@ namespace EinkaufsMonitor.ViewModels
 				int bstGebucht = 0;
 				if (alleBstPositionen.Count > 0)
 				{
-					if (await _kwpDataToBstLager.Book(lieferschein, alleBstPositionen, neuBuchen: true))
+					if (await _kwpDataToBstLager.Book(lieferschein, alleBstPositionen))
 					{
 						bstGebucht = alleBstPositionen.Count;
 						SetFilteredLieferscheinList();
@@ -1041,8 +1041,8 @@ namespace EinkaufsMonitor.ViewModels
         {
             try
             {
-                string belegArtLF = BelegArtHandler.FromBelegArt(BelegArt.Lieferschein);
-                string belegArtLS = BelegArtHandler.FromBelegArt(BelegArt.Lieferschein_int);
+                string belegArtLF = BelegArtHandler.FromBelegArt(BelegArt.Lieferschein_LF);
+                string belegArtLS = BelegArtHandler.FromBelegArt(BelegArt.Lieferavis_LS);
                 // EndeDatum defaults to DateTimeOffset.MaxValue, so without a chosen end date the
                 // query reaches DateTime.MaxValue.Date.
                 DateTime niegende = (EndeDatum > DateTimeOffset.MinValue) ? EndeDatum.Date : DateTime.MaxValue;
@@ -1098,7 +1098,7 @@ namespace EinkaufsMonitor.ViewModels
 					switch (SelectedStatusFilter.StatusFilterType)
 					{
 					case LieferscheinStatusFilterType.Ungeprueft:
-						filteredList = filteredList.Where((BelegData b) => b.GetLieferscheinStatus(out var _, out var _) == LieferscheinPruefungStatus.Ungeprueft).ToList();
+						filteredList = filteredList.Where((BelegData b) => b.GetLieferscheinStatus(out var _, out var _) == LieferscheinPruefungStatus.NichtGeprueft).ToList();
 						break;
 					case LieferscheinStatusFilterType.Freigegeben:
 						filteredList = filteredList.Where((BelegData b) => b.GetLieferscheinStatus(out var _, out var _) == LieferscheinPruefungStatus.Freigegeben).ToList();

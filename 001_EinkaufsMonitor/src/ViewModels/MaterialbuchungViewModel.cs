@@ -3,21 +3,18 @@ using System.Linq;
 using System;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using EinkaufsMonitor.BL.Data.KWP.Workflow;
-using EinkaufsMonitor.BL.Data.Types.HT;
-using EinkaufsMonitor.ViewModels.Data;
+using EinkaufsMonitorBL.Data.KWP.Workflow;
+using EinkaufsMonitorBL.Data.Types.HT;
 using Serilog;
 
-using SolmeRo.Common.Interfaces;
+using SolmeRo.CommonBL.Services;
 using SolmeRo.Common.Views;
 using SolmeRo.Common.ViewModels;
-using SolmeRo.Common.Misc;
-using EinkaufsMonitor.BL.Interfaces;
+using SolmeRo.CommonBL.Helper;
+using EinkaufsMonitorBL.Services;
 using System.Threading.Tasks;
 using SolmeRo.Common;
 using System.IO;
-using EinkaufsMonitor.BL.Data.KWP.Client;
-using SolmeRo.BL.KWP.SQLserver;
 
 namespace EinkaufsMonitor.ViewModels
 {

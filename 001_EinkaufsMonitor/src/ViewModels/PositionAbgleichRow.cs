@@ -26,7 +26,7 @@ namespace EinkaufsMonitor.ViewModels
     {
       PositionAbgleichStatus.NichtAbgeglichen    => "Nicht abgeglichen",
       PositionAbgleichStatus.Uebereinstimmung    => "Übereinstimmung",
-      PositionAbgleichStatus.Mengendifferenz     => "Mengendifferenz",
+      PositionAbgleichStatus.MengenDifferenz     => "Mengendifferenz",
       PositionAbgleichStatus.NurLieferschein     => "Nur Lieferschein",
       PositionAbgleichStatus.NurBestellung       => "Nur Bestellung",
       PositionAbgleichStatus.ManuellOk           => "Manuell OK",

@@ -1,5 +1,3 @@
-using EinkaufsMonitor.Services.ExportService.id2;
-using EinkaufsMonitor.Services.ImportService;
 using Serilog;
 using SqlSugar;
 using System;

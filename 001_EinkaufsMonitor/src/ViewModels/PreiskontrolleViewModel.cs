@@ -1,11 +1,11 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using EinkaufsMonitor.BL.Data.Types;
-using EinkaufsMonitor.BL.Data.Types.HT;
-using EinkaufsMonitor.BL.Interfaces;
+using EinkaufsMonitorBL.Data.Types;
+using EinkaufsMonitorBL.Data.Types.HT;
+using EinkaufsMonitorBL.Services;
 using EinkaufsMonitor.Views.Dialog;
 using SolmeRo.Common;
-using SolmeRo.Common.Interfaces;
+using SolmeRo.CommonBL.Services;
 using SolmeRo.Common.ViewModels;
 using Microsoft.UI.Xaml;
 using Serilog;

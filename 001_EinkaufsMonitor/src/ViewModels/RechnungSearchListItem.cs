@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using EinkaufsMonitor.ViewModels.Data;
+using EinkaufsMonitorBL.Data.Types.HT;
 
 namespace EinkaufsMonitor.ViewModels;
 /// <summary>

@@ -1,22 +1,19 @@
 using CommunityToolkit.Mvvm.Input;
 
-using EinkaufsMonitor.BL.Data.KWP;
-using EinkaufsMonitor.BL.Data.KWP.Data;
-using EinkaufsMonitor.BL.Data.KWP.Infos;
-using EinkaufsMonitor.BL.Data.KWP.Settings;
-using EinkaufsMonitor.BL.Data.KWP.Workflow;
-using EinkaufsMonitor.BL.Data.Types;
-using EinkaufsMonitor.BL.Data.Types.HT;
-using EinkaufsMonitor.BL.Interfaces;
-using EinkaufsMonitor.BL.Misc;
-using EinkaufsMonitor.BL.PDF;
-using EinkaufsMonitor.BL.ZugFerd;
-using EinkaufsMonitor.Views.DataGrid;
+using EinkaufsMonitorBL.Data.KWP;
+using EinkaufsMonitorBL.Data.KWP.Data;
+using EinkaufsMonitorBL.Data.KWP.Settings;
+using EinkaufsMonitorBL.Data.KWP.Workflow;
+using EinkaufsMonitorBL.Data.Types;
+using EinkaufsMonitorBL.Data.Types.HT;
+using EinkaufsMonitorBL.Services;
+using EinkaufsMonitorBL.PDF;
+using EinkaufsMonitorBL.ZugFerd;
 using EinkaufsMonitor.Views.Dialog;
 
-using SolmeRo.Common.Data.Types;
-using SolmeRo.Common.Interfaces;
-using SolmeRo.Common.Misc;
+using SolmeRo.CommonBL.Data.Types;
+using SolmeRo.CommonBL.Services;
+using SolmeRo.CommonBL.Helper;
 using SolmeRo.Common.Views;
 
 using Serilog;
@@ -31,7 +28,6 @@ namespace EinkaufsMonitor.ViewModels;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 
-using EinkaufsMonitor.ViewModels.Data;
 
 using SolmeRo.Common.ViewModels;
 
@@ -1045,10 +1041,10 @@ public partial class RechnungsEingangViewModel : ViewModelBase
 
             if (!string.IsNullOrEmpty(beleg.BestellNummer))
             {
-                KwpBestellungHelper kwpBestHelper = new(_kwpDataService);
+                KwpBestellungHelper kwpBestHelper = new(_kwpDataService, _settingsService);
                 // The order is looked up in KWP. If it is not found, the order value and progress
                 // stay empty.
-                bool istKwpBestOk = kwpBestHelper.GetBestellungForBeleg(beleg, out BL.Data.KWP.Types.Bestellung bestellung);
+                bool istKwpBestOk = kwpBestHelper.GetBestellungForBeleg(beleg, out EinkaufsMonitorBL.Data.KWP.Types.Bestellung bestellung);
                 if (istKwpBestOk)
                 {
                     var bwert = bestellung.SummeBestellWert;

@@ -1,33 +1,20 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using EinkaufsMonitorBL.Data;
-using EinkaufsMonitorBL.Data.Classes;
 using EinkaufsMonitorBL.Data.KWP;
 using EinkaufsMonitorBL.Data.KWP.Data;
 using EinkaufsMonitorBL.Data.KWP.Settings;
 using EinkaufsMonitorBL.Data.KWP.Types;
 using EinkaufsMonitorBL.Data.KWP.Workflow;
-using EinkaufsMonitorBL.Data.KWP.Workflow.Strategies;
-using EinkaufsMonitorBL.Data.Types.EDI;
 using EinkaufsMonitorBL.Data.Types.HT;
 using EinkaufsMonitorBL.PDF;
 using EinkaufsMonitorBL.Services;
-using EinkaufsMonitorBL.Utilities;
-using EinkaufsMonitor.IO;
 using EinkaufsMonitor.Services;
 using EinkaufsMonitor.Views.Dialog;
-using SolmeRo.Addons;
-using SolmeRo.Api.Rechnungen;
 using SolmeRo.Common;
-using SolmeRo.Common.Helper;
 using SolmeRo.Common.ViewModels;
 using SolmeRo.Common.Views;
-using SolmeRo.CommonBL.Data.Helper;
-using SolmeRo.CommonBL.Data.KWPOnline;
 using SolmeRo.CommonBL.Data.Types;
-using SolmeRo.CommonBL.Data.Types.ER.OpenBanking;
-using SolmeRo.CommonBL.Data.Types.ERTemplate;
-using SolmeRo.CommonBL.Data.Types.ER.Provision;
 using SolmeRo.CommonBL.Helper;
 using SolmeRo.CommonBL.Services;
 using Microsoft.UI.Xaml;
@@ -41,7 +28,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Input = CommunityToolkit.Mvvm.Input;
 using System.IO.Compression;
-using CommonWinUI3;
+using EinkaufsMonitorBL.Data.Types;
+using EinkaufsMonitorBL.Data.HT;
 
 namespace EinkaufsMonitor.ViewModels;
 
@@ -601,14 +589,14 @@ public partial class RechnungsPruefungViewModel : ViewModelBase
     {
         // An invoice can be changed only while it is not booked in KWP and not released in both
         // checks; a release in one check alone does not block changes.
-        if (_kwpErService.GetERBBuchungsStatus(rechnung) != ERBBuchungsStatus.NichtGebucht)
+        if (_kwpErService.GetERBBuchungsStatus(rechnung) != 0)
         {
             await ModalView.MessageDialogAsync(AppCommon.MainRoot, "Fehler", "Die Rechnung " + rechnung.BelegNummer + " kann nicht geändert werden, da sie bereits gebucht ist.");
             return false;
         }
 
-        var sachlichFreigegeben = rechnung.StatusSachlich.Item1 == PruefungStatus.Fehlerfrei || rechnung.StatusSachlich.Item1 == PruefungStatus.FehlerfreiHinweis;
-        var fachlichFreigegeben = rechnung.StatusFachlich.Item1 == PruefungStatus.Fehlerfrei || rechnung.StatusFachlich.Item1 == PruefungStatus.FehlerfreiHinweis;
+        var sachlichFreigegeben = rechnung.StatusSachlich.Item1 == PruefungStatus.Freigegeben || rechnung.StatusSachlich.Item1 == PruefungStatus.FreigegebenMitAnmerkung;
+        var fachlichFreigegeben = rechnung.StatusFachlich.Item1 == PruefungStatus.Freigegeben || rechnung.StatusFachlich.Item1 == PruefungStatus.FreigegebenMitAnmerkung;
         if (sachlichFreigegeben && fachlichFreigegeben)
         {
             await ModalView.MessageDialogAsync(AppCommon.MainRoot, "Fehler", "Die Rechnung " + rechnung.BelegNummer + " kann nicht geändert werden, da sie bereits freigegeben ist.");
@@ -897,7 +885,7 @@ public partial class RechnungsPruefungViewModel : ViewModelBase
             {
                 // With incoming invoices active, only invoices recorded as KWP OV that have a
                 // valid project and a clerk are shown, and NurZugeordneteAnzeigen is then ignored.
-                filteredList = filteredList.Where(r => r.EingangStatus == EingangStatus.ErfasstAlsKWPOV && r.KwpProjektValid && !String.IsNullOrEmpty(r.GetKwpSachbearb())).ToList();
+                filteredList = filteredList.Where(r => r.EingangStatus == 0 && r.KwpProjektValid && !String.IsNullOrEmpty(r.GetKwpSachbearb())).ToList();
             }
             else if (NurZugeordneteAnzeigen)
             {
@@ -965,19 +953,19 @@ public partial class RechnungsPruefungViewModel : ViewModelBase
                     switch (SelectedStatusFilterFachlich.StatusFilterType)
                     {
                         case StatusFilterTypes.NurUngeprueft:
-                            filteredList = filteredList.Where(b => b.GetFachlichStatus(out _, out _) == PruefungStatus.Ungeprueft).ToList();
+                            filteredList = filteredList.Where(b => b.GetFachlichStatus(out _, out _) == PruefungStatus.NichtGeprueft).ToList();
                             break;
                         case StatusFilterTypes.UngeprueftOderNichtFreigegeben:
-                            filteredList = filteredList.Where(b => b.GetFachlichStatus(out _, out _) == PruefungStatus.Ungeprueft || b.GetFachlichStatus(out _, out _) == PruefungStatus.FehlerVorhanden).ToList();
+                            filteredList = filteredList.Where(b => b.GetFachlichStatus(out _, out _) == PruefungStatus.NichtGeprueft || b.GetFachlichStatus(out _, out _) == PruefungStatus.NichtFreigegeben).ToList();
                             break;
                         case StatusFilterTypes.NichtFreigegeben:
-                            filteredList = filteredList.Where(b => b.GetFachlichStatus(out _, out _) == PruefungStatus.FehlerVorhanden).ToList();
+                            filteredList = filteredList.Where(b => b.GetFachlichStatus(out _, out _) == PruefungStatus.NichtFreigegeben).ToList();
                             break;
                         case StatusFilterTypes.NurFreigegebenMitAnmerkung:
-                            filteredList = filteredList.Where(b => b.GetFachlichStatus(out _, out _) == PruefungStatus.FehlerfreiHinweis).ToList();
+                            filteredList = filteredList.Where(b => b.GetFachlichStatus(out _, out _) == PruefungStatus.FreigegebenMitAnmerkung).ToList();
                             break;
                         case StatusFilterTypes.NurFreigegeben:
-                            filteredList = filteredList.Where(b => b.GetFachlichStatus(out _, out _) == PruefungStatus.Fehlerfrei || b.GetFachlichStatus(out _, out _) == PruefungStatus.FehlerfreiHinweis).ToList();
+                            filteredList = filteredList.Where(b => b.GetFachlichStatus(out _, out _) == PruefungStatus.Freigegeben || b.GetFachlichStatus(out _, out _) == PruefungStatus.FreigegebenMitAnmerkung).ToList();
                             break;
                     }
                 }
@@ -992,22 +980,22 @@ public partial class RechnungsPruefungViewModel : ViewModelBase
                     switch (SelectedStatusFilterSachlich.StatusFilterType)
                     {
                         case StatusFilterTypes.NurUngeprueft:
-                            filteredList = filteredList.Where(b => b.GetSachlichStatus(out _, out _) == PruefungStatus.Ungeprueft).ToList();
+                            filteredList = filteredList.Where(b => b.GetSachlichStatus(out _, out _) == PruefungStatus.NichtGeprueft).ToList();
                             break;
                         case StatusFilterTypes.NurInKlaerung:
                             filteredList = filteredList.Where(b => b.GetSachlichStatus(out _, out _) == PruefungStatus.InKlaerung).ToList();
                             break;
                         case StatusFilterTypes.UngeprueftOderNichtFreigegeben:
-                            filteredList = filteredList.Where(b => b.GetSachlichStatus(out _, out _) == PruefungStatus.Ungeprueft || b.GetSachlichStatus(out _, out _) == PruefungStatus.FehlerVorhanden).ToList();
+                            filteredList = filteredList.Where(b => b.GetSachlichStatus(out _, out _) == PruefungStatus.NichtGeprueft || b.GetSachlichStatus(out _, out _) == PruefungStatus.NichtFreigegeben).ToList();
                             break;
                         case StatusFilterTypes.NichtFreigegeben:
-                            filteredList = filteredList.Where(b => b.GetSachlichStatus(out _, out _) == PruefungStatus.FehlerVorhanden).ToList();
+                            filteredList = filteredList.Where(b => b.GetSachlichStatus(out _, out _) == PruefungStatus.NichtFreigegeben).ToList();
                             break;
                         case StatusFilterTypes.NurFreigegebenMitAnmerkung:
-                            filteredList = filteredList.Where(b => b.GetSachlichStatus(out _, out _) == PruefungStatus.FehlerfreiHinweis).ToList();
+                            filteredList = filteredList.Where(b => b.GetSachlichStatus(out _, out _) == PruefungStatus.FreigegebenMitAnmerkung).ToList();
                             break;
                         case StatusFilterTypes.NurFreigegeben:
-                            filteredList = filteredList.Where(b => b.GetSachlichStatus(out _, out _) == PruefungStatus.Fehlerfrei || b.GetSachlichStatus(out _, out _) == PruefungStatus.FehlerfreiHinweis).ToList();
+                            filteredList = filteredList.Where(b => b.GetSachlichStatus(out _, out _) == PruefungStatus.Freigegeben || b.GetSachlichStatus(out _, out _) == PruefungStatus.FreigegebenMitAnmerkung).ToList();
                             break;
                     }
                 }
@@ -1025,10 +1013,10 @@ public partial class RechnungsPruefungViewModel : ViewModelBase
                             filteredList = filteredList.Where(b => b.IsGutschrift).ToList();
                             break;
                         case GSFilterTypes.RechnungGutschriftAnfordern:
-                            filteredList = filteredList.Where(b => b.GetGutschriftStatus() == GutschriftStatus.Anfordern).ToList();
+                            filteredList = filteredList.Where(b => b.GetGutschriftStatus() == GutschriftStatus.GutschriftAnfordern).ToList();
                             break;
                         case GSFilterTypes.RechnungGutschriftErhalten:
-                            filteredList = filteredList.Where(b => b.GetGutschriftStatus() == GutschriftStatus.Erhalten).ToList();
+                            filteredList = filteredList.Where(b => b.GetGutschriftStatus() == GutschriftStatus.GutschriftErhalten).ToList();
                             break;
                         case GSFilterTypes.Exportiert:
                             filteredList = filteredList.Where(b => b.GetExportFlag() == true).ToList();
@@ -1467,8 +1455,8 @@ public partial class RechnungsPruefungViewModel : ViewModelBase
     {
         try
         {
-            var ID_ugl = BelegArtHandler.FromBelegArt(BelegArt.ugl);
-            var ID_ugd = BelegArtHandler.FromBelegArt(BelegArt.ugd);
+            var ID_ugl = BelegArtHandler.FromBelegArt(BelegArt.Lieferschein_LF);
+            var ID_ugd = BelegArtHandler.FromBelegArt(BelegArt.Lieferavis_LS);
             List<BelegData> begleitDokumente = new List<BelegData>();
             foreach (var vn in rechnung.GetVorgangsNummern())
             {

@@ -1,4 +1,4 @@
-using EinkaufsMonitor.BL.Data.Types.HT;
+using EinkaufsMonitorBL.Data.Types.HT;
 using System;
 using System.Collections.Generic;
 

@@ -1,11 +1,4 @@
-using EinkaufsMonitor.BL.Managers;
-using EinkaufsMonitor.DataModel;
-using EinkaufsMonitor.Enums;
-using EinkaufsMonitor.Resources;
 using EinkaufsMonitor.Views;
-using OperationPlanung.DataModel;
-using Dorbenix.Messaging;
-using Dorbenix.Messaging.Messages;
 
 namespace EinkaufsMonitor.ViewModels {
     /// <summary>

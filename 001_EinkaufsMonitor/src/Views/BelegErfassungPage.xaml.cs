@@ -1,7 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 using Autofac;
-using EinkaufsMonitor.BL.Interfaces;
+using EinkaufsMonitorBL.Services;
 using EinkaufsMonitor.ViewModels;
 using SolmeRo.Common;
 using Microsoft.UI.Windowing;

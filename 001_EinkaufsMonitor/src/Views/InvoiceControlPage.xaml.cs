@@ -8,11 +8,10 @@ using System.Collections.Generic;
 using System.Linq;
 
 using EinkaufsMonitor.ViewModels;
-using EinkaufsMonitor.ViewModels.Data;
+using EinkaufsMonitorBL.Data.Types.HT;
 using SolmeRo.Common;
 using Autofac;
 
-using EinkaufsMonitor.Data;
 
 
 

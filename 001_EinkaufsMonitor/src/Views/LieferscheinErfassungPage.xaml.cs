@@ -1,6 +1,6 @@
 using Autofac;
 using CommunityToolkit.WinUI.UI.Converters;
-using EinkaufsMonitor.BL.Interfaces;
+using EinkaufsMonitorBL.Services;
 using EinkaufsMonitor.ViewModels;
 using SolmeRo.Common;
 using Microsoft.UI.Dispatching;

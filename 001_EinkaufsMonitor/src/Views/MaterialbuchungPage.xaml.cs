@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Autofac;
-using EinkaufsMonitor.BL.Interfaces;
+using EinkaufsMonitorBL.Services;
 using SolmeRo.Common;
-using  EinkaufsMonitor.ViewModels.Data;
+using  EinkaufsMonitorBL.Data.Types.HT;
 using EinkaufsMonitor.ViewModels;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;

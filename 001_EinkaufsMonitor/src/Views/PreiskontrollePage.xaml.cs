@@ -1,6 +1,5 @@
 using Autofac;
-using EinkaufsMonitor.BL.Interfaces;
-using EinkaufsMonitor.Infrastructure.Interfaces;
+using EinkaufsMonitorBL.Services;
 using EinkaufsMonitor.ViewModels;
 using SolmeRo.Common;
 using Microsoft.UI;

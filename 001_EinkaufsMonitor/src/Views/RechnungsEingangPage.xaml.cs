@@ -1,7 +1,7 @@
 using Autofac;
 using CommunityToolkit.WinUI.UI.Controls;
 using EinkaufsMonitor.ViewModels;
-using EinkaufsMonitor.ViewModels.Data;
+using EinkaufsMonitorBL.Data.Types.HT;
 using SolmeRo.Common;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;

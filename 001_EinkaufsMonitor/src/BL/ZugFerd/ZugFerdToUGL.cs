@@ -1,4 +1,4 @@
-using EinkaufsMonitor.BL.Data.Types.UGL;
+using EinkaufsMonitorBL.Data.Types.UGL;
 
 namespace EinkaufsMonitor.BL.ZugFerd
 {

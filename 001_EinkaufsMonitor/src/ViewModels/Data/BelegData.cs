@@ -1,5 +1,5 @@
-using EinkaufsMonitor.BL.Data.KWP;
-using EinkaufsMonitor.BL.Data.Types.HT;
+using EinkaufsMonitorBL.Data.KWP;
+using EinkaufsMonitorBL.Data.Types.HT;
 using System;
 using System.Reflection;
 

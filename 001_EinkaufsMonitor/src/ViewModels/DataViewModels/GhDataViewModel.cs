@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using EinkaufsMonitor.BL.Data.Types;
-using SolmeRo.Common.Data;
-using SolmeRo.Common.Logger;
+using EinkaufsMonitorBL.Data.Types;
+using SolmeRo.CommonBL.Services;
 using SolmeRo.Common.ViewModels.Data;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;

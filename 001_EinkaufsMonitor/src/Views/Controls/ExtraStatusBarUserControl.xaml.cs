@@ -1,6 +1,4 @@
 using Autofac;
-using Common;
-using Common.AdditionalStuff;
 using EinkaufsMonitor.ViewModels;
 using SolmeRo.Common;
 using Microsoft.UI.Xaml;

@@ -17,10 +17,10 @@ namespace EinkaufsMonitor.Views.Converter
                 // falls back to black.
                 return bestellStatus switch
                 {
-                    BestellungAbgleichStatus.Zurückgewiesen => new SolidColorBrush(Colors.Gray),
-                    BestellungAbgleichStatus.Vollständig => new SolidColorBrush(Colors.LightGreen),
-                    BestellungAbgleichStatus.Teillieferung => new SolidColorBrush(Colors.Yellow),
-                    BestellungAbgleichStatus.Fehlmengen => new SolidColorBrush(Colors.Red),
+                    BestellungAbgleichStatus.NichtAbgeglichen => new SolidColorBrush(Colors.Gray),
+                    BestellungAbgleichStatus.OK => new SolidColorBrush(Colors.LightGreen),
+                    BestellungAbgleichStatus.Unvollstaendig => new SolidColorBrush(Colors.Yellow),
+                    BestellungAbgleichStatus.Fehlerhaft => new SolidColorBrush(Colors.Red),
                     _ => new SolidColorBrush(Colors.Black)
                 };
             }
@@ -32,11 +32,11 @@ namespace EinkaufsMonitor.Views.Converter
                 // cell tells them apart only by its value, not its colour.
                 return positionStatus switch
                 {
-                    PositionAbgleichStatus.NichtLieferungspflichtig => new SolidColorBrush(Colors.Gray),
-                    PositionAbgleichStatus.Erfüllt or PositionAbgleichStatus.BestandgemindertErfüllt => new SolidColorBrush(Colors.LightGreen),
-                    PositionAbgleichStatus.Teillieferung or PositionAbgleichStatus.BestandgemindertTeil => new SolidColorBrush(Colors.Yellow),
-                    PositionAbgleichStatus.Überlieferung => new SolidColorBrush(Colors.DodgerBlue),
-                    PositionAbgleichStatus.Fehlmenge or PositionAbgleichStatus.BestandgemindertNichtLf => new SolidColorBrush(Colors.Red),
+                    PositionAbgleichStatus.NurBestellung => new SolidColorBrush(Colors.Gray),
+                    PositionAbgleichStatus.Uebereinstimmung or PositionAbgleichStatus.ManuellOk => new SolidColorBrush(Colors.LightGreen),
+                    PositionAbgleichStatus.Teillieferung or PositionAbgleichStatus.MengenDifferenz => new SolidColorBrush(Colors.Yellow),
+                    PositionAbgleichStatus.Ueberlieferung => new SolidColorBrush(Colors.DodgerBlue),
+                    PositionAbgleichStatus.NurLieferschein => new SolidColorBrush(Colors.Red),
                     _ => new SolidColorBrush(Colors.Black)
                 };
             }

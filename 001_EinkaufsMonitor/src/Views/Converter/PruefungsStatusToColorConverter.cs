@@ -1,4 +1,4 @@
-using EinkaufsMonitor.BL.Data.Types.HT;
+using EinkaufsMonitorBL.Data.Types.HT;
 using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Media;
 using System;
@@ -20,13 +20,13 @@ namespace EinkaufsMonitor.Views.Converter
         if (value is PruefungStatus) {
         switch ((PruefungStatus)value)
         {
-          case EinkaufsMonitor.BL.Data.Types.HT.PruefungStatus.NichtGeprueft:
+          case EinkaufsMonitorBL.Data.Types.HT.PruefungStatus.NichtGeprueft:
             return new SolidColorBrush(Colors.Blue);
-          case EinkaufsMonitor.BL.Data.Types.HT.PruefungStatus.NichtFreigegeben:
+          case EinkaufsMonitorBL.Data.Types.HT.PruefungStatus.NichtFreigegeben:
             return new SolidColorBrush(Colors.Red);
-          case EinkaufsMonitor.BL.Data.Types.HT.PruefungStatus.FreigegebenMitAnmerkung:
+          case EinkaufsMonitorBL.Data.Types.HT.PruefungStatus.FreigegebenMitAnmerkung:
             return new SolidColorBrush(Colors.Yellow);
-          case EinkaufsMonitor.BL.Data.Types.HT.PruefungStatus.Freigegeben:
+          case EinkaufsMonitorBL.Data.Types.HT.PruefungStatus.Freigegeben:
             return new SolidColorBrush(Colors.LightGreen);
           default:
             return new SolidColorBrush(Colors.Black);

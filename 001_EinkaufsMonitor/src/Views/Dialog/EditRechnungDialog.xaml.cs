@@ -6,13 +6,13 @@ using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Autofac;
-using EinkaufsMonitor.BL.Data.KWP;
+using EinkaufsMonitorBL.Data.KWP;
 using EinkaufsMonitor.Setting.BelegErfassung;
-using EinkaufsMonitor.ViewModels.Data;
+using EinkaufsMonitorBL.Data.Types.HT;
 using SolmeRo.Common;
-using SolmeRo.Common.Interfaces;
+using SolmeRo.CommonBL.Services;
 using System.Text.RegularExpressions;
-using EinkaufsMonitor.BL.Data.KWP.Settings;
+using EinkaufsMonitorBL.Data.KWP.Settings;
 
 namespace EinkaufsMonitor.Views.Dialog
 {

@@ -8,19 +8,19 @@ using System.Text;
 using System.Threading.Tasks;
 using Autofac;
 using SolmeRo.Common;
-using EinkaufsMonitor.BL.Data.KWP;
-using EinkaufsMonitor.BL.Data.KWP.Settings;
-using EinkaufsMonitor.BL.Data.Types.HT;
-using EinkaufsMonitor.Mandanten;
-using SolmeRo.Common.Interfaces;
-using SolmeRo.Common.Misc;
+using EinkaufsMonitorBL.Data.KWP;
+using EinkaufsMonitorBL.Data.KWP.Settings;
+using EinkaufsMonitorBL.Data.Types.HT;
+using EinkaufsMonitorBL.Mandanten;
+using SolmeRo.CommonBL.Services;
+using SolmeRo.CommonBL.Helper;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Newtonsoft.Json;
 using Serilog;
 using Windows.Graphics;
-using EinkaufsMonitor.BL.Interfaces;
+using EinkaufsMonitorBL.Services;
 
 namespace EinkaufsMonitor.Views.Dialog;
 

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CommunityToolkit.WinUI.UI.Controls;
-using EinkaufsMonitor.BL.Data.Types;
-using EinkaufsMonitor.Controls.ViewModelsMitOberklasse;
+using EinkaufsMonitorBL.Data.Types;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;

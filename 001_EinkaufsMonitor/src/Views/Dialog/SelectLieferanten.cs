@@ -4,11 +4,11 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
-using EinkaufsMonitor.BL.Data.KWP.Data;
-using EinkaufsMonitor.BL.Data.KWP.Types;
-using EinkaufsMonitor.BL.Data.Types;
-using EinkaufsMonitor.BL.Interfaces;
-using EinkaufsMonitor.Mandanten;
+using EinkaufsMonitorBL.Data.KWP.Data;
+using EinkaufsMonitorBL.Data.KWP.Types;
+using EinkaufsMonitorBL.Data.Types;
+using EinkaufsMonitorBL.Services;
+using EinkaufsMonitorBL.Mandanten;
 using SolmeRo.Common;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
@@ -281,7 +281,7 @@ public static class SelectLieferanten {
         Stopwatch sw = new Stopwatch();
         sw.Start();
         // Only addresses with AdressArt 1 are read, ordered by AdrNrGes.
-        lieferanten = accLief.GetItemsWhereOrderByTake(a => a.AdressArt == 1, a => a.AdrNrGes);
+        lieferanten = accLief.GetItemsWhereOrderByTake(a => a.AdressArt == 1, a => a.AdrNrGes, int.MaxValue);
         var elapsedMs = sw.ElapsedMilliseconds;
 
         Log.Debug($"Abruf KWP-Lieferanten adrAdressen Dauer:{elapsedMs} ms; Anzahl:{lieferanten.Count}");

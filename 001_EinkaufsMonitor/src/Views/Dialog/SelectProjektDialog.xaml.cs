@@ -1,10 +1,10 @@
 using Autofac;
 using CommunityToolkit.Mvvm.ComponentModel;
-using EinkaufsMonitor.BL.Data.KWP.Data;
-using EinkaufsMonitor.BL.Data.KWP.Settings;
-using EinkaufsMonitor.BL.Data.KWP.Types;
+using EinkaufsMonitorBL.Data.KWP.Data;
+using EinkaufsMonitorBL.Data.KWP.Settings;
+using EinkaufsMonitorBL.Data.KWP.Types;
 using SolmeRo.Common;
-using SolmeRo.Common.Interfaces;
+using SolmeRo.CommonBL.Services;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Serilog;

@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
-using EinkaufsMonitor.Views.Elements.Users;
 using SolmeRo.Common;
-using SolmeRo.Common.Data.Types;
-using SolmeRo.Common.Interfaces;
+using SolmeRo.CommonBL.Data.Types;
+using SolmeRo.CommonBL.Services;
 using Microsoft.UI.Xaml;
 
 namespace EinkaufsMonitor.Views.Dialog;

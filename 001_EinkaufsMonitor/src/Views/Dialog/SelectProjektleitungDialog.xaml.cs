@@ -1,4 +1,4 @@
-using SolmeRo.Common.Data.Types;
+using SolmeRo.CommonBL.Data.Types;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using System.Collections.Generic;

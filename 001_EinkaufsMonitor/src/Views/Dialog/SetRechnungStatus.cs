@@ -1,11 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using Microsoft.UI.Xaml;
-using EinkaufsMonitor.BL.Data.Types.HT;
-using EinkaufsMonitor.ViewModels.Data;
-using SolmeRo.Common.Data.Types;
-using SolmeRo.Common.Miscellaneous;
-using EinkaufsMonitor.ViewModels.Dialog;
+using EinkaufsMonitorBL.Data.Types.HT;
+using SolmeRo.CommonBL.Data.Types;
 
 namespace EinkaufsMonitor.Views.Dialog
 {
@@ -17,6 +14,12 @@ namespace EinkaufsMonitor.Views.Dialog
     {
         public static bool FachlichStatusChanged { get; set; }
         public static bool SachlichStatusChanged { get; set; }
+        /// <summary>
+        /// Set by the caller when the ERB Info1-5 texts may be edited (KTR_Option7); the dialog has
+        /// no Info1-5 fields yet, so Info1_5_Changed stays false.
+        /// </summary>
+        public static bool Info1_5_Active { get; set; }
+        public static bool Info1_5_Changed { get; set; }
 
 
         public static async Task<bool> SetRechnungStatusDialogAsync(this FrameworkElement element, BelegData belegData,
@@ -25,6 +28,7 @@ namespace EinkaufsMonitor.Views.Dialog
             // Reset before showing, so a caller never reads flags left from an earlier invoice.
             FachlichStatusChanged = false;
             SachlichStatusChanged = false;
+            Info1_5_Changed = false;
             var dialog = new SetRechnungStatusDialog
             {
                 XamlRoot = element.XamlRoot,

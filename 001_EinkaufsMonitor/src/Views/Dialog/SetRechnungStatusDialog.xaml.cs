@@ -2,14 +2,10 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using Autofac;
-using EinkaufsMonitor.BL.Data.ALVEDOR;
-using EinkaufsMonitor.BL.Data.ALVEDOR.Settings;
-using EinkaufsMonitor.BL.Data.Types.HT;
-using EinkaufsMonitor.BL.Interfaces;
-using EinkaufsMonitor.BL.Tools;
-using EinkaufsMonitor.ViewModels.Data;
+using EinkaufsMonitorBL.Data.Types.HT;
+using EinkaufsMonitorBL.Services;
 using SolmeRo.Common;
-using SolmeRo.Common.Interfaces;
+using SolmeRo.CommonBL.Services;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Serilog;
@@ -29,7 +25,7 @@ public sealed partial class SetRechnungStatusDialog : ContentDialog
     private string _orgSachlichGrund;
     private string _orgFachlichGrund;
 
-    public SolmeRo.Common.Data.Types.User User { get; set; }
+    public SolmeRo.CommonBL.Data.Types.User User { get; set; }
 
     /// <summary>
     /// Erstellt eine neue Instanz des <see cref="SetRechnungStatusDialog" />-Dialogfelds und initialisiert die erforderlichen Dienste.

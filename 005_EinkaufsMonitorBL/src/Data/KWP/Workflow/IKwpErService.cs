@@ -33,7 +33,7 @@ public interface IKwpErService
     /// <summary>
     /// Handles a document in the context of the given wholesaler.
     /// </summary>
-    bool HandleBeleg(Beleg beleg, Grosshaendler gh);
+    bool HandleBeleg(Beleg beleg, Grosshaendler gh = null);
 
     bool UpdateErNachBestellung(Beleg beleg);
 

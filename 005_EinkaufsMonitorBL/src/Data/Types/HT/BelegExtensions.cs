@@ -19,6 +19,8 @@ namespace EinkaufsMonitorBL.Data.Types.HT
         private const string Abgleich = nameof(Abgleich);
         private const string Klaerung = nameof(Klaerung);
         private const string Info = nameof(Info);
+        private const string Gutschrift = nameof(Gutschrift);
+        private const string Export = nameof(Export);
 
         // Schlüssel
         private const string Status = nameof(Status);
@@ -27,6 +29,7 @@ namespace EinkaufsMonitorBL.Data.Types.HT
         private const string Historie = nameof(Historie);
         private const string Kontakt = nameof(Kontakt);
         private const string FaelligkeitsDatum = nameof(FaelligkeitsDatum);
+        private const string Exportiert = nameof(Exportiert);
 
         /// <summary>
         /// Trennzeichen mehrerer Vorgangsnummern in <see cref="Beleg.VorgangsNummer"/>, z.B. "4711;4712".
@@ -147,6 +150,69 @@ namespace EinkaufsMonitorBL.Data.Types.HT
             return beleg.GetKlaerung(out _, out _, out _);
         }
 
+        /// <summary>
+        /// Erfasst den Klärungsfall mit Hinweis und Kontakt (ohne Fälligkeitsdatum).
+        /// </summary>
+        public static void SetKlaerung(this Beleg beleg, string hinweis, string kontakt)
+        {
+            var daten = Lesen(beleg);
+            daten[Klaerung] = new JObject { [Hinweis] = hinweis, [Kontakt] = kontakt };
+            Schreiben(beleg, daten);
+        }
+
+        /// <summary>
+        /// Entfernt den Klärungsfall; danach ist keine Klärung mehr offen.
+        /// </summary>
+        public static void ClearKlaerung(this Beleg beleg)
+        {
+            var daten = Lesen(beleg);
+            daten.Remove(Klaerung);
+            Schreiben(beleg, daten);
+        }
+
+        /// <summary>
+        /// Übernimmt den sachlichen Status (mit Hinweis und Quelle) in einen anderen Beleg; dort
+        /// kommt er in die Historie.
+        /// </summary>
+        public static void CopySachlichPruefungsStatusTo(this Beleg beleg, Beleg ziel)
+        {
+            var status = beleg.GetSachlichStatus(out var hinweis, out var quelle);
+            ziel.SetSachlichStatus(status, hinweis, quelle);
+        }
+
+        public static void CopyFachlichPruefungsStatusTo(this Beleg beleg, Beleg ziel)
+        {
+            var status = beleg.GetFachlichStatus(out var hinweis, out var quelle);
+            ziel.SetFachlichStatus(status, hinweis, quelle);
+        }
+
+        /// <summary>
+        /// Gutschrift-Status einer Rechnung; ohne gesetzten Status KeineGutschrift.
+        /// </summary>
+        public static GutschriftStatus GetGutschriftStatus(this Beleg beleg)
+        {
+            return GetStatusMitHinweis<GutschriftStatus>(beleg, Gutschrift, out _, out _);
+        }
+
+        public static void SetGutschriftStatus(this Beleg beleg, GutschriftStatus status)
+        {
+            SetStatusMitHinweis(beleg, Gutschrift, status, null, null, false);
+        }
+
+        /// <summary>
+        /// Ob der Beleg schon exportiert wurde (Export aus der Rechnungsprüfung); nicht gesetzt = false.
+        /// </summary>
+        public static bool GetExportFlag(this Beleg beleg)
+        {
+            beleg.GetBoolStatus(Export, Exportiert, out var exportiert);
+            return exportiert;
+        }
+
+        public static void SetExportFlag(this Beleg beleg, bool exportiert)
+        {
+            beleg.SetBoolStatus(Export, Exportiert, exportiert);
+        }
+
         #endregion
 
         #region Info1-5 (ERB-Bemerkungsfelder)
@@ -163,6 +229,15 @@ namespace EinkaufsMonitorBL.Data.Types.HT
         private static string GetInfoText(Beleg beleg, int nummer)
         {
             return beleg.GetStatus(Info, $"Info{nummer}", out var text) ? text : string.Empty;
+        }
+
+        /// <summary>
+        /// Übernimmt die Texte Info1 bis Info5 in einen anderen Beleg.
+        /// </summary>
+        public static void CopyInfo1_5_To(this Beleg beleg, Beleg ziel)
+        {
+            for (var nummer = 1; nummer <= 5; nummer++)
+                ziel.SetStatus(Info, $"Info{nummer}", GetInfoText(beleg, nummer));
         }
 
         #endregion
