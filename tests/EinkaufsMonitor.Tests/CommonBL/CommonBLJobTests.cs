@@ -40,6 +40,28 @@ public class CommonBLJobTests : IDisposable
     }
 
     [Fact]
+    public void Without_a_server_config_the_storage_uses_a_SQLite_file_in_the_local_data_folder()
+    {
+        var appName = "EmTest" + Guid.NewGuid().ToString("N");
+        var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SolmeRo", appName);
+        SolmeRo.CommonBL.Helper.AppSettingsHelper.ApplicationName = appName;
+        try
+        {
+            var storage = new SolmeRo.CommonBL.Data.SqlSugar.DataStorageSqlSugar();
+            storage.Init();
+
+            Assert.True(storage.IsInitialized);
+            storage.GetGenericAccess<Settings>().Save(new Settings("Key", "Wert", 1, "kurz", "lang"));
+            Assert.True(File.Exists(Path.Combine(folder, appName + ".sqlite3")));
+        }
+        finally
+        {
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
     public void Settings_keep_a_stored_value_and_give_the_default_for_a_missing_key()
     {
         ISettingsService settings = new SettingServiceDb(_db.Storage);

@@ -1,5 +1,6 @@
 using SolmeRo.CommonBL.Data.Interface;
 using SolmeRo.CommonBL.Data.Types;
+using SolmeRo.CommonBL.Helper;
 using SqlSugar;
 using System;
 
@@ -61,11 +62,26 @@ namespace SolmeRo.CommonBL.Data.SqlSugar
         }
 
         /// <summary>
-        /// SetSqlServerConfig must come first. CreateDatabase runs before the tables are created,
+        /// SetSqlServerConfig comes first for SQL Server. CreateDatabase runs before the tables are created,
         /// and IsInitialized is set only after both succeed. An exception leaves it false.
         /// </summary>
         public void Init()
         {
+            // If no server config was set before Init, a SQLite file in the application's local data
+            // folder (%LOCALAPPDATA%\SolmeRo\<ApplicationName>) is used.
+            if (this.ConnectionConfig == null)
+            {
+                var dbPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SolmeRo",
+                    AppSettingsHelper.ApplicationName, AppSettingsHelper.ApplicationName + ".sqlite3");
+                this.ConnectionConfig = new ConnectionConfig()
+                {
+                    ConnectionString = "Data Source=" + dbPath,
+                    DbType = DbType.Sqlite,
+                    IsAutoCloseConnection = true,
+                    LanguageType = LanguageType.English,
+                };
+            }
+
             var databaseType = this.ConnectionConfig.DbType.ToString();
             this.Scope = new SqlSugarScope(this.ConnectionConfig);
 
