@@ -303,10 +303,16 @@ namespace EinkaufsMonitor
             builder.RegisterType<EinkaufsMonitorBL.Data.KWP.Data.KwpDataService>().As<EinkaufsMonitorBL.Data.KWP.Data.IKwpDataService>().SingleInstance();
             builder.RegisterType<EinkaufsMonitorBL.Services.BelegDbService>().As<EinkaufsMonitorBL.Services.IBelegDbService>().SingleInstance();
             builder.RegisterType<EinkaufsMonitor.Services.BackgroundTransferService>().As<EinkaufsMonitor.BL.Transfer.IBackgroundTransferService>().SingleInstance();
-            builder.RegisterType<EinkaufsMonitorBL.Mandanten.MandantenService>().As<EinkaufsMonitorBL.Mandanten.IMandantenService>().SingleInstance();
+            // The tenant dialog is handed in with the drive letter and the exit, before the first use (GetDatabaseName).
+            builder.RegisterType<EinkaufsMonitorBL.Mandanten.MandantenService>().As<EinkaufsMonitorBL.Mandanten.IMandantenService>()
+                .OnActivated(a => a.Instance.SetApplicationContext(AppCommon.KwpDriveLetter, AppCommon.KillApp,
+                    (mandanten, letzterIndex) => AppCommon.MainRoot.ShowMandantenDialogAsync(mandanten, letzterIndex)))
+                .SingleInstance();
             builder.RegisterType<KwpErService>().As<IKwpErService>().SingleInstance();
             builder.RegisterType<KwpDataToBstLager>().As<IKwpDataToBstLager>().SingleInstance();
             builder.RegisterType<KwpBestellungAbgleichService>().As<IKwpBestellungAbgleichService>().SingleInstance();
+            builder.RegisterType<KwpLieferungBuchungService>().As<IKwpLieferungBuchungService>().SingleInstance();
+            builder.RegisterType<EinkaufsMonitorBL.Services.FeatureGate.FeatureGateService>().As<EinkaufsMonitorBL.Services.FeatureGate.IFeatureGateService>().SingleInstance();
             builder.RegisterType<EinkaufsMonitorBL.Services.LieferantenService>().As<EinkaufsMonitorBL.Services.ILieferantenService>().SingleInstance();
             builder.RegisterType<EinkaufsMonitorBL.Transfer.ImportFileService>().As<EinkaufsMonitorBL.Transfer.IImportFileService>().SingleInstance();
             builder.RegisterType<EmailService>().As<IEmailService>().SingleInstance();
@@ -335,6 +341,8 @@ namespace EinkaufsMonitor
             builder.RegisterType<InvoiceControlViewModel>().AsSelf().SingleInstance();
             builder.RegisterType<RechnungsEingangViewModel>().AsSelf().SingleInstance();
             builder.RegisterType<LieferscheinErfassungViewModel>().AsSelf().SingleInstance();
+            builder.RegisterType<RechnungsPruefungViewModel>().AsSelf().SingleInstance();
+            builder.RegisterType<LieferscheinPruefungViewModel>().AsSelf().SingleInstance();
             builder.RegisterType<ExtraStatusBarViewModel>().AsSelf().SingleInstance();
         }
 

@@ -1,5 +1,5 @@
 using Autofac;
-using CommunityToolkit.WinUI.UI.Converters;
+using DispatcherQueuePriority = Microsoft.UI.Dispatching.DispatcherQueuePriority;
 using EinkaufsMonitorBL.Services;
 using EinkaufsMonitor.ViewModels;
 using SolmeRo.Common;

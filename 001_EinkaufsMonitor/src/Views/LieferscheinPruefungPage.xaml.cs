@@ -1,5 +1,6 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Controls.Primitives;
 using Autofac;
 using CommunityToolkit.WinUI.UI.Controls;
 using EinkaufsMonitor.ViewModels;

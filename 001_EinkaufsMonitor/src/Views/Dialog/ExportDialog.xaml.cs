@@ -10,6 +10,7 @@ using Autofac;
 using SolmeRo.Common;
 using EinkaufsMonitorBL.Data.KWP;
 using EinkaufsMonitorBL.Data.KWP.Settings;
+using EinkaufsMonitorBL.Data.HT;
 using EinkaufsMonitorBL.Data.Types.HT;
 using EinkaufsMonitorBL.Mandanten;
 using SolmeRo.CommonBL.Services;
@@ -157,7 +158,7 @@ public sealed partial class ExportDialog: ContentDialog
 
         // Only invoices whose incoming status is Erledigt are ever offered for export, whatever
         // the other options are.
-        _rechnungen = _rechnungen.Where(r => r.EingangStatus == EingangStatus.Erledigt).ToList();
+        _rechnungen = _rechnungen.Where(r => r.EingangStatus == 0).ToList();
 
         if (PLComboBox.SelectedIndex != 0)
         {

@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using Autofac;
+using EinkaufsMonitorBL.Data.HT;
 using EinkaufsMonitorBL.Data.Types.HT;
 using EinkaufsMonitorBL.Services;
 using SolmeRo.Common;
@@ -122,7 +123,7 @@ public sealed partial class SetRechnungStatusDialog : ContentDialog
         {
             var depslist = User.Departments;
             bool isAg = User.UserRoles.Contains("Geschäftsführung");
-            string abt = _belegData.GetAlvedorAbtNr();
+            string abt = _belegData.KwpAbtNr;
 
             // && binds tighter than ||, so management may always edit. A department head may edit
             // only when the receipt's department is in their own list.

@@ -59,4 +59,23 @@ public static class KwpKeys
     public static readonly string Materialverbuchung_Option1 = "Baustellenlager";
     public static readonly string Materialverbuchung_Option2 = "Bestellwesen";
 
+    /// <summary>
+    /// KWP status codes of Projekt and Regie (AuftragStatus, AAuftragStatus, BAuftragStatus) that the
+    /// project selection dialog filters on. No file of the sources gives their numbers: the values
+    /// below are assumed and must be checked against the status codes of the KWP database.
+    /// </summary>
+    public static readonly int ProjektStatusInPlanungAusfuehrung = 1;
+    public static readonly int ProjektStatusAuftragserteilt = 2;
+    public static readonly int ProjektAStatusLaufend = 1;
+    public static readonly int ProjektAStatusAuftragserteilt = 2;
+    public static readonly int ProjektAStatusAbgeschlossen = 9;
+    public static readonly int ProjektBStatusAbgeschlossen = 9;
+    public static readonly int RegieStatusLoseAktion = 0;
+    public static readonly int RegieStatusInAusfuehrung = 1;
+    public static readonly int RegieStatusApAbgegeben = 3;
+    public static readonly int RegieAStatusLoseAktion = 0;
+    public static readonly int RegieAStatusAuftrag = 2;
+    public static readonly int RegieAStatusAbgeschlossen = 9;
+    public static readonly int RegieBStatusAbgeschlossen = 9;
+
 }

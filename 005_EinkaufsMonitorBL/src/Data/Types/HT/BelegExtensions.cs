@@ -30,6 +30,7 @@ namespace EinkaufsMonitorBL.Data.Types.HT
         private const string Kontakt = nameof(Kontakt);
         private const string FaelligkeitsDatum = nameof(FaelligkeitsDatum);
         private const string Exportiert = nameof(Exportiert);
+        private const string AnfBetrag = nameof(AnfBetrag);
 
         /// <summary>
         /// Trennzeichen mehrerer Vorgangsnummern in <see cref="Beleg.VorgangsNummer"/>, z.B. "4711;4712".
@@ -197,6 +198,21 @@ namespace EinkaufsMonitorBL.Data.Types.HT
         public static void SetGutschriftStatus(this Beleg beleg, GutschriftStatus status)
         {
             SetStatusMitHinweis(beleg, Gutschrift, status, null, null, false);
+        }
+
+        /// <summary>
+        /// Der bei "Gutschrift anfordern" erfasste Betrag; nicht gesetzt = 0.
+        /// </summary>
+        public static decimal GetGutschriftAnfBetrag(this Beleg beleg)
+        {
+            return beleg.GetStatus(Gutschrift, AnfBetrag, out var text)
+                && decimal.TryParse(text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var betrag)
+                ? betrag : 0m;
+        }
+
+        public static void SetGutschriftAnfBetrag(this Beleg beleg, decimal betrag)
+        {
+            beleg.SetStatus(Gutschrift, AnfBetrag, betrag.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         /// <summary>
