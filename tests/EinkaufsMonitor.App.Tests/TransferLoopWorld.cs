@@ -1,4 +1,3 @@
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using EinkaufsMonitor.Services;
 using EinkaufsMonitorBL.Data;
@@ -47,49 +46,6 @@ internal static class TestRun
         public void Emit(LogEvent logEvent) { lock (_messages) _messages.Add(logEvent.RenderMessage()); }
         public bool Contains(string text) { lock (_messages) return _messages.Any(m => m.Contains(text)); }
     }
-}
-
-/// <summary>
-/// The local servers of `.ci/servers.sh start` (servers.env under EM_TEST_SERVERS_DIR, default /tmp/em-test-servers).
-/// </summary>
-internal static class TestServers
-{
-    public const string Host = "127.0.0.1";
-
-    private static readonly Dictionary<string, string> Values = Load();
-
-    private static Dictionary<string, string> Load()
-    {
-        var dir = Environment.GetEnvironmentVariable("EM_TEST_SERVERS_DIR");
-        var file = Path.Combine(string.IsNullOrEmpty(dir) ? "/tmp/em-test-servers" : dir, "servers.env");
-        return File.Exists(file)
-            ? File.ReadAllLines(file).Where(l => l.Contains('=')).ToDictionary(l => l[..l.IndexOf('=')], l => l[(l.IndexOf('=') + 1)..])
-            : new Dictionary<string, string>();
-    }
-
-    public static string Get(string key) => Values[key];
-
-    public static string SkipReason(string[] portKeys)
-    {
-        if (Values.Count == 0)
-            return "test servers not running (start them with: bash .ci/servers.sh start)";
-        foreach (var key in portKeys)
-        {
-            try
-            {
-                using var client = new TcpClient();
-                if (client.ConnectAsync(Host, int.Parse(Values[key])).Wait(2000)) continue;
-            }
-            catch (AggregateException) { }
-            return $"test server for {key} does not answer on {Host}:{Values[key]}";
-        }
-        return null;
-    }
-}
-
-public sealed class ServerFactAttribute : FactAttribute
-{
-    public ServerFactAttribute(params string[] portKeys) => Skip = TestServers.SkipReason(portKeys);
 }
 
 /// <summary>
