@@ -20,13 +20,6 @@ public class KwpJobTests : IDisposable
 
     public void Dispose() => _db.Dispose();
 
-    private KwpErService ErService()
-    {
-        var kwp = _db.NewKwpDataService();
-        return new KwpErService(_db.Settings, _db.Belege, _db.Users, _db.SysLog, kwp,
-            new LieferantenService(kwp, _db.Ghs, _db.Mandanten));
-    }
-
     [Fact]
     public void Eingangsrechnung_writes_the_invoice_with_payment_remark_and_memo_into_KWP()
     {
@@ -40,7 +33,7 @@ public class KwpJobTests : IDisposable
         rechnung.SkontoBetrag1 = 2.38m;
         rechnung.SetDatei("%PDF-1.4 R-1"u8.ToArray(), "PDF", "R-1.pdf", "20250314_GC_R-1.pdf");
         _db.Belege.SaveBelegToDB(rechnung, saveAll: true);
-        var service = ErService();
+        var service = _db.NewErService();
 
         Assert.True(service.HandleBeleg(rechnung, null));
 
@@ -108,7 +101,7 @@ public class KwpJobTests : IDisposable
         zuschlag.Zuschlagbezeichnung = "Kupfer";
         rechnung.Positionen = new List<BelegPosition> { rohr, zuschlag };
         _db.Belege.SaveBelegToDB(rechnung, saveAll: true);
-        Assert.True(ErService().CheckProjektBestellNr(rechnung));
+        Assert.True(_db.NewErService().CheckProjektBestellNr(rechnung));
         var beleg = new BelegData(_db.Belege.GetRechnung("R-3"));
         _db.Belege.LoadPositionen(beleg);
         var service = new KwpDataToBstLager(_db.Belege, _db.Users, _db.NewKwpDataService(), _db.Notifications, _db.Settings);

@@ -39,11 +39,6 @@ public class KwpProcessWideTests : IDisposable
             File.Delete(KwpTestDb.SqlSugarScopeFile(name));
     }
 
-    private KwpErService ErService()
-    {
-        var kwp = _db.NewKwpDataService();
-        return new KwpErService(_db.Settings, _db.Belege, _db.Users, _db.SysLog, kwp, new LieferantenService(kwp, _db.Ghs, _db.Mandanten));
-    }
 
     /// <summary>The KWP drive with EinkaufsMonitor\Mandanten\mandanten.json (null: no file), as the app sets it up.</summary>
     private string KwpDrive(string mandantenJson)
@@ -91,7 +86,7 @@ public class KwpProcessWideTests : IDisposable
         Assert.True(Directory.Exists(_db.Mandanten.GetMainDirectory()));
         Assert.Equal("02", Path.GetFileName(_db.Mandanten.GetMainDirectory()));
         Assert.Equal("1", _db.LocalSettings.GetValue("LetzerMandantIndex"));
-        var service = ErService();
+        var service = _db.NewErService();
         Assert.Equal(new[] { "B02-0001" }, service.CheckValidKwpBestellungen(new List<string> { "B01-0001", "B02-0001" }));
         Assert.Equal(new[] { "P-02" }, service.CheckValidKwpProjekte(new List<string> { "P-02", "P-01" }));
         Assert.False(_beendet);
@@ -155,7 +150,7 @@ public class KwpProcessWideTests : IDisposable
         var beleg = new BelegData(_db.Belege.GetRechnung("R-4"));
         _db.Belege.LoadDatei(beleg);
 
-        ErService().BelegToArchiv(beleg);
+        _db.NewErService().BelegToArchiv(beleg);
         _db.Belege.SaveBelegToDB(beleg);
 
         var archiv = Assert.Single(_db.Rows<Archive>());
@@ -182,7 +177,7 @@ public class KwpProcessWideTests : IDisposable
         _db.Seed(new Projekt { ProjNr = "P-100" }, new Projekt { ProjNr = "P-200" });
         var rechnung = KwpTestDb.Rechnung("R-15", projekt: "P-100");
         rechnung.SetDatei("%PDF"u8.ToArray(), "PDF", "R-15.pdf", "R-15.pdf");
-        var service = ErService();
+        var service = _db.NewErService();
         Assert.True(service.HandleBeleg(rechnung, null));
         Assert.Equal(("P-100", "ER25-0001"), (Assert.Single(_db.Rows<ArchivHeader>()).HVorgangsNr, Assert.Single(_db.Rows<ArchivHeader>()).HBezugsNr1));
 

@@ -20,13 +20,6 @@ public class KwpRuleTests : IDisposable
 
     public void Dispose() => _db.Dispose();
 
-    private KwpErService ErService()
-    {
-        var kwp = _db.NewKwpDataService();
-        return new KwpErService(_db.Settings, _db.Belege, _db.Users, _db.SysLog, kwp,
-            new LieferantenService(kwp, _db.Ghs, _db.Mandanten));
-    }
-
     private static string Skript(string bedingung, string feld, string wert) => JsonSerializer.Serialize(new UebertragungsRegeln
     {
         Regeln = { new Regel { Bedingung = bedingung, Aktionen = { new Aktion { Feld = feld, Wert = wert } } } }
@@ -45,7 +38,7 @@ public class KwpRuleTests : IDisposable
         var rechnung = new BelegData(KwpTestDb.Rechnung("R-5", projekt: "P-100"));
         _db.Belege.SaveBelegToDB(rechnung);
 
-        Assert.True(ErService().HandleBeleg(rechnung, null));
+        Assert.True(_db.NewErService().HandleBeleg(rechnung, null));
 
         var er = Assert.Single(_db.Rows<rebEinRechnung>());
         Assert.Equal("VK", er.fkUserID);
@@ -59,7 +52,7 @@ public class KwpRuleTests : IDisposable
         _db.Seed(new Bestellung { BestellNr = "B25-0001", VorgangsNr = "P-100", SachBearb = "BS", AbteilungsNr = 5 });
         _db.Seed(new Projekt { ProjNr = "P-100", SachBearb = "MM", AbtNr = 3 });
         _db.Seed(new Regie { ProjNr = "R-200", SachBearb = "RW", AbtNr = 7, AnlagenNummer = "A-1" });
-        var service = ErService();
+        var service = _db.NewErService();
 
         var bestellt = KwpTestDb.Rechnung("R-6", bestellung: " B25-0001 ");
         Assert.True(service.CheckProjektBestellNr(bestellt));
@@ -82,7 +75,7 @@ public class KwpRuleTests : IDisposable
     {
         _db.Seed(new Projekt { ProjNr = "P-100" });
         _db.Seed(new rebEinRechnung { ID = "ER24-0099" });
-        var service = ErService();
+        var service = _db.NewErService();
         var rechnung = KwpTestDb.Rechnung("R-9", projekt: "P-100");
         Assert.True(service.HandleBeleg(rechnung, null));
 
@@ -113,7 +106,7 @@ public class KwpRuleTests : IDisposable
         var ordner = Path.Combine(_db.Folder, "eRechnungskontrolle");
         _db.Seed(new Projekt { ProjNr = "P-100" });
         var gh = new Grosshaendler { AdrKuerzel = "GC", KWP_eRechnungskontrolle = true };
-        var service = ErService();
+        var service = _db.NewErService();
         var rechnung = KwpTestDb.Rechnung("R-12", projekt: "P-100");
         rechnung.SetDatei("<Invoice/>"u8.ToArray(), "XRechnung", "r12.xml", "20250314_GC_R-12.xml");
 

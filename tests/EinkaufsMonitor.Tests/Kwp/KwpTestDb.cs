@@ -4,6 +4,7 @@ using EinkaufsMonitorBL.Data.HT;
 using EinkaufsMonitorBL.Data.KWP.Data;
 using EinkaufsMonitorBL.Data.KWP.Settings;
 using EinkaufsMonitorBL.Data.KWP.Types;
+using EinkaufsMonitorBL.Data.KWP.Workflow;
 using EinkaufsMonitorBL.Data.Types;
 using EinkaufsMonitorBL.Data.Types.HT;
 using EinkaufsMonitorBL.Mandanten;
@@ -80,6 +81,13 @@ internal sealed class KwpTestDb : IDisposable
 
     /// <summary>A KwpDataService as the container makes it: connection from the KWP settings or the chosen tenant.</summary>
     public KwpDataService NewKwpDataService() => new(Mandanten, Settings);
+
+    /// <summary>KwpErService as the program builds it, on a KWP data service of its own.</summary>
+    public KwpErService NewErService()
+    {
+        var kwp = NewKwpDataService();
+        return new KwpErService(Settings, Belege, Users, SysLog, kwp, new LieferantenService(kwp, Ghs, Mandanten));
+    }
 
     public void Seed<T>(params T[] rows) where T : class, new()
     {
