@@ -1,4 +1,4 @@
-using System.Text;
+using static EinkaufsMonitor.Tests.Import.UglSatz;
 using EinkaufsMonitorBL.Data.KWP.Settings;
 using EinkaufsMonitorBL.Data.HT;
 using EinkaufsMonitorBL.Data.Types;
@@ -110,13 +110,6 @@ public class TransferPassStepsTests : IDisposable
 
     public void Dispose() => _w.Dispose();
 
-    private static string Satz(params (int Von, string Wert)[] felder)
-    {
-        var zeile = new StringBuilder(new string(' ', 200));
-        foreach (var (von, wert) in felder)
-            zeile.Remove(von - 1, wert.Length).Insert(von - 1, wert);
-        return zeile.ToString();
-    }
 
     [ServerFact("EM_FTP_PORT")]
     public void A_delivery_note_on_the_suppliers_FTP_server_is_downloaded_into_the_inbox_and_imported_as_a_Beleg()

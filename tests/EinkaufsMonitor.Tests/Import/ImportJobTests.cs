@@ -1,4 +1,5 @@
 using System.Text;
+using static EinkaufsMonitor.Tests.Import.UglSatz;
 using EinkaufsMonitorBL.Data.KWP.Types;
 using EinkaufsMonitorBL.Data.Types;
 using EinkaufsMonitorBL.Data.Types.HT;
@@ -17,16 +18,6 @@ public class ImportJobTests : IDisposable
 
     public void Dispose() => _w.Dispose();
 
-    /// <summary>A fixed-width UGL record: the text of each field written at its 1-based column.</summary>
-    private static string Satz(params (int Von, string Wert)[] felder)
-    {
-        var zeile = new StringBuilder(new string(' ', 200));
-        foreach (var (von, wert) in felder)
-        {
-            zeile.Remove(von - 1, wert.Length).Insert(von - 1, wert);
-        }
-        return zeile.ToString();
-    }
 
     /// <summary>A UGL 4.0 delivery note (LF) of customer 4711 with one article, its copper surcharge and a text.</summary>
     private static string UglLieferschein(string vorgang = "V-1001") => string.Join("\r\n",
