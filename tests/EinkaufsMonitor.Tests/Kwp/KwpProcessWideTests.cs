@@ -62,7 +62,7 @@ public class KwpProcessWideTests : IDisposable
               { "MandantenId": "01", "MandantenName": "Haupt", "EmDbName": "EM_01", "KwpDbName": "{{_db.KwpDbName}}" },
               { "MandantenId": "02", "MandantenName": "Zweig", "EmDbName": "EM_02", "KwpDbName": "{{_tenantDb}}", "KwpSqlServer": "localhost",
                 "KwpDbUser": "kwp02", "KwpDbPassword": "geheim02",
-                "KwpDetailInfos": { "KwpProjekt": { "KwpDbName": "{{_projektDb}}" } },
+                "KwpDetailInfos": { "KwpProjekt": { "KwpDbName": "{{_projektDb}}" }, "KwpBaustellenlager": { "KwpTabellenName": "BstLagerBeleg02" } },
                 "LieferantenInfo": { "FilterADR_KST": "02" } } ] }
             """);
         Assert.True(await _db.Mandanten.MandantenDirectoryExists());
@@ -90,6 +90,32 @@ public class KwpProcessWideTests : IDisposable
         Assert.Equal(new[] { "B02-0001" }, service.CheckValidKwpBestellungen(new List<string> { "B01-0001", "B02-0001" }));
         Assert.Equal(new[] { "P-02" }, service.CheckValidKwpProjekte(new List<string> { "P-02", "P-01" }));
         Assert.False(_beendet);
+    }
+
+    [Fact]
+    public async Task Materialbuchung_for_a_tenant_with_its_own_table_name_books_the_header_there_and_the_bookings_into_the_booking_table()
+    {
+        using var tenant = KwpTestDb.CreateKwpDatabase(_tenantDb);
+        using var projekte = KwpTestDb.CreateKwpDatabase(_projektDb);
+        projekte.Insertable(new Projekt { ProjNr = "P-02" }).ExecuteCommand();
+        using (var sqlite = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + KwpTestDb.SqlSugarScopeFile(_tenantDb)))
+        {
+            sqlite.Open();
+            using var create = sqlite.CreateCommand();
+            create.CommandText = "CREATE TABLE BstLagerBeleg02 AS SELECT * FROM BstLagerBeleg WHERE 0";
+            create.ExecuteNonQuery();
+        }
+        await ChooseTenant02();
+        _db.Login("MM");
+        var beleg = KwpTestDb.Rechnung("R-16", projekt: "P-02");
+        beleg.SetKwpProjektTyp("P");
+        beleg.Positionen = new List<BelegPosition> { KwpTestDb.Position(beleg, 10, "ROHR-15", 5m, 10m) };
+
+        Assert.True(await new KwpDataToBstLager(_db.Belege, _db.Users, _db.NewKwpDataService(), _db.Notifications, _db.Settings).Book(beleg, silent: true));
+
+        var kopf = Assert.Single(tenant.Queryable<BstLagerBeleg>().AS("BstLagerBeleg02").ToList());
+        var buchung = Assert.Single(tenant.Queryable<BstLagerBuchung>().ToList());
+        Assert.Equal((kopf.ProjektBeleg, "ROHR-15"), (buchung.ProjektBeleg, buchung.ArtNr));
     }
 
     [Fact]

@@ -47,6 +47,28 @@ public class KwpRuleTests : IDisposable
     }
 
     [Fact]
+    public void A_rule_script_as_the_admin_check_reads_it_camelCase_with_a_comment_and_trailing_comma_is_applied_at_the_ER_export()
+    {
+        const string skript = """
+            { "regeln": [ // Projektleitung aus dem Vertrieb
+              { "bedingung": "!IsNullOrEmpty(Projekt.Vertrieb)", "aktionen": [ { "feld": "Beleg.KwpSachbearbeiter", "wert": "Projekt.Vertrieb" }, ] } ] }
+            """;
+        // AdminToolsWindow: "Test" of the script KwpQuelleProjektleitung.
+        var probe = new BelegData(new Beleg());
+        RuleValidator.ValidateRules(Newtonsoft.Json.JsonConvert.DeserializeObject<UebertragungsRegeln>(skript),
+            new object[] { probe, new Bestellung(), new Projekt(), new Regie(), new LieferantInfos() }, new object[] { probe });
+        _db.Settings.SetValue(KwpKeys.KwpQuelleProjektleitung, KwpKeys.Quelle_Option3);
+        _db.Settings.SetValue(KwpKeys.KwpQuelleProjektleitung + "_Skript", skript);
+        _db.Seed(new Projekt { ProjNr = "P-100", SachBearb = "MM", Vertrieb = "VK" });
+        var rechnung = KwpTestDb.Rechnung("R-16", projekt: "P-100");
+        _db.Belege.SaveBelegToDB(rechnung);
+
+        Assert.True(_db.NewErService().HandleBeleg(rechnung, null));
+
+        Assert.Equal("VK", Assert.Single(_db.Rows<rebEinRechnung>()).fkUserID);
+    }
+
+    [Fact]
     public void CheckProjektBestellNr_accepts_a_known_order_or_Regie_number_and_rejects_an_unknown_one()
     {
         _db.Seed(new Bestellung { BestellNr = "B25-0001", VorgangsNr = "P-100", SachBearb = "BS", AbteilungsNr = 5 });
@@ -223,6 +245,25 @@ public class KwpRuleTests : IDisposable
         var kopf = Assert.Single(_db.Rows<BstLagerBeleg>());
         Assert.Equal(("POOL-W         R-200", "POOL-W", "R-200"), (kopf.ProjektBeleg, kopf.ProjNr, kopf.BelegNr));
         Assert.Equal("POOL-W", Assert.Single(_db.Rows<BstLagerBuchung>()).ProjNr);
+    }
+
+    [Fact]
+    public async Task A_surcharge_is_booked_into_the_site_store_on_its_own_position_only()
+    {
+        _db.Login("MM");
+        _db.Seed(new Projekt { ProjNr = "P-100" });
+        var beleg = KwpTestDb.Rechnung("R-17", projekt: "P-100");
+        beleg.SetKwpProjektTyp("P");
+        beleg.Positionen = new List<BelegPosition>
+        {
+            KwpTestDb.Position(beleg, 10, "ROHR-15", 40m, 120m),
+            KwpTestDb.Position(beleg, 20, "BOGEN-90", 20m, 40m),
+            KwpTestDb.Position(beleg, 10, "", 0m, 8m, PositionsArt.Zuschlag),
+        };
+
+        Assert.True(await new KwpDataToBstLager(_db.Belege, _db.Users, _db.NewKwpDataService(), _db.Notifications, _db.Settings).Book(beleg, silent: true));
+
+        Assert.Equal(new[] { ("BOGEN-90", 0m), ("ROHR-15", 0.2m) }, _db.Rows<BstLagerBuchung>().Select(b => (b.ArtNr, b.NettoRohst.Value)).Order());
     }
 
     [Fact]

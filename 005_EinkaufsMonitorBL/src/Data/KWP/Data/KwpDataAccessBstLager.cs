@@ -4,8 +4,8 @@ using EinkaufsMonitorBL.Data.KWP.Types;
 namespace EinkaufsMonitorBL.Data.KWP.Data
 {
     /// <summary>
-    /// Both stock types take the same configured table name, so a non-empty name points the booking
-    /// accessor at the document table too.
+    /// Only the document table takes the configured table name; the booking table keeps its mapped
+    /// name.
     /// </summary>
     public class KwpDataAccessBstLager : KwpDataAccessBase
     {
@@ -25,7 +25,7 @@ namespace EinkaufsMonitorBL.Data.KWP.Data
         protected override void Init()
         {
             _bstLagerBelegAccess = GetGenericAccess<BstLagerBeleg>(TableName);
-            _bstLagerBuchungAccess = GetGenericAccess<BstLagerBuchung>(TableName);
+            _bstLagerBuchungAccess = GetGenericAccess<BstLagerBuchung>();
         }
     }
 }

@@ -471,10 +471,10 @@ namespace EinkaufsMonitorBL.Data.KWP.Workflow
 
         private BelegPosition GetPosZuschlag(BelegPosition position, Beleg beleg)
         {
-            // The first surcharge is taken that matches on either the customer or the supplier
-            // position number, so one surcharge can attach to several normal positions.
+            // The surcharge line with the same supplier position number belongs to this line, as
+            // in KwpBestellungHelper; the customer position number is 0 outside UGL imports.
             return beleg.Positionen.FirstOrDefault(pz => pz.PositionsArt == PositionsArt.Zuschlag 
-                && (pz.PositionsNummerKunde == position.PositionsNummerKunde || pz.PositionsNummerLieferant == position.PositionsNummerLieferant));
+                && pz.PositionsNummerLieferant == position.PositionsNummerLieferant);
         }
 
         // Konvertiere (EinkaufsMonitorData)-Beleg nach BstLagerBeleg.  Die Herkunft wird auf EinkaufsMonitor gesetzt.

@@ -15,7 +15,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Text.Json;
+using Newtonsoft.Json;
 
 namespace EinkaufsMonitorBL.Data.KWP.Workflow
 {
@@ -772,7 +772,7 @@ namespace EinkaufsMonitorBL.Data.KWP.Workflow
                     if (!string.IsNullOrEmpty(script))
                     {
                         //JSON deserialisieren
-                        var uebertragungsRegeln = JsonSerializer.Deserialize<UebertragungsRegeln>(script);
+                        var uebertragungsRegeln = JsonConvert.DeserializeObject<UebertragungsRegeln>(script);
                         RuleEngine engine = new RuleEngine();
                         changed = engine.ApplyRules(uebertragungsRegeln, new object[] { beleg, er }, new object[] { bemerkung });
                     }
@@ -2093,7 +2093,7 @@ namespace EinkaufsMonitorBL.Data.KWP.Workflow
                         regie ??= new Regie();
 
                         //JSON deserialisieren
-                        var uebertragungsRegeln = JsonSerializer.Deserialize<UebertragungsRegeln>(script);
+                        var uebertragungsRegeln = JsonConvert.DeserializeObject<UebertragungsRegeln>(script);
 
                         // The rules write into a BelegData built from the document; that copy is
                         // saved and its values go back onto the caller's Beleg.
