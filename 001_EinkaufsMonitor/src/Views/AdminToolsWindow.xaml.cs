@@ -192,16 +192,11 @@ namespace EinkaufsMonitor.Views
             var belegeDb = AppCommon.Container.Resolve<IBelegDbService>();
             var kwpErService = AppCommon.Container.Resolve<IKwpErService>();
 
-            var belegeList = belegeDb.GetAllBelege().Select(b => new BelegData(b)).ToList();
-            // Only incoming invoice types and supplier-record types whose project assignment is
-            // not valid are offered for assignment; other document types are never touched here.
+            var belegeList = GetBelegeMitDateiTyp(belegeDb);
+            // Only e-invoices and UGL documents whose project assignment is not valid are offered
+            // for assignment; other documents are never touched here.
             var belegeOhneZuordnung = belegeList
-                .Where(b => (b.BelegArt == BelegArtHandler.FromBelegArt(BelegArt.ErEingang) ||
-                             b.BelegArt == BelegArtHandler.FromBelegArt(BelegArt.ErEingangPdf) ||
-                             b.BelegArt == BelegArtHandler.FromBelegArt(BelegArt.Ugl) ||
-                             b.BelegArt == BelegArtHandler.FromBelegArt(BelegArt.GhUglNewson) ||
-                             b.BelegArt == BelegArtHandler.FromBelegArt(BelegArt.GhUglGebhardt)) &&
-                             !b.KwpProjektValid)
+                .Where(b => (IstERechnung(b) || IstUgl(b)) && !b.KwpProjektValid)
                 .ToList();
 
             string info = $"Es wurden {belegeOhneZuordnung.Count} Belege ohne korrekte Zuordnung gefunden.\r\n" +
@@ -239,8 +234,7 @@ namespace EinkaufsMonitor.Views
 
                     try
                     {
-                        if (beleg.BelegArt == BelegArtHandler.FromBelegArt(BelegArt.ErEingang) ||
-                            beleg.BelegArt == BelegArtHandler.FromBelegArt(BelegArt.ErEingangPdf))
+                        if (IstERechnung(beleg))
                         {
                             analyse.AnalyzeZugferd(beleg);
 
@@ -262,9 +256,7 @@ namespace EinkaufsMonitor.Views
 
                         // This check is separate from the invoice branch; a document enters at
                         // most one of them because the two type sets do not overlap.
-                        if (beleg.BelegArt == BelegArtHandler.FromBelegArt(BelegArt.Ugl) ||
-                            beleg.BelegArt == BelegArtHandler.FromBelegArt(BelegArt.GhUglNewson) ||
-                            beleg.BelegArt == BelegArtHandler.FromBelegArt(BelegArt.GhUglGebhardt))
+                        if (IstUgl(beleg))
                         {
                             analyse.AnalyzeUgl(beleg);
                             if (analyse.FoundData)
@@ -318,6 +310,29 @@ namespace EinkaufsMonitor.Views
 
             await ModalView.MessageDialogAsync(MainRoot, "Zuordnen", info);
         }
+
+        /// <summary>
+        /// All documents with the type of their file (Datei.DateiTyp), which tells e-invoices from
+        /// UGL documents: both carry the document's own BelegArt.
+        /// </summary>
+        private static List<BelegData> GetBelegeMitDateiTyp(IBelegDbService belegeDb)
+        {
+            var belege = belegeDb.GetAllBelege().Select(b => new BelegData(b)).ToList();
+            var dateiTypen = belegeDb.GetDateiTypenForBelegIds(belege.Select(b => b.ID));
+            belege.ForEach(b => b.DateiTyp = dateiTypen.GetValueOrDefault(b.ID));
+            return belege;
+        }
+
+        /// <summary>
+        /// An invoice or credit note (what the ER export takes) from a ZUGFeRD or XRechnung file;
+        /// an XRechnung is also kept as a PDF with its XML embedded (XRechnung_PDF), beside or in
+        /// place of the XML file, so the file type read may be either.
+        /// </summary>
+        private static bool IstERechnung(BelegData beleg) =>
+            (beleg.BelegArt == BelegArtHandler.FromBelegArt(BelegArt.Rechnung) || beleg.IsGutschrift)
+            && beleg.DateiTyp?.ToLower() is "zugferd" or "xrechnung" or "xrechnung_pdf";
+
+        private static bool IstUgl(BelegData beleg) => beleg.DateiTyp?.ToLower() == "ugl";
 
         private async void CreateMandantenFile_OnClick(object sender, RoutedEventArgs e)
         {
@@ -393,14 +408,13 @@ namespace EinkaufsMonitor.Views
         {
             var belegeDb = AppCommon.Container.Resolve<IBelegDbService>();
             var kwpErService = AppCommon.Container.Resolve<IKwpErService>();
-            var belegeList = belegeDb.GetAllBelege().Select(b => new BelegData(b)).ToList();
-            // Only incoming invoices already transferred whose archive flag exists and is false
-            // are selected; a missing flag (no value) excludes the document.
+            var belegeList = GetBelegeMitDateiTyp(belegeDb);
+            // Only e-invoices already transferred whose archive flag exists and is false are
+            // selected; a missing flag (no value) excludes the document.
             var belegeNichtImArchiv = belegeList
                 .Where(b =>
                 {
-                    if (b.BelegArt == BelegArtHandler.FromBelegArt(BelegArt.ErEingang) ||
-                        b.BelegArt == BelegArtHandler.FromBelegArt(BelegArt.ErEingangPdf))
+                    if (IstERechnung(b))
                     {
                         if (b.GetKwpErTransfered())
                         {

@@ -217,12 +217,7 @@ namespace EinkaufsMonitorBL.Data.Types.HT
             {BelegArt.AbrufAusPreisangebot_A1,"A1"},
             {BelegArt.AbrufauftragAusAngebot_A2,"A2"},
             {BelegArt.Preisreferenz_Projekt,"PRP"},
-            {BelegArt.Preisreferenz_Lieferant,"PRL"},
-            {BelegArt.ErEingang,"ER"},
-            {BelegArt.ErEingangPdf,"ERPDF"},
-            {BelegArt.Ugl,"UGL"},
-            {BelegArt.GhUglNewson,"UGLNEWSON"},
-            {BelegArt.GhUglGebhardt,"UGLGEBHARDT"}
+            {BelegArt.Preisreferenz_Lieferant,"PRL"}
         };
 
         /// <summary>

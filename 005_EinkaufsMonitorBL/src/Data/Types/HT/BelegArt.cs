@@ -21,10 +21,5 @@ public enum BelegArt
     AbrufAusPreisangebot_A1 = 13,
     AbrufauftragAusAngebot_A2 = 14,
     Preisreferenz_Projekt = 15,
-    Preisreferenz_Lieferant = 16,
-    ErEingang = 17,
-    ErEingangPdf = 18,
-    Ugl = 19,
-    GhUglNewson = 20,
-    GhUglGebhardt = 21
+    Preisreferenz_Lieferant = 16
 }
