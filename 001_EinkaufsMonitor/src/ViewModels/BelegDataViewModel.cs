@@ -186,7 +186,7 @@ namespace EinkaufsMonitor.ViewModels
                     await ModalView.MessageDialogAsync(
                         AppCommon.MainRoot,
                         "Bestellung angelegt",
-                        $"Für diesen Beleg wurde die Bestellung {CurrentBeleg.BestellNummer} angelegt.");
+                        $"Für diesen Beleg wurde die Bestellung {belegData.BestellNummer} angelegt.");
 
                     // The order number is saved only after the order exists, so a failed attempt
                     // leaves the stored document unchanged.

@@ -288,7 +288,7 @@ public partial class BelegErfassungViewModel : ObservableObject
             {
                 ProjektNr = SelectBestellNummer.ProjektNummer;
                 BestellNr = SelectBestellNummer.BestellNummer;
-                _sachbearbeiter = SelectProjekt.Sachbearbeiter;
+                _sachbearbeiter = SelectBestellNummer.Sachbearbeiter;
             }
         }
         catch (Exception ex)

@@ -237,9 +237,7 @@ namespace EinkaufsMonitor.ViewModels
                 {
                     ProjektNr = Views.Dialog.SelectBestellNummer.ProjektNummer;
                     BestellNr = Views.Dialog.SelectBestellNummer.BestellNummer;
-                    // The responsible person is read from the project dialog, not the order
-                    // dialog.
-                    _sachbearbeiter = Views.Dialog.SelectProjekt.Sachbearbeiter;
+                    _sachbearbeiter = Views.Dialog.SelectBestellNummer.Sachbearbeiter;
                 }
             }
             catch (Exception ex)

@@ -244,6 +244,7 @@ namespace EinkaufsMonitor.ViewModels
             // stops the remaining bookings and skips the reload below.
             foreach(var belegData in SelectedBelege)
             {
+                _belegDbService.LoadPositionen(belegData);
                 await _kwpDataToBstLager.Book(belegData);
             }
 

@@ -432,6 +432,7 @@ public sealed partial class ExportDialog: ContentDialog
             : "Ende Rechnungs-Datum";
 
         _localSettingsService.SetBoolValue(nachLeistungsDatumSettingKey, nachLeistungsDatum);
+        GetRechnungenToExport();
     }
 
 

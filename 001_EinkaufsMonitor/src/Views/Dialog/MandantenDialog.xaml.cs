@@ -36,8 +36,7 @@ namespace EinkaufsMonitor.Views.Dialog
 
 
         /// <summary>
-        /// Only this path writes NewIndex, so closing with the cancel button leaves it at its
-        /// default of 0.
+        /// Only this path writes NewIndex, so closing with the cancel button leaves it at -1.
         /// </summary>
         private void AuswahlButton_OnClick(object sender, RoutedEventArgs e)
         {
@@ -45,7 +44,7 @@ namespace EinkaufsMonitor.Views.Dialog
             Hide();
         }
 
-        public int NewIndex { get; private set; }
+        public int NewIndex { get; private set; } = -1;
 
         private void ContainerGrid_OnKeyDown(object sender, KeyRoutedEventArgs e)
         {
@@ -75,8 +74,7 @@ namespace EinkaufsMonitor.Views.Dialog
     {
 
         /// <summary>
-        /// Returns NewIndex whether the dialog was confirmed or cancelled, so callers cannot tell
-        /// the two apart.
+        /// Returns NewIndex: the confirmed index, or -1 when the dialog was cancelled.
         /// </summary>
         public static async Task<int> ShowMandantenDialogAsync(this FrameworkElement element, string[] mandantenOptions, int lastIndex)
         {
