@@ -138,4 +138,33 @@ public class TransferPassStepsTests : IDisposable
         Assert.Equal(("LF", "ABC", "V-1001"), (beleg.BelegArt, beleg.LieferantAdressKuerzel, beleg.VorgangsNummer));
         Assert.Empty(Directory.GetFiles(_w.Inbox));
     }
+
+    [ServerFact("EM_FTP_PORT")]
+    public void An_XRechnung_imported_from_the_FTP_server_is_not_downloaded_again_while_it_stays_there()
+    {
+        var id = Guid.NewGuid().ToString("N")[..12];
+        var remote = Directory.CreateDirectory(Path.Combine(TestServers.Get("EM_FTP_ROOT"), id)).FullName;
+        File.WriteAllText(Path.Combine(remote, "R-7.xml"), """
+            <rsm:CrossIndustryInvoice xmlns:rsm="urn:un:unece:uncefact:data:standard:CrossIndustryInvoice:100" xmlns:ram="urn:un:unece:uncefact:data:standard:ReusableAggregateBusinessInformationEntity:100" xmlns:udt="urn:un:unece:uncefact:data:standard:UnqualifiedDataType:100">
+              <rsm:ExchangedDocument><ram:ID>R-7</ram:ID><ram:TypeCode>380</ram:TypeCode><ram:IssueDateTime><udt:DateTimeString format="102">20250304</udt:DateTimeString></ram:IssueDateTime></rsm:ExchangedDocument>
+              <rsm:SupplyChainTradeTransaction><ram:ApplicableHeaderTradeSettlement><ram:SpecifiedTradeSettlementHeaderMonetarySummation>
+                <ram:TaxBasisTotalAmount>10.00</ram:TaxBasisTotalAmount><ram:GrandTotalAmount>11.90</ram:GrandTotalAmount>
+              </ram:SpecifiedTradeSettlementHeaderMonetarySummation></ram:ApplicableHeaderTradeSettlement></rsm:SupplyChainTradeTransaction>
+            </rsm:CrossIndustryInvoice>
+            """);
+        _w.Ghs.SaveGh(new Grosshaendler
+        {
+            Aktiv = true, AdrKuerzel = "ABC", KatalogName = "ABCKAT", FTPServer = TestServers.Host, FTPUser = TestServers.Get("EM_FTP_USER"),
+            FTPPasswordDecoded = TestServers.Get("EM_FTP_PASSWORD"), FTPDownloadDirectory = "/" + id,
+        });
+        _w.Download.HandleDownload();
+        _w.Import.ImportFiles();
+
+        _w.Download.HandleDownload();
+
+        var beleg = Assert.Single(_w.Belege.GetAllBelege());
+        Assert.Equal(("R-7", "ABC"), (beleg.BelegNummer, beleg.LieferantAdressKuerzel));
+        Assert.Empty(Directory.GetFiles(_w.Inbox));
+        Assert.True(File.Exists(Path.Combine(remote, "R-7.xml")));
+    }
 }

@@ -506,7 +506,11 @@ namespace EinkaufsMonitorBL.Transfer
 
             foreach (var file in ftpDownloadFileList)
             {
-                if (!_belegDbService.CheckFileWasImportedAlready(file, _currentGH.AdrKuerzel))
+                // An imported XRechnung is kept as its visualisation PDF, stored under the received
+                // name with ".pdf" appended (ImportFileService.HandleXRechnung).
+                var xRechnungPdf = Path.GetExtension(file).Equals(".xml", StringComparison.OrdinalIgnoreCase)
+                    && _belegDbService.CheckFileWasImportedAlready(file + ".pdf", _currentGH.AdrKuerzel);
+                if (!xRechnungPdf && !_belegDbService.CheckFileWasImportedAlready(file, _currentGH.AdrKuerzel))
                 {
                     downLoadFileList.Add(file);
                 }

@@ -67,13 +67,14 @@ namespace EinkaufsMonitorBL.Transfer
             _lieferantenService = lieferantenService;
             _mandantenService = mandantenService;
             _bestellungAbgleichService = bestellungAbgleichService;
-            SetDirectories();
         }
 
         public void ImportFiles()
         {
             try
             {
+                // The folders follow DatenVerzeichnis as it is when the import runs.
+                SetDirectories();
                 HandleFiles();
             }
             catch (System.Exception ex)
@@ -231,13 +232,15 @@ namespace EinkaufsMonitorBL.Transfer
                     dateiName = System.IO.Path.GetFileNameWithoutExtension(fileName) + GH_PREFIX + gh.AdrKuerzel + ".pdf";
                 }
                 beleg.EingangStatus = 1;
-                // The record is saved before the file and cost-centre data are attached. The saves
-                // after the PDF step then carry those additions.
+                // The record is saved before the file and cost-centre data are attached, with the
+                // hash of the received file, so the inbox's hash check knows it from the first
+                // save on. The saves after the PDF step then carry those additions.
+                var byteArray = System.IO.File.ReadAllBytes(filePath);
+                beleg.FileHash = SHA256.HashData(byteArray);
                 _belegDbService.SaveBelegToDB(beleg, true);
 
                 try
                 {
-                    var byteArray = System.IO.File.ReadAllBytes(filePath);
                     beleg.SetDatei(byteArray, "XRechnung", dateinameOriginal, dateiName);
                     _kostentraegerAnalyserService.AnalyzeZugferd(beleg);
                     // The project/order check runs only when the cost-centre analysis reports

@@ -200,6 +200,20 @@ public class ERechnungJobTests : IDisposable
     }
 
     [Fact]
+    public void An_XRechnung_of_a_seller_not_yet_known_received_twice_is_stored_once()
+    {
+        var xml = Rechnung(nummer: "R-2025-009", ustId: "DE999888777");
+        _w.Drop("R-2025-009.xml", xml);
+        _w.NewImportFileService().ImportFiles();
+        var inbox = _w.Drop("R-2025-009.xml", xml);
+
+        _w.NewImportFileService().ImportFiles();
+
+        Assert.Equal("", Assert.Single(_w.Belege.GetAllBelege()).LieferantAdressKuerzel);
+        Assert.False(File.Exists(inbox));
+    }
+
+    [Fact]
     public void The_analysis_finds_numbers_by_the_configured_formats_and_keeps_the_first_one_KWP_knows()
     {
         // The program's default settings: Pjj-xxxx, Sxx-xxxx, Bxx-xxxx and the general cost carrier "Lager".

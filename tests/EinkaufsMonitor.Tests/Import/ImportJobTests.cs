@@ -1,5 +1,6 @@
 using System.Text;
 using static EinkaufsMonitor.Tests.Import.UglSatz;
+using EinkaufsMonitorBL.Data.HT;
 using EinkaufsMonitorBL.Data.KWP.Types;
 using EinkaufsMonitorBL.Data.Types;
 using EinkaufsMonitorBL.Data.Types.HT;
@@ -59,6 +60,46 @@ public class ImportJobTests : IDisposable
         Assert.Equal("UGL", Assert.Single(beleg.Dateien).DateiTyp);
         Assert.False(File.Exists(inbox));
         Assert.True(File.Exists(Path.Combine(_w.DatenDir, "UGL", beleg.DateiNameNeu)), _w.LogText());
+    }
+
+    [Fact]
+    public void A_delivery_note_with_invoice_data_over_two_KOP_blocks_becomes_one_Beleg_with_all_positions_and_the_invoice_net()
+    {
+        GrosshaendlerAbc();
+        var ugl = string.Join("\r\n",
+            Satz((1, "RGD"), (4, "RE-4711"), (14, "LS"), (16, "20250306"), (24, "EUR"), (27, "00000032725"), (38, "00000005225"),
+                (49, "01900"), (54, "00000027500")),
+            Satz((1, "KOP"), (4, "0000004711"), (14, "70001"), (24, "LS"), (91, "V-1"), (106, "20250306"), (114, "EUR"), (117, "04.00")),
+            Satz((1, "POA"), (4, "0000000001"), (14, "0000000010"), (24, "NYM-315"), (39, "00000001000"), (142, "00000008360")),
+            Satz((1, "KOP"), (4, "0000004711"), (14, "70001"), (24, "LS"), (91, "V-2"), (106, "20250306"), (114, "EUR"), (117, "04.00")),
+            Satz((1, "POA"), (4, "0000000001"), (14, "0000000010"), (24, "SD-16"), (39, "00000004000"), (142, "00000010000")),
+            Satz((1, "POA"), (4, "0000000002"), (14, "0000000020"), (24, "LS-10"), (39, "00000002000"), (142, "00000009140")),
+            Satz((1, "END"))) + "\r\n";
+        _w.Drop("ls_rechnung.ugl", ugl);
+
+        _w.NewImportFileService().ImportFiles();
+
+        var beleg = _w.Stored(b => true);
+        Assert.Equal(("LS", "RE-4711", "V-1;V-2"), (beleg.BelegArt, beleg.BelegNummer, beleg.VorgangsNummer));
+        Assert.Equal((275.00m, 52.25m, 327.25m), (beleg.NettoGesamtBetrag, beleg.MwStGesamtBetrag, beleg.BruttoGesamtBetrag));
+        Assert.Equal(new[] { "NYM-315", "SD-16", "LS-10" }, beleg.Positionen.Select(p => p.ArtikelNummerLieferant));
+    }
+
+    [Fact]
+    public void The_import_reads_its_folders_from_DatenVerzeichnis_when_it_runs_not_when_it_was_built()
+    {
+        GrosshaendlerAbc();
+        var import = _w.NewImportFileService();
+        var neu = Path.Combine(_w.DatenDir, "..", "DatenNeu");
+        _w.Settings.SetValue(EmKeys.DatenVerzeichnis, neu);
+        var inbox = Path.Combine(Directory.CreateDirectory(Path.Combine(neu, "Belegeingang")).FullName, "lf_1001.ugl");
+        File.WriteAllText(inbox, UglLieferschein());
+
+        import.ImportFiles();
+
+        Assert.Equal("LF", _w.Stored(b => b.VorgangsNummer == "V-1001").BelegArt);
+        Assert.False(File.Exists(inbox));
+        Assert.True(Directory.Exists(Path.Combine(neu, "Archiv")));
     }
 
     [Fact]

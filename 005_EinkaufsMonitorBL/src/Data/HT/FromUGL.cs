@@ -25,10 +25,10 @@ namespace EinkaufsMonitorBL.Data.HT
                 // still empty.
                 GetRechnugsDaten(beleg, ugl);
 
-                // Only the "RGD" document type merges every header block into one Beleg; every
-                // other type reads only the first header block and recomputes the net total from
-                // the lines.
-                if (beleg.BelegArt == "RGD")
+                // With invoice data (RGD) every header block is merged into one Beleg and the
+                // invoice's net total stays; otherwise only the first header block is read and the
+                // net total is computed from the lines.
+                if (ugl.Rechnungsdaten != null)
                 {
                     foreach (Kopf kopf in ugl.Kopfdaten!)
                     {
@@ -47,8 +47,7 @@ namespace EinkaufsMonitorBL.Data.HT
                     GetPosZuschlagDaten(beleg, ugl.Kopfdaten![0].Positionzuschlagsdaten!);
                     GetPosTextDaten(beleg, ugl.Kopfdaten![0].Positiontextdaten!);
 
-                    // Replaces the net total taken from the invoice data with the sum of normal
-                    // and surcharge lines, so for non-RGD documents NettoWarenwert never survives.
+                    // The net total is the sum of normal and surcharge lines.
                     CalculateNettoGes(beleg);
                 }
 
