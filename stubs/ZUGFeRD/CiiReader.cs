@@ -1,4 +1,5 @@
-// Stand-in for ZUGFeRD-csharp (not served here): reads Cross Industry Invoice XML (ZUGFeRD 2.x, Factur-X, XRechnung CII) into InvoiceDescriptor.
+// Stand-in for ZUGFeRD-csharp (not served here): reads Cross Industry Invoice XML (ZUGFeRD 2.x, Factur-X, XRechnung CII)
+// and ZUGFeRD 1.0 (CrossIndustryDocument) into InvoiceDescriptor; UBL goes to UblReader.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,11 +10,29 @@ using System.Xml.Linq;
 namespace s2industries.ZUGFeRD
 {
     /// <summary>
-    /// Walks rsm:CrossIndustryInvoice by element local names (prefixes and namespace URIs are not
-    /// checked). Missing strings become "", missing numbers and dates null.
+    /// Walks rsm:CrossIndustryInvoice, or ZUGFeRD 1.0's rsm:CrossIndustryDocument, by element local
+    /// names (prefixes and namespace URIs are not checked). Missing strings become "", missing
+    /// numbers and dates null.
     /// </summary>
     internal static class CiiReader
     {
+        /// <summary>The element names in which ZUGFeRD 1.0 differs from CII 2.x.</summary>
+        private sealed record Names(string Document, string Transaction, string Agreement, string Delivery,
+            string Settlement, string HeaderSum, string RefID, string OrderDate, string LineAgreement,
+            string LineDelivery, string LineSettlement, string TaxPercent, string LineSum);
+
+        private static readonly Names Cii = new("ExchangedDocument", "SupplyChainTradeTransaction",
+            "ApplicableHeaderTradeAgreement", "ApplicableHeaderTradeDelivery", "ApplicableHeaderTradeSettlement",
+            "SpecifiedTradeSettlementHeaderMonetarySummation", "IssuerAssignedID", "FormattedIssueDateTime",
+            "SpecifiedLineTradeAgreement", "SpecifiedLineTradeDelivery", "SpecifiedLineTradeSettlement",
+            "RateApplicablePercent", "SpecifiedTradeSettlementLineMonetarySummation");
+
+        private static readonly Names Zugferd1 = new("HeaderExchangedDocument", "SpecifiedSupplyChainTradeTransaction",
+            "ApplicableSupplyChainTradeAgreement", "ApplicableSupplyChainTradeDelivery", "ApplicableSupplyChainTradeSettlement",
+            "SpecifiedTradeSettlementMonetarySummation", "ID", "IssueDateTime",
+            "SpecifiedSupplyChainTradeAgreement", "SpecifiedSupplyChainTradeDelivery", "SpecifiedSupplyChainTradeSettlement",
+            "ApplicablePercent", "SpecifiedTradeSettlementMonetarySummation");
+
         internal static InvoiceDescriptor Read(Stream stream)
         {
             XDocument doc;
@@ -26,15 +45,27 @@ namespace s2industries.ZUGFeRD
                 throw new NotSupportedException("No ZUGFeRD invoice reader was able to parse this stream!", ex);
             }
             XElement root = doc.Root;
-            if (root == null || root.Name.LocalName != "CrossIndustryInvoice")
+            switch (root?.Name.LocalName)
             {
-                throw new NotSupportedException("No ZUGFeRD invoice reader was able to parse this stream! Root element: "
-                    + root?.Name.LocalName);
+                case "CrossIndustryInvoice":
+                    return Read(root, Cii);
+                case "CrossIndustryDocument":
+                    return Read(root, Zugferd1);
+                case "Invoice":
+                case "CreditNote":
+                    if (root.Name.NamespaceName.StartsWith(UblReader.Namespace, StringComparison.Ordinal))
+                        return UblReader.Read(root);
+                    break;
             }
+            throw new NotSupportedException("No ZUGFeRD invoice reader was able to parse this stream! Root element: "
+                + root?.Name.LocalName);
+        }
 
+        private static InvoiceDescriptor Read(XElement root, Names n)
+        {
             var inv = new InvoiceDescriptor();
 
-            XElement exDoc = El(root, "ExchangedDocument");
+            XElement exDoc = El(root, n.Document);
             inv.InvoiceNo = Str(exDoc, "ID");
             inv.Type = CodeLists.FromNumericCode<InvoiceType>(Str(exDoc, "TypeCode"));
             inv.InvoiceDate = Date(El(exDoc, "IssueDateTime"));
@@ -43,13 +74,13 @@ namespace s2industries.ZUGFeRD
                 inv.Notes.Add(new Note { Content = Str(note, "Content") });
             }
 
-            XElement trans = El(root, "SupplyChainTradeTransaction");
+            XElement trans = El(root, n.Transaction);
             foreach (XElement line in Els(trans, "IncludedSupplyChainTradeLineItem"))
             {
-                inv.TradeLineItems.Add(ReadLine(line));
+                inv.TradeLineItems.Add(ReadLine(line, n));
             }
 
-            XElement agreement = El(trans, "ApplicableHeaderTradeAgreement");
+            XElement agreement = El(trans, n.Agreement);
             inv.ReferenceOrderNo = Str(agreement, "BuyerReference");
             XElement seller = El(agreement, "SellerTradeParty");
             inv.Seller = ReadParty(seller);
@@ -68,20 +99,20 @@ namespace s2industries.ZUGFeRD
             inv.Buyer = ReadParty(buyer);
             inv.BuyerContact = ReadContact(buyer);
             XElement order = El(agreement, "BuyerOrderReferencedDocument");
-            inv.OrderNo = Str(order, "IssuerAssignedID");
-            inv.OrderDate = Date(El(order, "FormattedIssueDateTime"));
+            inv.OrderNo = Str(order, n.RefID);
+            inv.OrderDate = Date(El(order, n.OrderDate));
 
-            XElement delivery = El(trans, "ApplicableHeaderTradeDelivery");
+            XElement delivery = El(trans, n.Delivery);
             inv.ShipTo = ReadParty(El(delivery, "ShipToTradeParty"));
             inv.ActualDeliveryDate = Date(El(delivery, "ActualDeliverySupplyChainEvent", "OccurrenceDateTime"));
-            inv.DeliveryNoteReferencedDocument = ReadDeliveryNote(El(delivery, "DeliveryNoteReferencedDocument"));
+            inv.DeliveryNoteReferencedDocument = ReadDeliveryNote(El(delivery, "DeliveryNoteReferencedDocument"), n);
 
-            XElement settlement = El(trans, "ApplicableHeaderTradeSettlement");
-            ReadSettlement(inv, settlement);
+            XElement settlement = El(trans, n.Settlement);
+            ReadSettlement(inv, settlement, n);
             return inv;
         }
 
-        private static void ReadSettlement(InvoiceDescriptor inv, XElement settlement)
+        private static void ReadSettlement(InvoiceDescriptor inv, XElement settlement, Names n)
         {
             string currency = Str(settlement, "InvoiceCurrencyCode").Trim();
             if (currency.Length > 0)
@@ -116,7 +147,7 @@ namespace s2industries.ZUGFeRD
                 }
             }
 
-            XElement sum = El(settlement, "SpecifiedTradeSettlementHeaderMonetarySummation");
+            XElement sum = El(settlement, n.HeaderSum);
             inv.LineTotalAmount = Dec(El(sum, "LineTotalAmount"));
             inv.ChargeTotalAmount = Dec(El(sum, "ChargeTotalAmount"));
             inv.AllowanceTotalAmount = Dec(El(sum, "AllowanceTotalAmount"));
@@ -129,7 +160,7 @@ namespace s2industries.ZUGFeRD
 
             foreach (XElement refDoc in Els(settlement, "InvoiceReferencedDocument"))
             {
-                inv.InvoiceReferencedDocuments.Add(new InvoiceReferencedDocument { ID = Str(refDoc, "IssuerAssignedID") });
+                inv.InvoiceReferencedDocuments.Add(new InvoiceReferencedDocument { ID = Str(refDoc, n.RefID) });
             }
         }
 
@@ -176,7 +207,7 @@ namespace s2industries.ZUGFeRD
             return pt;
         }
 
-        private static TradeLineItem ReadLine(XElement line)
+        private static TradeLineItem ReadLine(XElement line, Names n)
         {
             var item = new TradeLineItem();
             XElement assoc = El(line, "AssociatedDocumentLineDocument");
@@ -191,34 +222,29 @@ namespace s2industries.ZUGFeRD
             item.SellerAssignedID = Str(product, "SellerAssignedID");
             item.BuyerAssignedID = Str(product, "BuyerAssignedID");
 
-            XElement agreement = El(line, "SpecifiedLineTradeAgreement");
+            XElement agreement = El(line, n.LineAgreement);
             XElement net = El(agreement, "NetPriceProductTradePrice");
             XElement gross = El(agreement, "GrossPriceProductTradePrice");
             item.NetUnitPrice = Dec(El(net, "ChargeAmount"));
             item.GrossUnitPrice = Dec(El(gross, "ChargeAmount"));
             item.UnitQuantity = Dec(El(net, "BasisQuantity")) ?? Dec(El(gross, "BasisQuantity"));
 
-            XElement delivery = El(line, "SpecifiedLineTradeDelivery");
+            XElement delivery = El(line, n.LineDelivery);
             item.BilledQuantity = Dec(El(delivery, "BilledQuantity")) ?? 0m;
             item.ActualDeliveryDate = Date(El(delivery, "ActualDeliverySupplyChainEvent", "OccurrenceDateTime"));
-            item.DeliveryNoteReferencedDocument = ReadDeliveryNote(El(delivery, "DeliveryNoteReferencedDocument"));
+            item.DeliveryNoteReferencedDocument = ReadDeliveryNote(El(delivery, "DeliveryNoteReferencedDocument"), n);
 
-            XElement settlement = El(line, "SpecifiedLineTradeSettlement");
-            item.TaxPercent = Dec(El(settlement, "ApplicableTradeTax", "RateApplicablePercent")) ?? 0m;
+            XElement settlement = El(line, n.LineSettlement);
+            item.TaxPercent = Dec(El(settlement, "ApplicableTradeTax", n.TaxPercent)) ?? 0m;
             XElement period = El(settlement, "BillingSpecifiedPeriod");
             item.BillingPeriodStart = Date(El(period, "StartDateTime"));
             item.BillingPeriodEnd = Date(El(period, "EndDateTime"));
-            item.LineTotalAmount = Dec(El(settlement, "SpecifiedTradeSettlementLineMonetarySummation", "LineTotalAmount"));
+            item.LineTotalAmount = Dec(El(settlement, n.LineSum, "LineTotalAmount"));
 
             foreach (XElement ac in Els(settlement, "SpecifiedTradeAllowanceCharge"))
             {
                 bool isCharge = string.Equals(Str(ac, "ChargeIndicator", "Indicator").Trim(), "true", StringComparison.OrdinalIgnoreCase);
-                decimal amount = Dec(El(ac, "ActualAmount")) ?? 0m;
-                string reason = Str(ac, "Reason");
-                if (isCharge)
-                    item.Charges.Add(new TradeCharge { ActualAmount = amount, Reason = reason });
-                else
-                    item.Allowances.Add(new TradeAllowance { ActualAmount = amount, Reason = reason });
+                item.AddAllowanceCharge(isCharge, Dec(El(ac, "ActualAmount")) ?? 0m, Str(ac, "Reason"));
             }
             return item;
         }
@@ -255,20 +281,20 @@ namespace s2industries.ZUGFeRD
             return contact == null ? null : new Contact { Name = Str(contact, "PersonName") };
         }
 
-        private static DeliveryNoteReferencedDocument ReadDeliveryNote(XElement doc)
+        private static DeliveryNoteReferencedDocument ReadDeliveryNote(XElement doc, Names n)
         {
-            return doc == null ? null : new DeliveryNoteReferencedDocument { ID = Str(doc, "IssuerAssignedID") };
+            return doc == null ? null : new DeliveryNoteReferencedDocument { ID = Str(doc, n.RefID) };
         }
 
-        // ---- helpers: children by local name, values ----
+        // ---- helpers: children by local name, values (UblReader uses them too) ----
 
-        private static IEnumerable<XElement> Els(XElement parent, string localName)
+        internal static IEnumerable<XElement> Els(XElement parent, string localName)
         {
             if (parent == null) return Enumerable.Empty<XElement>();
             return parent.Elements().Where(e => e.Name.LocalName == localName);
         }
 
-        private static XElement El(XElement parent, params string[] path)
+        internal static XElement El(XElement parent, params string[] path)
         {
             XElement current = parent;
             foreach (string name in path)
@@ -279,12 +305,12 @@ namespace s2industries.ZUGFeRD
             return current;
         }
 
-        private static string Str(XElement parent, params string[] path)
+        internal static string Str(XElement parent, params string[] path)
         {
             return El(parent, path)?.Value ?? string.Empty;
         }
 
-        private static decimal? Dec(XElement element)
+        internal static decimal? Dec(XElement element)
         {
             string text = element?.Value.Trim();
             if (string.IsNullOrEmpty(text)) return null;
@@ -294,9 +320,10 @@ namespace s2industries.ZUGFeRD
 
         /// <summary>
         /// Date from a holder element such as ram:IssueDateTime, whose udt:/qdt:DateTimeString has
-        /// format 102 (yyyyMMdd); also accepts 610 (yyyyMM, first of month).
+        /// format 102 (yyyyMMdd); also accepts 610 (yyyyMM, first of month), and an element holding an
+        /// ISO date itself (UBL's cbc:IssueDate, ZUGFeRD 1.0's order date).
         /// </summary>
-        private static DateTime? Date(XElement holder)
+        internal static DateTime? Date(XElement holder)
         {
             if (holder == null) return null;
             XElement s = El(holder, "DateTimeString") ?? holder;
@@ -308,7 +335,7 @@ namespace s2industries.ZUGFeRD
             {
                 return dt;
             }
-            // Tolerated: an ISO date written where format 102 was expected.
+            // An ISO date: UBL's own form, tolerated in CII where format 102 was expected.
             return DateTime.TryParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out dt)
                 ? dt : (DateTime?)null;
         }

@@ -5,7 +5,7 @@ using System.IO;
 
 namespace s2industries.ZUGFeRD
 {
-    /// <summary>One electronic invoice, read from Cross Industry Invoice XML.</summary>
+    /// <summary>One electronic invoice, read from CII (ZUGFeRD 2.x, Factur-X, XRechnung), ZUGFeRD 1.0 or UBL XML.</summary>
     public class InvoiceDescriptor
     {
         public string InvoiceNo { get; set; } = string.Empty;
@@ -52,14 +52,14 @@ namespace s2industries.ZUGFeRD
         /// <summary>Preceding invoices this document refers to (ram:InvoiceReferencedDocument).</summary>
         public List<InvoiceReferencedDocument> GetInvoiceReferencedDocuments() => InvoiceReferencedDocuments;
 
-        /// <summary>Reads CII XML from the stream's current position; the stream is left open.</summary>
+        /// <summary>Reads the invoice XML from the stream's current position; the stream is left open.</summary>
         public static InvoiceDescriptor Load(Stream stream)
         {
             if (stream == null) throw new ArgumentNullException(nameof(stream));
             return CiiReader.Read(stream);
         }
 
-        /// <summary>Reads CII XML from a file.</summary>
+        /// <summary>Reads the invoice XML from a file.</summary>
         public static InvoiceDescriptor Load(string filename)
         {
             using (var fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
@@ -89,6 +89,14 @@ namespace s2industries.ZUGFeRD
 
         internal List<TradeCharge> Charges { get; } = new List<TradeCharge>();
         internal List<TradeAllowance> Allowances { get; } = new List<TradeAllowance>();
+
+        internal void AddAllowanceCharge(bool isCharge, decimal amount, string reason)
+        {
+            if (isCharge)
+                Charges.Add(new TradeCharge { ActualAmount = amount, Reason = reason });
+            else
+                Allowances.Add(new TradeAllowance { ActualAmount = amount, Reason = reason });
+        }
 
         public IList<TradeCharge> GetSpecifiedTradeCharges() => Charges;
         public IList<TradeAllowance> GetSpecifiedTradeAllowances() => Allowances;

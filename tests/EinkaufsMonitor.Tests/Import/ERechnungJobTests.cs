@@ -213,6 +213,123 @@ public class ERechnungJobTests : IDisposable
         Assert.False(File.Exists(inbox));
     }
 
+    /// <summary>An XRechnung in UBL of 200.00 net: a cable line and a line of 100.00 that carries a copper surcharge of 5.00.</summary>
+    private const string UblRechnung = """
+        <?xml version="1.0" encoding="UTF-8"?>
+        <ubl:Invoice xmlns:ubl="urn:oasis:names:specification:ubl:schema:xsd:Invoice-2" xmlns:cac="urn:oasis:names:specification:ubl:schema:xsd:CommonAggregateComponents-2" xmlns:cbc="urn:oasis:names:specification:ubl:schema:xsd:CommonBasicComponents-2">
+          <cbc:ID>R-UBL-7</cbc:ID>
+          <cbc:IssueDate>2025-03-04</cbc:IssueDate>
+          <cbc:DueDate>2025-04-03</cbc:DueDate>
+          <cbc:InvoiceTypeCode>380</cbc:InvoiceTypeCode>
+          <cbc:DocumentCurrencyCode>EUR</cbc:DocumentCurrencyCode>
+          <cbc:BuyerReference>Baustelle Nord</cbc:BuyerReference>
+          <cac:OrderReference><cbc:ID>B25-0042</cbc:ID></cac:OrderReference>
+          <cac:AccountingSupplierParty><cac:Party>
+            <cac:PartyName><cbc:Name>ABC Elektrogroßhandel</cbc:Name></cac:PartyName>
+            <cac:PostalAddress><cbc:StreetName>Industriestr. 5</cbc:StreetName><cbc:CityName>Handelstadt</cbc:CityName><cbc:PostalZone>54321</cbc:PostalZone></cac:PostalAddress>
+            <cac:PartyTaxScheme><cbc:CompanyID>DE123456789</cbc:CompanyID><cac:TaxScheme><cbc:ID>VAT</cbc:ID></cac:TaxScheme></cac:PartyTaxScheme>
+          </cac:Party></cac:AccountingSupplierParty>
+          <cac:AccountingCustomerParty><cac:Party>
+            <cac:PartyIdentification><cbc:ID>4711</cbc:ID></cac:PartyIdentification>
+            <cac:PartyLegalEntity><cbc:RegistrationName>Elektro Muster GmbH</cbc:RegistrationName></cac:PartyLegalEntity>
+          </cac:Party></cac:AccountingCustomerParty>
+          <cac:PaymentTerms><cbc:Note>Zahlbar bis 03.04.2025 ohne Abzug</cbc:Note></cac:PaymentTerms>
+          <cac:TaxTotal><cbc:TaxAmount currencyID="EUR">38.00</cbc:TaxAmount></cac:TaxTotal>
+          <cac:LegalMonetaryTotal>
+            <cbc:TaxExclusiveAmount currencyID="EUR">200.00</cbc:TaxExclusiveAmount>
+            <cbc:TaxInclusiveAmount currencyID="EUR">238.00</cbc:TaxInclusiveAmount>
+            <cbc:PayableAmount currencyID="EUR">238.00</cbc:PayableAmount>
+          </cac:LegalMonetaryTotal>
+          <cac:InvoiceLine>
+            <cbc:ID>1</cbc:ID>
+            <cbc:InvoicedQuantity unitCode="MTR">200</cbc:InvoicedQuantity>
+            <cbc:LineExtensionAmount currencyID="EUR">100.00</cbc:LineExtensionAmount>
+            <cac:Item><cbc:Name>Mantelleitung NYM-J 3x1,5</cbc:Name><cac:SellersItemIdentification><cbc:ID>NYM-315</cbc:ID></cac:SellersItemIdentification>
+              <cac:ClassifiedTaxCategory><cbc:ID>S</cbc:ID><cbc:Percent>19</cbc:Percent><cac:TaxScheme><cbc:ID>VAT</cbc:ID></cac:TaxScheme></cac:ClassifiedTaxCategory></cac:Item>
+            <cac:Price><cbc:PriceAmount currencyID="EUR">0.50</cbc:PriceAmount></cac:Price>
+          </cac:InvoiceLine>
+          <cac:InvoiceLine>
+            <cbc:ID>2</cbc:ID>
+            <cbc:InvoicedQuantity unitCode="MTR">100</cbc:InvoicedQuantity>
+            <cbc:LineExtensionAmount currencyID="EUR">100.00</cbc:LineExtensionAmount>
+            <cac:AllowanceCharge><cbc:ChargeIndicator>true</cbc:ChargeIndicator><cbc:AllowanceChargeReason>Kupferzuschlag</cbc:AllowanceChargeReason><cbc:Amount currencyID="EUR">5.00</cbc:Amount></cac:AllowanceCharge>
+            <cac:Item><cbc:Name>Erdkabel NYY-J 3x2,5</cbc:Name><cac:SellersItemIdentification><cbc:ID>NYY-325</cbc:ID></cac:SellersItemIdentification>
+              <cac:ClassifiedTaxCategory><cbc:ID>S</cbc:ID><cbc:Percent>19</cbc:Percent><cac:TaxScheme><cbc:ID>VAT</cbc:ID></cac:TaxScheme></cac:ClassifiedTaxCategory></cac:Item>
+            <cac:Price><cbc:PriceAmount currencyID="EUR">0.95</cbc:PriceAmount></cac:Price>
+          </cac:InvoiceLine>
+        </ubl:Invoice>
+        """;
+
+    /// <summary>A ZUGFeRD 1.0 invoice (CrossIndustryDocument) of 50.00 net for four switch boxes.</summary>
+    private const string Zugferd1Rechnung = """
+        <?xml version="1.0" encoding="UTF-8"?>
+        <rsm:CrossIndustryDocument xmlns:rsm="urn:ferd:CrossIndustryDocument:invoice:1p0" xmlns:ram="urn:un:unece:uncefact:data:standard:ReusableAggregateBusinessInformationEntity:12" xmlns:udt="urn:un:unece:uncefact:data:standard:UnqualifiedDataType:15">
+          <rsm:HeaderExchangedDocument>
+            <ram:ID>R-ZF1-3</ram:ID>
+            <ram:TypeCode>380</ram:TypeCode>
+            <ram:IssueDateTime><udt:DateTimeString format="102">20250305</udt:DateTimeString></ram:IssueDateTime>
+          </rsm:HeaderExchangedDocument>
+          <rsm:SpecifiedSupplyChainTradeTransaction>
+            <ram:ApplicableSupplyChainTradeAgreement>
+              <ram:SellerTradeParty>
+                <ram:Name>ABC Elektrogroßhandel</ram:Name>
+                <ram:PostalTradeAddress><ram:PostcodeCode>54321</ram:PostcodeCode><ram:LineOne>Industriestr. 5</ram:LineOne><ram:CityName>Handelstadt</ram:CityName></ram:PostalTradeAddress>
+                <ram:SpecifiedTaxRegistration><ram:ID schemeID="VA">DE123456789</ram:ID></ram:SpecifiedTaxRegistration>
+              </ram:SellerTradeParty>
+              <ram:BuyerOrderReferencedDocument><ram:IssueDateTime>2025-02-20</ram:IssueDateTime><ram:ID>B25-0042</ram:ID></ram:BuyerOrderReferencedDocument>
+            </ram:ApplicableSupplyChainTradeAgreement>
+            <ram:ApplicableSupplyChainTradeDelivery><ram:DeliveryNoteReferencedDocument><ram:ID>LS-88</ram:ID></ram:DeliveryNoteReferencedDocument></ram:ApplicableSupplyChainTradeDelivery>
+            <ram:ApplicableSupplyChainTradeSettlement>
+              <ram:InvoiceCurrencyCode>EUR</ram:InvoiceCurrencyCode>
+              <ram:SpecifiedTradePaymentTerms><ram:DueDateDateTime><udt:DateTimeString format="102">20250404</udt:DateTimeString></ram:DueDateDateTime></ram:SpecifiedTradePaymentTerms>
+              <ram:SpecifiedTradeSettlementMonetarySummation>
+                <ram:TaxBasisTotalAmount currencyID="EUR">50.00</ram:TaxBasisTotalAmount>
+                <ram:TaxTotalAmount currencyID="EUR">9.50</ram:TaxTotalAmount>
+                <ram:GrandTotalAmount currencyID="EUR">59.50</ram:GrandTotalAmount>
+              </ram:SpecifiedTradeSettlementMonetarySummation>
+            </ram:ApplicableSupplyChainTradeSettlement>
+            <ram:IncludedSupplyChainTradeLineItem>
+              <ram:AssociatedDocumentLineDocument><ram:LineID>1</ram:LineID></ram:AssociatedDocumentLineDocument>
+              <ram:SpecifiedSupplyChainTradeAgreement><ram:NetPriceProductTradePrice><ram:ChargeAmount>12.50</ram:ChargeAmount></ram:NetPriceProductTradePrice></ram:SpecifiedSupplyChainTradeAgreement>
+              <ram:SpecifiedSupplyChainTradeDelivery><ram:BilledQuantity unitCode="C62">4</ram:BilledQuantity></ram:SpecifiedSupplyChainTradeDelivery>
+              <ram:SpecifiedSupplyChainTradeSettlement>
+                <ram:ApplicableTradeTax><ram:ApplicablePercent>19.00</ram:ApplicablePercent></ram:ApplicableTradeTax>
+                <ram:SpecifiedTradeSettlementMonetarySummation><ram:LineTotalAmount>50.00</ram:LineTotalAmount></ram:SpecifiedTradeSettlementMonetarySummation>
+              </ram:SpecifiedSupplyChainTradeSettlement>
+              <ram:SpecifiedTradeProduct><ram:SellerAssignedID>SD-16</ram:SellerAssignedID><ram:Name>Schalterdose 16A</ram:Name></ram:SpecifiedTradeProduct>
+            </ram:IncludedSupplyChainTradeLineItem>
+          </rsm:SpecifiedSupplyChainTradeTransaction>
+        </rsm:CrossIndustryDocument>
+        """;
+
+    [Fact]
+    public void A_UBL_XRechnung_and_a_ZUGFeRD_1_0_PDF_become_Belege_with_seller_totals_and_positions()
+    {
+        GrosshaendlerAbc();
+        _w.Drop("R-UBL-7.xml", UblRechnung);
+        _w.Drop("R-ZF1-3.pdf", ZugferdPdf(Zugferd1Rechnung));
+
+        _w.NewImportFileService().ImportFiles();
+
+        var ubl = _w.Stored(b => b.BelegNummer == "R-UBL-7");
+        Assert.Equal(("RNG", "ABC", "ABC Elektrogroßhandel", "Industriestr. 5", "DE123456789"),
+            (ubl.BelegArt, ubl.LieferantAdressKuerzel, ubl.LieferantName1, ubl.LieferantAdresseStrasse, ubl.LieferantUsStId));
+        Assert.Equal(("B25-0042", "Elektro Muster GmbH", "4711"), (ubl.KundenauftragsNummer, ubl.KundenName1, ubl.KundenNummer));
+        Assert.Equal((new DateTime(2025, 3, 4), new DateTime(2025, 4, 3)), (ubl.BelegDatum, ubl.FaelligkeitsDatum));
+        Assert.Equal((200.00m, 38.00m, 238.00m), (ubl.NettoGesamtBetrag, ubl.MwStGesamtBetrag, ubl.BruttoGesamtBetrag));
+        Assert.Equal(new[] { ("NYM-315", 200m, 0.50m, 100.00m, 19m), ("NYY-325", 100m, 0.95m, 95.00m, 19m), ("", 0m, 0m, 5.00m, 0m) },
+            ubl.Positionen.OrderBy(p => p.PositionsNummerLieferant).ThenBy(p => p.PositionsArt)
+                .Select(p => (p.ArtikelNummerLieferant ?? "", p.Menge, p.NettoBetragEinzelpreisJePE, p.NettoBetragGesamt, p.MwStProzent)));
+        var zf1 = _w.Stored(b => b.BelegNummer == "R-ZF1-3");
+        Assert.Equal(("RNG", "ABC", "ABC Elektrogroßhandel", "LS-88", "B25-0042"),
+            (zf1.BelegArt, zf1.LieferantAdressKuerzel, zf1.LieferantName1, zf1.VorgangsNummer, zf1.KundenauftragsNummer));
+        Assert.Equal((new DateTime(2025, 3, 5), new DateTime(2025, 2, 20), new DateTime(2025, 4, 4)), (zf1.BelegDatum, zf1.BestellDatum, zf1.FaelligkeitsDatum));
+        Assert.Equal((50.00m, 9.50m, 59.50m), (zf1.NettoGesamtBetrag, zf1.MwStGesamtBetrag, zf1.BruttoGesamtBetrag));
+        var position = Assert.Single(zf1.Positionen);
+        Assert.Equal(("SD-16", 4m, 12.50m, 50.00m, 19m), (position.ArtikelNummerLieferant, position.Menge, position.NettoBetragEinzelpreisJePE, position.NettoBetragGesamt, position.MwStProzent));
+        Assert.Empty(Directory.GetFiles(_w.Inbox));
+    }
+
     [Fact]
     public void The_analysis_finds_numbers_by_the_configured_formats_and_keeps_the_first_one_KWP_knows()
     {
