@@ -34,11 +34,12 @@ using WinRT.Interop;
 
 namespace SolmeRo.Common
 {
-    public static partial class AppCommon
+    public static class AppCommon
     {
         public static bool UseSQLite { get; set; } = true;
         public static string AppDataDirectory;
 
+        public static Views.Shell? Shell { get; private set; }
         public static IDataStorage DataStorage;
         public static string ApplicationName { get; set; }
         public static Version ApplicationVersion { get; set; }
@@ -200,6 +201,80 @@ namespace SolmeRo.Common
         }
 
 
+        /// <summary>
+        /// Creates and activates the main window and remembers its handle for the pickers. It sets
+        /// _launched, which is one of the conditions the deferred init waits for. The window is
+        /// maximised only when its presenter is an OverlappedPresenter.
+        /// </summary>
+        public static void OnLaunched(LaunchActivatedEventArgs args)
+        {
+            Shell = new();
+            Shell.Activate();
+            Shell.Closed += _shell_Closed;
+            Shell.Title = AppCommon.ApplicationName;
+
+            //Task delay is needed to make view visible in WWID normal mode!
+            Thread.Sleep(200);
+            MainRoot = Shell.Content as FrameworkElement;
+
+            _hWnd = WindowNative.GetWindowHandle(Shell);
+            AppWindow appWindow = AppWindow.GetFromWindowId(Win32Interop.GetWindowIdFromWindow(_hWnd));
+
+            if (appWindow is not null)
+            {
+                appWindow.Closing += AppWindow_Closing;
+                appWindow.SetIcon("Assets\\install\\logo32.ico");
+
+                if (appWindow.Presenter is OverlappedPresenter presenter)
+                {
+                    presenter.Maximize();
+                }
+                MainAppWindow = appWindow;
+            }
+            _launched = true;
+
+        }
+
+        /// <summary>
+        /// OnAppWindowClosing runs first so subscribers can set args.Cancel. The pane state and
+        /// window bounds are still saved even when closing is cancelled. Only the log line depends
+        /// on Cancel.
+        /// </summary>
+        private static void AppWindow_Closing(AppWindow sender, AppWindowClosingEventArgs args)
+        {
+            OnAppWindowClosing?.Invoke(null, args);
+            var ls = Container.Resolve<ILocalSettingsService>();
+
+            ls.SetBoolValue("AppCommon_IsPaneOpen", Shell.GetPaneOpen());
+
+            if (MainAppWindow is not null)
+            {
+                //save position
+                var x = MainAppWindow.Position.X;
+                var y = MainAppWindow.Position.Y;
+
+                var cx = MainAppWindow.Size.Width;
+                var cy = MainAppWindow.Size.Height;
+
+                // MW_state is written only for an overlapped presenter. The position and size keys
+                // are written for any presenter.
+                if (MainAppWindow.Presenter is OverlappedPresenter op)
+                {
+                    var state = op.State;
+                    ls.SetValue("MW_state", state.ToString());
+                }
+
+                ls.SetValue("MW_posX", x.ToString());
+                ls.SetValue("MW_posY", y.ToString());
+                ls.SetValue("MW_sizeX", cx.ToString());
+                ls.SetValue("MW_sizeY", cy.ToString());
+            }
+
+            if (!args.Cancel)
+            {
+                Serilog.Log.Information("Die Anwendung wird geschlossen");
+            }
+        }
 
         private static void _shell_Closed(object sender, WindowEventArgs args)
         {
@@ -323,10 +398,15 @@ namespace SolmeRo.Common
             _settingsService = Container.Resolve<ISettingsService>();
         }
 
-        /// <summary>
-        /// Works on the Shell window; in AppCommon.Shell.cs, which is built with the XAML pages.
-        /// </summary>
-        static partial void SetMenuPaneStatus();
+        private static void SetMenuPaneStatus()
+        {
+
+            var ls = Container.Resolve<ILocalSettingsService>();
+            // A missing key defaults to "true", so the pane starts open on first run. Any stored
+            // value other than "true", ignoring case, closes it.
+            var ps = ls.GetValue("AppCommon_IsPaneOpen", "true").ToLower().Equals("true");
+            Shell.SetPaneOpen(ps);
+        }
 
         /// <summary>
         /// Polls every 200 ms on a thread-pool thread until the window content, its
@@ -380,9 +460,26 @@ namespace SolmeRo.Common
 
 
         /// <summary>
-        /// Works on the Shell window; in AppCommon.Shell.cs, which is built with the XAML pages.
+        /// UserPage is registered only when user management is enabled. Further items come from
+        /// OnSetupMenuItems subscribers.
         /// </summary>
-        static partial void SetupMenuItems();
+        static void SetupMenuItems()
+        {
+            try
+            {
+                if (UserManagementEnabled)
+                {
+                    Shell.RegisterMenuItemFromSymbol(_menuTextUser, "SolmeRo.Common.Views.User.UserPage", Symbol.Contact, true);
+                }
+
+                OnSetupMenuItems?.Invoke(null, new OnSetupMenuItemsEventArgs());
+            }
+            catch (Exception ex)
+            {
+                Serilog.Log.Error(ex, "Fehler bei SetupMenuItems");
+                throw;
+            }
+        }
 
         /// <summary>
         /// Parsing ignores case, so "warning" and "Warning" both work. An empty or unknown setting
@@ -631,9 +728,29 @@ namespace SolmeRo.Common
         }
 
         /// <summary>
-        /// Works on the Shell window; in AppCommon.Shell.cs, which is built with the XAML pages.
+        /// Items are matched by their displayed text, so _menuTextUser and _menuTextSettings must
+        /// equal the texts used when the items were registered.
         /// </summary>
-        static partial void HandleAdminMenuItems(bool newUserIsAdmin);
+        private static void HandleAdminMenuItems(bool newUserIsAdmin)
+        {
+            var umItem = Shell
+                .GetNavigationViewItems()
+                .FirstOrDefault(i => i.Content.ToString() == _menuTextUser);
+            if (umItem is not null)
+                umItem.Visibility = newUserIsAdmin ? Visibility.Visible : Visibility.Collapsed; //Admin
+
+            var setItem = Shell
+                .GetNavigationViewItems()
+                .FirstOrDefault(i => i.Content.ToString() == _menuTextSettings);
+            if (setItem is not null)
+                setItem.Visibility = newUserIsAdmin ? Visibility.Visible : Visibility.Collapsed; //Admin
+
+            // Notify other modules to sync their admin-dependent menu items
+            OnHandleAdminMenuItems?.Invoke(null, new OnHandleAdminMenuItemsEventArgs { IsAdmin = newUserIsAdmin });
+
+            // Clear active menu item to prevent phantom navigation after add/remove modules
+            Shell.SetNoPageActive();
+        }
 
         /// <summary>
         /// Resolving the AboutViewModel only creates the singleton early. The instance itself is

@@ -1,14 +1,14 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
+using SolmeRo.Common.Views.User;
 
 namespace SolmeRo.Common.Views;
 
 /// <summary>
 /// Modal dialogs over the element's window (XamlRoot). The dialogs are built here in code; only
-/// the login dialog is a page of its own (Views/User/LoginDialog), made in ModalView.LoginDialog.cs
-/// where the pages are built.
+/// the login dialog is a page of its own (Views/User/LoginDialog).
 /// </summary>
-public static partial class ModalView
+public static class ModalView
 {
     /// <summary>
     /// Shows a message with one button that closes it.
@@ -135,24 +135,14 @@ public static partial class ModalView
     /// </summary>
     public static async Task<bool> LoginDialogAsync(FrameworkElement element, string userName, string lastPw = "")
     {
-        ContentDialog? dialog = null;
-        CreateLoginDialog(userName, lastPw, ref dialog);
-        if (dialog is null)
-        {
-            return false;
-        }
+        var dialog = new LoginDialog();
+        dialog.SetUserName(userName, lastPw);
         dialog.XamlRoot = element.XamlRoot;
         dialog.RequestedTheme = element.ActualTheme;
 
         var result = await dialog.ShowAsync();
         return result == ContentDialogResult.Primary;
     }
-
-    /// <summary>
-    /// Makes the login page (LoginDialog); implemented in ModalView.LoginDialog.cs, which is built
-    /// with the XAML pages.
-    /// </summary>
-    static partial void CreateLoginDialog(string userName, string lastPw, ref ContentDialog? dialog);
 
     /// <summary>
     /// XamlRoot must come from an element already in the visual tree, or ShowAsync fails.
