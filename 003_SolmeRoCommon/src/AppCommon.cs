@@ -460,7 +460,8 @@ namespace SolmeRo.Common
 
 
         /// <summary>
-        /// UserPage is registered only when user management is enabled. Further items come from
+        /// UserPage is registered only when user management is enabled; the settings (shown to admins
+        /// only, see HandleAdminMenuItems) and the about page always. Further items come from
         /// OnSetupMenuItems subscribers.
         /// </summary>
         static void SetupMenuItems()
@@ -471,6 +472,8 @@ namespace SolmeRo.Common
                 {
                     Shell.RegisterMenuItemFromSymbol(_menuTextUser, "SolmeRo.Common.Views.User.UserPage", Symbol.Contact, true);
                 }
+                Shell.RegisterMenuItemFromSymbol(_menuTextSettings, "SolmeRo.Common.Views.Settings.SettingsPage", Symbol.Setting, true);
+                Shell.RegisterMenuItemFromSymbol("Info", "SolmeRo.Common.Views.AboutPage", Symbol.Help, true);
 
                 OnSetupMenuItems?.Invoke(null, new OnSetupMenuItemsEventArgs());
             }

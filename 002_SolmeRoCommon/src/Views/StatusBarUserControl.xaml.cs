@@ -18,6 +18,14 @@ public sealed partial class StatusBarUserControl : UserControl
 
     public StatusBarViewModel ViewModel { get; set; }
 
+    /// <summary>
+    /// A click on the user name opens the login dialog to change the user.
+    /// </summary>
+    void UserInfoClicked(object sender, Microsoft.UI.Xaml.Input.PointerRoutedEventArgs e)
+    {
+        ViewModel.ChangeUserCommand.Execute(null);
+    }
+
     void SystemInfoClicked(object sender, Microsoft.UI.Xaml.Input.PointerRoutedEventArgs e)
     {
         // Looks up the about page by the full name stored in its menu tag; nothing happens if that
