@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using Autofac;
 using EinkaufsMonitor.Setting;
 using EinkaufsMonitor.Setting.BelegErfassung;
+using EinkaufsMonitor.Tests.Kwp;
 using EinkaufsMonitor.ViewModels;
 using EinkaufsMonitorBL.Data.HT;
 using EinkaufsMonitorBL.Data.KWP.Settings;
@@ -29,37 +30,7 @@ public sealed class AppContainerTests : IDisposable
     [Fact]
     public void EveryViewModelAndServiceThatAPageResolvesIsRegistered()
     {
-        AppCommon.AppDataDirectory = _folder;
-        AppCommon.DataStorage = new DataStorageSqlSugar
-        {
-            ConnectionConfig = new ConnectionConfig
-            {
-                DbType = DbType.Sqlite,
-                ConnectionString = $"DataSource={Path.Combine(_folder, "em.sqlite3")}",
-                InitKeyType = InitKeyType.Attribute,
-                IsAutoCloseConnection = true
-            }
-        };
-        AppCommon.DataStorage.Init();
-
-        var appType = typeof(ExtraStatusBarViewModel).Assembly.GetType("EinkaufsMonitor.App")!;
-        var app = RuntimeHelpers.GetUninitializedObject(appType);
-        var onSetupContainer = (EventHandler<OnSetupContainerEventArgs>)Delegate.CreateDelegate(
-            typeof(EventHandler<OnSetupContainerEventArgs>), app, appType.GetMethod("OnSetupContainer", Private)!);
-        AppCommon.OnSetupContainer += onSetupContainer;
-        try
-        {
-            typeof(AppCommon).GetMethod("SetupContainer", Private)!.Invoke(null, null);
-        }
-        finally
-        {
-            AppCommon.OnSetupContainer -= onSetupContainer;
-        }
-        typeof(AppCommon).GetMethod("SetupLocalSettingService", Private)!.Invoke(null, null);
-        appType.GetMethod("InitDbTables", Private)!.Invoke(null, null);
-        appType.GetMethod("EnsureSettings", Private)!.Invoke(app, null);
-        var settings = AppCommon.Container!.Resolve<ISettingsService>();
-        settings.SetValue(EmKeys.DatenVerzeichnis, Path.Combine(_folder, "Daten"));
+        BuildContainer();
 
         Assert.Equal(
             new[] { typeof(SystemSettingsHandler), typeof(TransferSettingHandler), typeof(BelegErfassungSettingsHandler), typeof(KwpSettingHandler), typeof(EmSettingHandler) }
@@ -97,6 +68,69 @@ public sealed class AppContainerTests : IDisposable
         }
         failures.RemoveAll(f => f == null);
         Assert.True(failures.Count == 0, string.Join("\n", failures));
+    }
+
+    /// <summary>
+    /// The settings editor runs an "action" setting through CurrentSettingViewModel.DoAction: the
+    /// method named in its Options, on the service the container registers for it. Both connection
+    /// tests stop at their settings check (nothing is filled in yet) and tell the user so.
+    /// </summary>
+    [Fact]
+    public async Task EachActionSettingRunsItsConnectionTestThroughDoAction()
+    {
+        var notifications = new RecordingNotifications();
+        BuildContainer(b => b.RegisterInstance(notifications).As<IUserNotificationService>());
+
+        var actions = AppCommon.Container.Resolve<ISettingsService>().GetAllSettings().Where(s => s.Type == "action").ToList();
+        Assert.Equal(new[] { "TestEmailSettingsAsync", "TestSmtpSettingsAsync" }, actions.Select(s => s.Options));
+        foreach (var action in actions)
+            await new CurrentSettingViewModel { CurrentSetting = action }.DoActionCommand.ExecuteAsync(null);
+
+        Assert.Equal(new[] { "Die Einstellungen sind nicht vollständig!", "Die SMTP-Einstellungen sind nicht vollständig!" },
+            notifications.Messages.Select(m => m.Message));
+    }
+
+    /// <summary>
+    /// The container as AppCommon.SetupContainer builds it with App.OnSetupContainer, then
+    /// extraRegistrations (handed the builder last, as a further OnSetupContainer subscriber), with
+    /// App's tables and the settings of every registered handler.
+    /// </summary>
+    private void BuildContainer(Action<ContainerBuilder> extraRegistrations = null)
+    {
+        AppCommon.AppDataDirectory = _folder;
+        AppCommon.DataStorage = new DataStorageSqlSugar
+        {
+            ConnectionConfig = new ConnectionConfig
+            {
+                DbType = DbType.Sqlite,
+                ConnectionString = $"DataSource={Path.Combine(_folder, "em.sqlite3")}",
+                InitKeyType = InitKeyType.Attribute,
+                IsAutoCloseConnection = true
+            }
+        };
+        AppCommon.DataStorage.Init();
+
+        var appType = typeof(ExtraStatusBarViewModel).Assembly.GetType("EinkaufsMonitor.App")!;
+        var app = RuntimeHelpers.GetUninitializedObject(appType);
+        var onSetupContainer = (EventHandler<OnSetupContainerEventArgs>)Delegate.CreateDelegate(
+            typeof(EventHandler<OnSetupContainerEventArgs>), app, appType.GetMethod("OnSetupContainer", Private)!);
+        EventHandler<OnSetupContainerEventArgs> extra = (_, e) => extraRegistrations?.Invoke(e.Builder);
+        AppCommon.OnSetupContainer += onSetupContainer;
+        AppCommon.OnSetupContainer += extra;
+        try
+        {
+            typeof(AppCommon).GetMethod("SetupContainer", Private)!.Invoke(null, null);
+        }
+        finally
+        {
+            AppCommon.OnSetupContainer -= onSetupContainer;
+            AppCommon.OnSetupContainer -= extra;
+        }
+        typeof(AppCommon).GetMethod("SetupLocalSettingService", Private)!.Invoke(null, null);
+        appType.GetMethod("InitDbTables", Private)!.Invoke(null, null);
+        appType.GetMethod("EnsureSettings", Private)!.Invoke(app, null);
+        var settings = AppCommon.Container!.Resolve<ISettingsService>();
+        settings.SetValue(EmKeys.DatenVerzeichnis, Path.Combine(_folder, "Daten"));
     }
 
     private static string Resolve(Type type, string what)

@@ -1,5 +1,6 @@
 using EinkaufsMonitorBL.Setting;
 using EinkaufsMonitorBL.Setting.MailNotification;
+using EinkaufsMonitorBL.Transfer.EMail;
 using SolmeRo.CommonBL.Services;
 using SettingsRow = SolmeRo.CommonBL.Data.Types.Settings;
 
@@ -7,7 +8,8 @@ namespace EinkaufsMonitor.Setting;
 
 /// <summary>
 /// Registers the settings of the transfer (FTP download, mailbox import) and of the daily mail
-/// notification with its SMTP account, with the defaults the readers fall back to.
+/// notification with its SMTP account, with the defaults the readers fall back to, and the
+/// connection tests of both accounts as "action" settings (Options: the method DoAction runs).
 /// </summary>
 public class TransferSettingHandler : ISettingHandler
 {
@@ -41,6 +43,9 @@ public class TransferSettingHandler : ISettingHandler
         new SettingsRow(TransferKeys.Pop3EmailPassword, "", 270, "E-Mail-Passwort", "Passwort des Postfachs.", "password", "E-Mail"),
         new SettingsRow(TransferKeys.LsEmailUser, "", 280, "E-Mail-Benutzer Lieferscheine",
             "Postfach für Lieferscheine (LS-Erfassung), leer = keines.", "text", "E-Mail"),
+        new SettingsRow("TestEmailSettings", "", 290, "E-Mail-Verbindung testen",
+            "Meldet sich mit den gespeicherten Einstellungen am Postfach an.", "action", "E-Mail", 0,
+            nameof(EmailService.TestEmailSettingsAsync)),
 
         new SettingsRow(MailNotificationKeys.DailyMailServiceActive, "false", 300, "Tägliche E-Mail aktiv",
             "Jeder Benutzer erhält täglich eine E-Mail mit den Rechnungen zur Prüfung.", "bool", "Benachrichtigung", 30),
@@ -60,6 +65,9 @@ public class TransferSettingHandler : ISettingHandler
         new SettingsRow(MailNotificationKeys.SmtpUser, "", 380, "SMTP-Benutzer", "Benutzer des SMTP-Kontos.", "text", "Benachrichtigung"),
         new SettingsRow(MailNotificationKeys.SmtpPassword, "", 390, "SMTP-Passwort", "Passwort des SMTP-Kontos.", "password", "Benachrichtigung"),
         new SettingsRow(MailNotificationKeys.SmtpFromAddress, "", 400, "Absender-Adresse", "Absender der E-Mails.", "text", "Benachrichtigung"),
+        new SettingsRow("TestSmtpSettings", "", 410, "SMTP-Verbindung testen",
+            "Sendet mit den gespeicherten Einstellungen eine Test-E-Mail an den SMTP-Benutzer.", "action", "Benachrichtigung", 0,
+            nameof(EmailSendService.TestSmtpSettingsAsync)),
     };
 
     private static string PruefungsartOptions =>
