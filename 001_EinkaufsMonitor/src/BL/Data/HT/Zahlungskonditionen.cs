@@ -38,44 +38,48 @@ public static class Zahlungskonditionen
                 // kein Kürzel, hier gibt es gar nichts zu tun
                 return;
             }
-            beleg.Abbuchung = lieferantenInfos.Abbuchung;
             var skontoProzent = lieferantenInfos.Skonto;
             var skontoTage = lieferantenInfos.SkontoTage;
             var nettoTage = lieferantenInfos.NettoTage;
-            // These master-data values replace the due date and discount 1 entirely. The discount
-            // base is always the gross total.
-            beleg.SkontoBasis = beleg.BruttoGesamtBetrag;
-            beleg.SkontoProzent1 = skontoProzent;
+            DateTime faelligkeitsDatum;
+            DateTime skontoDatum1;
             switch (lieferantenInfos.SkontoArt)
             {
                 case 0: // Tage
-                    beleg.FaelligkeitsDatum = beleg.BelegDatum.AddDays(nettoTage);
-                    beleg.SkontoDatum1 = beleg.BelegDatum.AddDays(skontoTage);
+                    faelligkeitsDatum = beleg.BelegDatum.AddDays(nettoTage);
+                    skontoDatum1 = beleg.BelegDatum.AddDays(skontoTage);
                     break;
                 case 1: // immer am x
                     // For case 1, skontoTage and nettoTage are days of the month, not day counts.
                     // A day number that does not exist in the target month, such as 31 in April,
                     // throws and is logged by the catch below.
-                    beleg.FaelligkeitsDatum = beleg.BelegDatum.DayInMonth(nettoTage);
-                    beleg.SkontoDatum1 = beleg.BelegDatum.DayInMonth(skontoTage);
+                    faelligkeitsDatum = beleg.BelegDatum.DayInMonth(nettoTage);
+                    skontoDatum1 = beleg.BelegDatum.DayInMonth(skontoTage);
                      break;
                 case 2: // Arbeitstage
-                    beleg.FaelligkeitsDatum = beleg.BelegDatum.AddWorkinDays(nettoTage);
-                    beleg.SkontoDatum1 = beleg.BelegDatum.AddWorkinDays(skontoTage);
+                    faelligkeitsDatum = beleg.BelegDatum.AddWorkinDays(nettoTage);
+                    skontoDatum1 = beleg.BelegDatum.AddWorkinDays(skontoTage);
                     break;
                 case 3: // Nächsten Monat
-                    beleg.FaelligkeitsDatum = beleg.BelegDatum.DayInNextMonth(nettoTage);
-                    beleg.SkontoDatum1 = beleg.BelegDatum.DayInNextMonth(skontoTage);
+                    faelligkeitsDatum = beleg.BelegDatum.DayInNextMonth(nettoTage);
+                    skontoDatum1 = beleg.BelegDatum.DayInNextMonth(skontoTage);
                     break;
                 case 4: // übernächsten Monat
-                    beleg.FaelligkeitsDatum = beleg.BelegDatum.DayInNextNextMonth(nettoTage);
-                    beleg.SkontoDatum1 = beleg.BelegDatum.DayInNextNextMonth(skontoTage);
+                    faelligkeitsDatum = beleg.BelegDatum.DayInNextNextMonth(nettoTage);
+                    skontoDatum1 = beleg.BelegDatum.DayInNextNextMonth(skontoTage);
                     break;
                 default:
-                    beleg.FaelligkeitsDatum = beleg.BelegDatum.AddDays(nettoTage);
-                    beleg.SkontoDatum1 = beleg.BelegDatum.AddDays(skontoTage);
+                    faelligkeitsDatum = beleg.BelegDatum.AddDays(nettoTage);
+                    skontoDatum1 = beleg.BelegDatum.AddDays(skontoTage);
                     break;
             };
+            beleg.Abbuchung = lieferantenInfos.Abbuchung;
+            // These master-data values replace the due date and discount 1 entirely. The discount
+            // base is always the gross total.
+            beleg.SkontoBasis = beleg.BruttoGesamtBetrag;
+            beleg.SkontoProzent1 = skontoProzent;
+            beleg.FaelligkeitsDatum = faelligkeitsDatum;
+            beleg.SkontoDatum1 = skontoDatum1;
             // For example, 1190.00 at 3 % gives 35.70. Here the discount amount is always derived
             // from the percentage, never stored.
             var skontoBetrag = (beleg.SkontoBasis * beleg.SkontoProzent1) / 100m;
