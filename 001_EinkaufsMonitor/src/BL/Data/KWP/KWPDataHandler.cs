@@ -223,9 +223,12 @@ public class KWPDataHandler
             .FirstOrDefault(s => s.Attribute("name")?.Value == "Projekt")?
             .Attribute("pfad")?.Value;
 
+        if (result == null) return null;
+
         // The "pfad" value is split on '|'; fields 1, 2, 4 and 5 are server, database, user and
-        // password, e.g. "x|srv|db|x|usr|pw". Fewer than six fields throws here.
+        // password, e.g. "x|srv|db|x|usr|pw". Fewer than six fields yields null.
         var dbArr = result.Split('|');
+        if (dbArr.Length < 6) return null;
         return new KWPServerInfo
         {
             Server = dbArr[1],
