@@ -67,7 +67,9 @@ public static class KwpArchivDb
             }
 
             //2. Betreff
-            string newBetreff = maxLength($"Eingangsrechnung vom {beleg.BelegDatum:dd.MM.yyyy} Rech.-Nr {beleg.BelegNummer}", 255);
+            string newBetreff = (beleg.BelegArt == "LS" || beleg.BelegArt == "LF")
+                ? maxLength($"Lieferschein vom {beleg.BelegDatum:dd.MM.yyyy} Beleg-Nr {beleg.BelegNummer}", 255)
+                : maxLength($"Eingangsrechnung vom {beleg.BelegDatum:dd.MM.yyyy} Rech.-Nr {beleg.BelegNummer}", 255);
             if (ah.Betreff != newBetreff)
             {
                 ah.Betreff = newBetreff;
