@@ -56,8 +56,8 @@ public class KwpBestellungHelper(IKwpDataService kwpDataService)
             bestellung.BestellAdr = beleg.LieferantAdressKuerzel;
             bestellung.LieferTermin = beleg.LieferDatum;
 
-            // The order header is saved before its lines; errors are only logged, so the caller
-            // cannot tell whether creation failed or left a header without lines.
+            // The order header is saved before its lines; errors are logged and passed on to the
+            // caller.
             _bestellungAccess.Save(bestellung);
             List<BestellPos> bestellTdPositionenNeu = ErzeugePositionen(beleg, currentUser);
             foreach (BestellPos bestellPos in bestellTdPositionenNeu)
@@ -68,6 +68,7 @@ public class KwpBestellungHelper(IKwpDataService kwpDataService)
         catch (Exception e)
         {
             Log.Error(e, "Fehler beim Erzeugen der Bestellung");
+            throw;
         }
         finally
         {
