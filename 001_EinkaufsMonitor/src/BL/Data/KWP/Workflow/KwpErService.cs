@@ -452,9 +452,9 @@ namespace EinkaufsMonitor.BL.Data.KWP.Workflow
         /// <returns>true, wenn die ER geändert wurde</returns>
         private bool HandlePossibleAbbuchungUpdate(rebEinRechnung er, Beleg beleg)
         {
-            // No change when the Beleg has no Abbuchung and the ER is unpaid (status 0), or when
-            // both already show Abbuchung (status 3).
-            if ((beleg.Abbuchung != true) && (er.Zahlungsstatus == 0)) return false;
+            // No change when the Beleg has no Abbuchung and the ER shows no Abbuchung (status other
+            // than 3), or when both already show Abbuchung (status 3).
+            if ((beleg.Abbuchung != true) && (er.Zahlungsstatus != 3)) return false;
 
             if ((beleg.Abbuchung == true) && er.Zahlungsstatus == 3) return false;
 
@@ -590,16 +590,17 @@ namespace EinkaufsMonitor.BL.Data.KWP.Workflow
 
             try
             {
-                // The flag is saved before the file is written, so a failed write still leaves the
-                // Beleg flagged and excluded from later placement and transfer.
-                beleg.SetKwpErechnungskontrolleFlag(true);
-                _belegDbService.SaveBelegToDB(beleg, false);
+                // The flag is saved only after the file is written, so a failed write leaves the
+                // Beleg unflagged and it is placed again on the next run.
                 FileEx.EnsureDirectoryExists(dir);
                 // An existing file with the same name in the folder is overwritten.
                 File.WriteAllBytes(Path.Combine(dir, beleg.DateiNameNeu), beleg.Datei.DateiDaten);
+                beleg.SetKwpErechnungskontrolleFlag(true);
+                _belegDbService.SaveBelegToDB(beleg, false);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Log.Error(e, "Fehler KWP eRechnungskontrolle.");
                 _sysLogService.Error("KWP", "Fehler KWP eRechnungskontrolle! Datei konnte nicht im Verzeichnis für KWP eRechnungskontrolle gespeichert werden.", "");
                 return true;
             }
