@@ -177,6 +177,8 @@ namespace EinkaufsMonitor.BL.Import;
 				{
 					//aktuelle Suchmaske
 					var w = word.Trim();
+					if (string.IsNullOrEmpty(w))
+						continue;
 					//z.B. für NEB: \b(N.?EB|NE.?B|NEB)\b
 					var wPatter = GetAllgemeinKostenPattern(w);
 					var foundVals = Regex.Matches(text, wPatter, RegexOptions.IgnoreCase).Select(m => m.Value).ToList();
