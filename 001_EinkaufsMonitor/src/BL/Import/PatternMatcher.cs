@@ -146,6 +146,10 @@ namespace EinkaufsMonitor.BL.Import;
 						result.Append('-');
 					}
 				}
+				else if (!char.IsUpper(p) && !char.IsDigit(p))
+				{
+					continue;
+				}
 				else if (char.ToUpper(cleaned[cleanedIndex]) == p)
 				{
 					result.Append(p);
