@@ -236,6 +236,7 @@ namespace EinkaufsMonitor.BL.Transfer
 				currentZugferdLocalDownloadDirectory = GetCurrentZugferdLocalDownloadDirectory();
 				ftpDownloadFileList = GetZugFerdDownloadFileListFromGH();
 				if (ftpDownloadFileList == null || ftpDownloadFileList.Count <= 0) return;
+				ftpDownloadFileList = GetFileListNotDownloadedYet(ftpDownloadFileList, currentZugferdLocalDownloadDirectory);
 				if (ftpDownloadFileList.Count > 0)
 				{
 					DownloadZugFerdFiles(ftpDownloadFileList);
@@ -253,8 +254,8 @@ namespace EinkaufsMonitor.BL.Transfer
 			}
 
 			// The copy and archive steps run even when the download is skipped by an earlier
-			// return; the list below is the server listing, and each file is handled independently
-			// so one failure does not stop the rest.
+			// return; the list below is the server listing without the files already imported,
+			// and each file is handled independently so one failure does not stop the rest.
 			foreach (var fileName in ftpDownloadFileList)
 			{
 				downloadInfo.Details = string.Join(';', ftpDownloadFileList);
