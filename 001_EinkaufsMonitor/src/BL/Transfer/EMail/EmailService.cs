@@ -646,6 +646,7 @@ public class EmailService : IEmailService
         catch (Exception ex)
         {
             _sysLogService.Error(EMAIL, "Fehler beim Speichern der Datei: " + (part.FileName ?? "unknown"), ExHelper.GetExtendedMessage("", ex));
+            throw;
         }
     }
 
