@@ -186,9 +186,9 @@ internal class WinScpClient : IClient
 
     private static string EnsureTrailingBackSlash(string directory)
     {
-        // Leading and trailing separators are removed and one backslash is added, e.g. "C:\\dl/"
+        // Trailing separators are removed and one backslash is added, e.g. "C:\\dl/"
         // becomes "C:\\dl\\".
-        directory = directory.TrimStart('/').TrimStart('\\').TrimEnd('/').TrimEnd('\\');
+        directory = directory.TrimEnd('/').TrimEnd('\\');
         directory = directory + @"\";
         return directory;
     }
