@@ -384,8 +384,16 @@ public class ImportFileService : IImportFileService
             return false;
         }
 
-        _kostentraegerAnalyserService.AnalyzeUgl(beleg);
-        _belegDbService.SaveBelegToDB(beleg, true);
+        try
+        {
+            _kostentraegerAnalyserService.AnalyzeUgl(beleg);
+            _belegDbService.SaveBelegToDB(beleg, true);
+        }
+        catch (Exception)
+        {
+            FileEx.Delete(Path.Combine(_uglDir, beleg.DateiNameNeu));
+            throw;
+        }
 
         MoveFileToArchivDir(filePath);
         //Aufräumen
@@ -526,7 +534,7 @@ public class ImportFileService : IImportFileService
     private string RemoveNotAllowedCharsForFilename(string fileName)
     {
         // Every listed character becomes "_". Example: "A/B.C" becomes "A_B_C".
-        char[] notAllowed = new char[] {',', '.', '/', '\\', '*', '+', '?', '%', '&', '#', '|', '<', '>', '^', '°'};
+        char[] notAllowed = new char[] {',', '.', '/', '\\', '*', '+', '?', '%', '&', '#', '|', '<', '>', '^', '°', ':', '"'};
         string fn = fileName;
         foreach (char nC in notAllowed)
         {
