@@ -419,11 +419,10 @@ namespace EinkaufsMonitor.BL.UGL.Processor.Export
             {
                 throw new DataException($"Zeilenlänge überschreitet erlaubtes Maximum von {maxlaenge}");
             }
-            // Every record is padded to maxlaenge - 1 with a trailing space, giving exactly
-            // maxlaenge characters, e.g. 200 under version 4 and 350 under version 5. A line of
-            // exactly maxlaenge characters passes the check above and keeps that length after
-            // padding.
-            return string.Format($"{{0,-{maxlaenge - 1}}} ", zeile);
+            // Every record is padded on the right with spaces to exactly maxlaenge characters,
+            // e.g. 200 under version 4 and 350 under version 5. A line of exactly maxlaenge
+            // characters passes the check above and keeps that length after padding.
+            return string.Format($"{{0,-{maxlaenge}}}", zeile);
         }
 
         /// <summary>
