@@ -91,16 +91,14 @@ namespace EinkaufsMonitor.BL.UGL.Processor.Export
                 uglList.Add(DtoToUgl.DtoToPoa(poa, version));
 
                 // hol Zuschlag zur POA und schreibe POZ
-                var poz = kop.Positionzuschlagsdaten.FirstOrDefault(p => p.PosNrGH == poa.PosNrGH);
-                if (poz != null)
+                foreach (var poz in kop.Positionzuschlagsdaten.Where(p => p.PosNrGH == poa.PosNrGH))
                 {
                     uglList.Add(DtoToUgl.DtoToPoz(poz, version));
                     zuschlagPosNr.Add(poz.PosNrGH);
                 }
 
                 // hol Text zur POA und schreibe POT
-                var pot = kop.Positiontextdaten.FirstOrDefault(p => p.PosNrGH == poa.PosNrGH);
-                if (pot != null)
+                foreach (var pot in kop.Positiontextdaten.Where(p => p.PosNrGH == poa.PosNrGH))
                 {
                     uglList.Add(DtoToUgl.DtoToPot(pot, version));
                     textPosNr.Add(pot.PosNrGH);
