@@ -156,8 +156,8 @@ namespace EinkaufsMonitor.BL.UGL.Processor
             // range.
             int intValue = (int)(uglWert * (decimal)Math.Pow(10, uglFeld.Nachkommastellen));
 
-            string zeroFormat = $"D{uglFeld.Laenge}";
-            return intValue.ToString(zeroFormat);
+            string zeroFormat = intValue < 0 ? $"D{uglFeld.Laenge - 1}" : $"D{uglFeld.Laenge}";
+            return intValue < 0 ? "-" + Math.Abs((long)intValue).ToString(zeroFormat) : intValue.ToString(zeroFormat);
         }
 
         public static string WriteUglDatenText(string uglWert, UglFeld uglFeld)
