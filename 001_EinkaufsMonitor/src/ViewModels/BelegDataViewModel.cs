@@ -280,11 +280,11 @@ namespace EinkaufsMonitor.ViewModels
                     return;
                 }
 
-                // An existing file with the same name is reused as is, so two documents sharing an
-                // original file name show whichever was written first.
-                if (!File.Exists(filepath))
+                // The file is always rewritten with this document's data, so two documents sharing
+                // an original file name each show their own content.
                 {
                     var pdfBytes = beleg.Datei.DateiDaten;
+                    PdfWebViewSource = new Uri("about:blank");
                     File.WriteAllBytes(filepath, pdfBytes);
                 }
                 PdfWebViewSource = new Uri(filepath);
