@@ -418,8 +418,8 @@ public partial class BelegErfassungViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Ignores disabled pages, so when all remaining pages are checked the whole source file is
-    /// copied instead of building a partial PDF.
+    /// A disabled page means part of the file is already stored, so a partial PDF is built. Only
+    /// when every page is enabled and checked is the whole source file copied.
     /// </summary>
     private bool allCbsChecked()
     {
@@ -427,7 +427,7 @@ public partial class BelegErfassungViewModel : ObservableObject
 
         foreach (var cb in PageCBs)
         {
-            if (!cb.IsEnabled) continue;
+            if (!cb.IsEnabled) return false;
             if (cb.IsChecked != true) return false;
         }
 
@@ -757,10 +757,10 @@ public partial class BelegErfassungViewModel : ObservableObject
             {
                 SkontoDatum = $"{belegDatum.AddDays(skontoTage):dd.MM.yyyy}";
                 // An existing discount percent is kept. The supplier value is only a default,
-                // formatted with the invariant culture.
+                // formatted with the current culture.
                 if (string.IsNullOrEmpty(ProzentSkonto))
                 {
-                    ProzentSkonto = skonto.ToString(CultureInfo.InvariantCulture);
+                    ProzentSkonto = skonto.ToString(CultureInfo.CurrentCulture);
                 }
             }
 
@@ -807,7 +807,7 @@ public partial class BelegErfassungViewModel : ObservableObject
             beleg.KeinePruefung = SelectedLieferant.KWP_eRechnungskontrolle;
             // If parsing fails, TryParseExact sets the date to DateTime.MinValue rather than
             // keeping the value set above. The same holds for the other dates parsed here.
-            DateTime.TryParseExact(BelegDatum, "d.M.yyyy", new CultureInfo("de"), DateTimeStyles.AllowWhiteSpaces, out belegDatum);
+            DateTime.TryParseExact(BelegDatum, new[] { "d.M.yyyy", "d.M.yy" }, new CultureInfo("de"), DateTimeStyles.AllowWhiteSpaces, out belegDatum);
             beleg.BelegDatum = belegDatum;
 
             DateTime.TryParseExact(LeistungsDatum, "d.M.yyyy", new CultureInfo("de"), DateTimeStyles.AllowWhiteSpaces, out lieferDatum);
@@ -1063,6 +1063,8 @@ public partial class BelegErfassungViewModel : ObservableObject
             return;
         }
 
+        PageCBs = null;
+        _pdfDocument = null;
         AllCheckEnabled = true;
         // The setting is compared in lower case, so only a value of "true" in any casing turns it
         // on.
