@@ -453,8 +453,8 @@ namespace EinkaufsMonitor.ViewModels
             var abtNr = SelectedRechnung.GetKwpAbtNr();
             // The non-short-circuit | evaluates both sides, so deps.Contains runs even for
             // Geschäftsführung. With these bools the result is the same as with ||. The role check
-            // looks only at the department of SelectedRechnung, but it is then applied to every
-            // selected entry.
+            // looks only at the department of SelectedRechnung; below, entries of other
+            // departments are skipped unless the user is Geschäftsführung.
             if (user.UserRoles.Contains("Geschäftsführung") |
                 (user.UserRoles.Contains("Abteilungsleitung") && deps.Contains(abtNr)))
             {
@@ -466,6 +466,11 @@ namespace EinkaufsMonitor.ViewModels
 
                 foreach (var rechnung in SelectedRechnungen)
                 {
+                    if (!user.UserRoles.Contains("Geschäftsführung") && !deps.Contains(rechnung.GetKwpAbtNr()))
+                    {
+                        continue;
+                    }
+
                     // Entries that are locked are skipped one by one with a message, and the rest
                     // of the selection is still reassigned.
                     if(!await IsModifyAllowed(rechnung))
