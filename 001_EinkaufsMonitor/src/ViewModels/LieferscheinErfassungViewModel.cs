@@ -661,9 +661,9 @@ namespace EinkaufsMonitor.ViewModels
                 beleg.LieferantUsStId = SelectedLieferant.UsStId;
                 beleg.KundenNummer = SelectedLieferant.EigeneKundenNummer;
                 beleg.KeinePruefung = SelectedLieferant.KWP_eRechnungskontrolle;
-                // TryParseExact leaves DateTime.MinValue on failure, overwriting the default of
+                // TryParse leaves DateTime.MinValue on failure, overwriting the default of
                 // today set above.
-                DateTime.TryParseExact(BelegDatum,"d.M.yyyy", new CultureInfo("de"), DateTimeStyles.AllowWhiteSpaces, out belegDatum);
+                DateTime.TryParse(BelegDatum, new CultureInfo("de-DE"), DateTimeStyles.AllowWhiteSpaces, out belegDatum);
                 beleg.BelegDatum = belegDatum;
                 DateTime.TryParseExact(LieferDatum,"d.M.yyyy", new CultureInfo("de"), DateTimeStyles.AllowWhiteSpaces, out liefDatum);
                 beleg.LieferDatum = liefDatum;
@@ -825,6 +825,7 @@ namespace EinkaufsMonitor.ViewModels
             }
 
             string path = Path.Combine(GetErfassungFolder(), value);
+            PageCBs = null;
 
             if (await LoadPDFAsync(path) == false)
             {
