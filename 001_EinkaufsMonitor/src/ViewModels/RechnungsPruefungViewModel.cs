@@ -266,12 +266,12 @@ public partial class RechnungsPruefungViewModel : ViewModelBase
             var user = _userService.CurrentUser;
             var depts = user.Departments;
             // SelectedRechnung is dereferenced without a null check, so this method relies on a
-            // selection; the error is caught and logged. The rights check uses only the department
-            // of the selected invoice, even though all selected invoices are changed.
+            // selection; the error is caught and logged. The rights check uses the department of
+            // every selected invoice, because all selected invoices are changed.
             var abtnr = SelectedRechnung.GetKwpAbtNr();
             // The non-short-circuit | evaluates both operands; the result is the same as with ||.
             if (user.UserRoles.Contains("Geschäftsführung") |
-               (user.UserRoles.Contains("Abteilungsleitung") && depts.Contains(abtnr)))
+               (user.UserRoles.Contains("Abteilungsleitung") && depts.Contains(abtnr) && SelectedRechnungen.All(r => depts.Contains(r.GetKwpAbtNr()))))
             {
                 var newPlUser = await SelectProjektleitung.SelectProjektleitungDialogAsync(AppCommon.MainRoot);
 
