@@ -23,6 +23,7 @@ namespace EinkaufsMonitor.Views.Dialog
         private readonly decimal _mwst;
         private bool _editSkontoBetrag;
         private bool _editSkontoProzent;
+        private bool _skipBruttoChanged;
 
         /// <summary>
         /// Setting the record fills the boxes and then locks fields for ZUGFeRD. This needs
@@ -77,7 +78,9 @@ namespace EinkaufsMonitor.Views.Dialog
         private void GetValuesFromBeleg()
         {
             TextBoxRechungsNr.Text = BelegData.BelegNummer;
-            TextBoxBruttoBetrag.Text = $"{BelegData.BruttoGesamtBetrag:F2}";
+            string bruttoText = $"{BelegData.BruttoGesamtBetrag:F2}";
+            _skipBruttoChanged = TextBoxBruttoBetrag.Text != bruttoText;
+            TextBoxBruttoBetrag.Text = bruttoText;
             TextBoxNettoBetrag.Text = $"{BelegData.NettoGesamtBetrag:F2}";
             TextBoxBelegDatum.Text = BelegData.BelegDatum.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
             TextBoxNettoDatum.Text = BelegData.FaelligkeitsDatum.HasValue
@@ -404,6 +407,12 @@ namespace EinkaufsMonitor.Views.Dialog
         /// </summary>
         private void TextBoxBruttoBetrag_OnTextChanged(object sender, TextChangedEventArgs e)
         {
+            if (_skipBruttoChanged)
+            {
+                _skipBruttoChanged = false;
+
+                return;
+            }
             try
             {
                 decimal bruttoBetrag = Convert.ToDecimal(TextBoxBruttoBetrag.Text);
