@@ -38,6 +38,7 @@ public sealed partial class ExportDialog: ContentDialog
     private readonly DispatcherQueue _dispatcherQueue;
 
     private List<Beleg> _rechnungen;
+    private bool _exportLaeuft;
     private bool nachLeistungsDatum = false;
     private const string nachLeistungsDatumSettingKey = "ExportDialog_NachLeistungsDatum";
     private const string plSettingKey = "ExportDialog_PL";
@@ -127,8 +128,9 @@ public sealed partial class ExportDialog: ContentDialog
 
     private void GetRechnungenToExport()
     {
-        // During construction the controls are not all set yet, so no query is run.
-        if (_init) return;
+        // During construction the controls are not all set yet, and during an export the list is
+        // in use, so no query is run.
+        if (_init || _exportLaeuft) return;
 
         if (!nachLeistungsDatum)
         {
@@ -216,6 +218,8 @@ public sealed partial class ExportDialog: ContentDialog
     private void ExportHtt(string dir)
     {
         var jsonFiles = new List<string>();
+        var exportierteBelege = new List<Beleg>();
+        var paketGespeichert = false;
         var tempPath = Path.GetTempPath();
         const string pathShort = "SolmeRo_EM_Export";
         // Each run gets its own timestamped temp folder under the system temp path, so the JSON
@@ -247,6 +251,7 @@ public sealed partial class ExportDialog: ContentDialog
                 File.WriteAllText(pp, b);
 
                 jsonFiles.Add(pp);
+                exportierteBelege.Add(beleg);
             }
             catch (Exception ex)
             {
@@ -294,6 +299,7 @@ public sealed partial class ExportDialog: ContentDialog
             FileEx.EnsureDirectoryExists(dir);
             var pp = Path.Combine(dir, fileName);
             File.WriteAllBytes(pp, dataStream.ToArray());
+            paketGespeichert = true;
         }
         catch (Exception ex)
         {
@@ -303,16 +309,20 @@ public sealed partial class ExportDialog: ContentDialog
         }
 
         // set exportflag to belege
+        if (!paketGespeichert)
+        {
+            exportierteBelege.Clear();
+        }
 
         try
         {
-            // This loop covers every selected invoice, not just those written to the package.
+            // This loop covers only invoices written to a saved package.
             // Count here counts flagged invoices. An exception stops the loop, so later invoices
             // stay unflagged.
-            foreach (var beleg in _rechnungen)
+            foreach (var beleg in exportierteBelege)
             {
                 Count++;
-                SetFortschrittText($"Status setzen Beleg {Count} von {_rechnungen.Count}");
+                SetFortschrittText($"Status setzen Beleg {Count} von {exportierteBelege.Count}");
 
                 if (!string.IsNullOrEmpty(mandantenId))
                 {
@@ -445,6 +455,7 @@ public sealed partial class ExportDialog: ContentDialog
         // Disabling the button prevents a second run while the background export is still working
         // on _rechnungen.
         ExportButton.IsEnabled = false;
+        _exportLaeuft = true;
 
         // ContinueWith runs whether or not ExportRechnungen threw, so the dialog always closes.
         // ExportDone is set to true even after an exception.
