@@ -73,8 +73,8 @@ namespace EinkaufsMonitor.Views.Dialog
         }
 
         /// <summary>
-        /// Only one filter box is active at a time. Typing in one box clears the other two, and
-        /// this flag stops those clears from firing their own handlers and resetting the grid.
+        /// Only one filter box is active at a time. Typing in one box clears the other two; their
+        /// handlers leave the grid alone while another box still holds text.
         /// </summary>
         private bool setFilterAktive; // immer wenn der Filter geändert wird 
 
@@ -84,11 +84,11 @@ namespace EinkaufsMonitor.Views.Dialog
             try
             {
                 setFilterAktive = true;
-                // An empty box shows the full list, because the other two boxes were cleared when
-                // this one was last used.
+                // An empty box shows the full list once the other two boxes are empty as well.
                 if (string.IsNullOrEmpty(FilterKuerzelTextbox.Text))
                 {
-                    LieferantenDataGrid.ItemsSource = _lieferanten;
+                    if (string.IsNullOrEmpty(FilterNameTextbox.Text) && string.IsNullOrEmpty(FilterKreditorenNrTextbox.Text))
+                        LieferantenDataGrid.ItemsSource = _lieferanten;
                     return;
                 }
                 FilterKreditorenNrTextbox.Text = string.Empty;
@@ -115,7 +115,8 @@ namespace EinkaufsMonitor.Views.Dialog
                 setFilterAktive = true;
                 if (string.IsNullOrEmpty(FilterNameTextbox.Text))
                 {
-                    LieferantenDataGrid.ItemsSource = _lieferanten;
+                    if (string.IsNullOrEmpty(FilterKuerzelTextbox.Text) && string.IsNullOrEmpty(FilterKreditorenNrTextbox.Text))
+                        LieferantenDataGrid.ItemsSource = _lieferanten;
                     return;
                 }
                 FilterKreditorenNrTextbox.Text = string.Empty;
@@ -141,11 +142,12 @@ namespace EinkaufsMonitor.Views.Dialog
                 setFilterAktive = true;
                 if (string.IsNullOrEmpty(FilterKreditorenNrTextbox.Text))
                 {
-                    LieferantenDataGrid.ItemsSource = _lieferanten;
+                    if (string.IsNullOrEmpty(FilterKuerzelTextbox.Text) && string.IsNullOrEmpty(FilterNameTextbox.Text))
+                        LieferantenDataGrid.ItemsSource = _lieferanten;
                     return;
                 }
-                // Clearing the other boxes goes through their TextChanged handlers, which the
-                // guard flag turns into no-ops.
+                // Clearing the other boxes raises their TextChanged handlers later; those leave
+                // the grid alone while this box holds text.
                 FilterKuerzelTextbox.Text = string.Empty;
                 FilterNameTextbox.Text = string.Empty;
 
