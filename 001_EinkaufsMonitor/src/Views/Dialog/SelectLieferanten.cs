@@ -405,7 +405,7 @@ public static class SelectLieferanten {
         }
 
         if (!string.IsNullOrEmpty(mandant.LieferantenInfo.FilterADR_Benutzerfeld1)) {
-          return kwpLieferanten.Where(l => string.IsNullOrEmpty(l.KST) || l.Benutzerfeld1 == mandant.LieferantenInfo.FilterADR_Benutzerfeld1).ToList();
+          return kwpLieferanten.Where(l => string.IsNullOrEmpty(l.Benutzerfeld1) || l.Benutzerfeld1 == mandant.LieferantenInfo.FilterADR_Benutzerfeld1).ToList();
         }
 
 
@@ -437,6 +437,7 @@ public static class SelectLieferanten {
         // clears it anyway.
         _getLieferantenActive = false;
         Log.Error(ex, $"Fehler beim EM-Lieferantenabruf.");
+        throw;
       }
 
       return ret;
