@@ -79,6 +79,11 @@ public sealed partial class SetRechnungStatusDialog : ContentDialog
     private bool _allowSachlichText = true;
 
     /// <summary>
+    /// Bearbeitung Anmerkungsfeld fachlich, nur Geschäftsführung oder Abteilungsleitung der Abteilung.
+    /// </summary>
+    private bool _allowFachlichText = true;
+
+    /// <summary>
     /// Status der Rechnung/ Ggutschrift setzen.
     /// </summary>
     private void SetStatusFromBeleg()
@@ -136,6 +141,7 @@ public sealed partial class SetRechnungStatusDialog : ContentDialog
             {
                 OptionsControl2.IsEnabled = false;
                 TextBox2.IsEnabled = false;
+                _allowFachlichText = false;
             }
         }
 
@@ -363,10 +369,10 @@ public sealed partial class SetRechnungStatusDialog : ContentDialog
     {
         if (sender == NichtFreigegebenFachlich || sender == FreigegebenFachlichMitAnmerkung)
         {
-            // Unlike the technical check, the reason box here is always enabled for statuses that
-            // need a reason.
+            // As with the technical check, the reason box is enabled for statuses that need a
+            // reason only when the user may edit it.
             TextBox2.IsReadOnly = false;
-            TextBox2.IsEnabled = true;
+            TextBox2.IsEnabled = _allowFachlichText;
         }
         else
         {
