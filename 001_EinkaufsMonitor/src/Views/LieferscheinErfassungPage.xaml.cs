@@ -77,11 +77,12 @@ namespace EinkaufsMonitor.Views
         /// <param name="e">Keyboard event arguments</param>
         private void CurrencyInputKeyDown(object sender, KeyRoutedEventArgs e)
         {
-            // Only the top-row and numpad digit keys pass; every other key is marked handled and
-            // does not reach the box.
+            // Only the top-row and numpad digit keys, comma and minus pass; every other key is marked
+            // handled and does not reach the box.
             if (e.Key is < VirtualKey.Number0 or > VirtualKey.Number9)
                 if (e.Key is < VirtualKey.NumberPad0 or > VirtualKey.NumberPad9)
-                    e.Handled = true;
+                    if (e.Key is not (VirtualKey.Subtract or VirtualKey.Decimal or (VirtualKey)188 or (VirtualKey)189))
+                        e.Handled = true;
         }
 
         /// <summary>
