@@ -76,8 +76,9 @@ namespace EinkaufsMonitor.Views
 
         private async void DataGrid_OnDoubleTapped(object sender, DoubleTappedRoutedEventArgs e)
         {
-            // A double tap on the header or on empty space leaves SelectedRechnung null, so
-            // nothing is checked.
+            // A double tap on the header or on empty space hits no row, so nothing is checked.
+            if (!VisualTreeHelper.FindElementsInHostCoordinates(e.GetPosition(null), RechnungDataGrid).Any(el => el is DataGridRow))
+                return;
             if (ViewModel.SelectedRechnung == null)
                 return;
 
