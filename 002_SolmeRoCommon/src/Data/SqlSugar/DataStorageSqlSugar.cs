@@ -151,8 +151,14 @@ public class DataStorageSqlSugar : IDataStorage
     /// </summary>
     public void RollbackTransaction()
     {
-        Scope.RollbackTran();
-        Monitor.Exit(_dbLock);
+        try
+        {
+            Scope.RollbackTran();
+        }
+        finally
+        {
+            Monitor.Exit(_dbLock);
+        }
     }
 
     /// <summary>
