@@ -233,8 +233,8 @@ public class Base : IBase
         // Falls die Klasse erbt, muss man bei unterschiedlichen Typen die explicit richtige Methode holen
         if (type2.Name != type1.Name)
         {
-            // Only one level of inheritance is checked. type1 is reassigned here, but the lookup
-            // below still uses thisTypeInfo.
+            // Only one level of inheritance is checked. type1 is reassigned here, and the lookup
+            // below uses it.
             var type = thisTypeInfo.BaseType;
             if (type.Name == type2.Name)
             {
@@ -247,7 +247,7 @@ public class Base : IBase
             try
             {
                 var getMethod = prop.GetMethod;
-                var propInfo = thisTypeInfo.DeclaredProperties.First(info => info.Name == prop.Name);
+                var propInfo = type1.GetTypeInfo().DeclaredProperties.First(info => info.Name == prop.Name);
                 // Properties without a setter, or missing on this type, are skipped without any
                 // error, so a copy can be partial.
                 propInfo.SetMethod?.Invoke(this, new[] { getMethod.Invoke(original, null) });
