@@ -110,6 +110,12 @@ public class EmailerService : IEmailerService
         string body,
         string fromAddress = "")
     {
+        // Nothing is sent while the e-mail active setting is switched off.
+        if (!bool.TryParse(_settingsService.GetValue(Active, "false"), out var active) || !active)
+        {
+            return;
+        }
+
         // An empty sender falls back to the configured default address.
         if (string.IsNullOrEmpty(fromAddress))
         {
