@@ -12,7 +12,7 @@ public static class FileEx
 
     public static void Copy(string sourcePath, string destinationPath, Boolean allowOverride)
     {
-        Execute(
+        Execute<object>(
             () =>
             {
                 EnsureDirectoryFromPath(destinationPath);
@@ -25,7 +25,7 @@ public static class FileEx
     }
     public static void Delete(string path)
     {
-        Execute(
+        Execute<object>(
             () =>
             {
                 File.Delete(path); 
@@ -40,7 +40,7 @@ public static class FileEx
 
     public static void EnsureDirectoryExists(string directory)
     {
-        Execute(
+        Execute<object>(
             () =>
             { 
                 if (!Directory.Exists(directory))
@@ -59,7 +59,7 @@ public static class FileEx
     }
     public static void Move(string sourcePath, string destinationPath, bool allowOverwrite)
     {
-        Execute(
+        Execute<object>(
             () =>
             {
                 EnsureDirectoryFromPath(destinationPath);
@@ -83,7 +83,7 @@ public static class FileEx
 
     public static void WriteAllLines(String path, String[] lines, Encoding encoding)
     {
-        Execute(
+        Execute<object>(
             () =>
             {
                 EnsureDirectoryFromPath(path);
