@@ -51,7 +51,7 @@ namespace SolmeRo.Common.ViewModels
         {
             // The uniqueness check runs before the seat check, so a duplicate name reports that
             // error even when the license is full.
-            if ((Mode == VMMode.Edit || Mode == VMMode.Create) && !_userService.IsUniqueUserName(CurrentViewModel.Model.UserName))
+            if ((Mode == VMMode.Edit || Mode == VMMode.Create || Mode == VMMode.Copy) && !_userService.IsUniqueUserName(CurrentViewModel.Model.UserName))
             {
                 await ShowMessage("Fehler", "Der Benutzername ist bereits vergeben.", "Schließen");
                 return false;
