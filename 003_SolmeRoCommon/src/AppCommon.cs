@@ -143,8 +143,8 @@ namespace SolmeRo.Common
         /// because ApplicationName and _parameter are read here. The order matters.
         /// AppDataDirectory must be set before SetupLogger writes its file there. DataStorage must
         /// exist before SetupContainer registers it as an instance. The container must be built
-        /// before the local setting services are resolved. Any exception only sets _initFailed and
-        /// is logged, so the UI still starts.
+        /// before the local setting services are resolved. Any exception sets _initFailed, is
+        /// logged, and ends the process.
         /// </summary>
         public static void Init()
         {
@@ -179,6 +179,7 @@ namespace SolmeRo.Common
             {
                 Log.Error(ex, "Fehler beim Starten der Anwendung!");
                 _initFailed = true;
+                KillApp();
             }
         }
 
