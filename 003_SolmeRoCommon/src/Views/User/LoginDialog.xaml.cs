@@ -85,15 +85,6 @@ public sealed partial class LoginDialog : ContentDialog
     }
   }
 
-  ~LoginDialog()
-  {
-      userNameTextBox.TextChanged -= UserNameTextChanged;
-      userNameTextBox.LostFocus -= UserNameTextBox_OnLostFocus;
-      userNameTextBox.KeyDown -= UserNameTextBox_OnKeyDown;
-      passwordTextBox.PasswordChanged -= PasswordChanged;
-      passwordTextBox2.PasswordChanged -= PasswordChanged;
-  }
-
   private void UserNameTextChanged(object sender, TextChangedEventArgs e)
   {
     errorTextBlock.Text = string.Empty;
