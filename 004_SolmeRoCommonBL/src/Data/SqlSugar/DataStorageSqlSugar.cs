@@ -112,8 +112,14 @@ namespace SolmeRo.CommonBL.Data.SqlSugar
 
         public void RollbackTransaction()
         {
-            this.Scope.RollbackTran();
-            System.Threading.Monitor.Exit(_dbLock);
+            try
+            {
+                this.Scope.RollbackTran();
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(_dbLock);
+            }
         }
 
         /// <summary>
