@@ -44,7 +44,7 @@ namespace SolmeRo.CommonBL.Data.Types
                     var getter = prop.GetMethod;
                     // First throws when this type declares no property of that name. The catch
                     // below turns that into a skip.
-                    var setter = typeInfo.DeclaredProperties.First(info => info.Name == prop.Name).SetMethod;
+                    var setter = type.GetTypeInfo().DeclaredProperties.First(info => info.Name == prop.Name).SetMethod;
                     setter?.Invoke(this, new object[]{ getter.Invoke(original, null) });
                 }
                 catch (Exception)
