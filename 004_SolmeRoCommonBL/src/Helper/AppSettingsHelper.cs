@@ -156,9 +156,8 @@ namespace SolmeRo.CommonBL.Helper
             }
             catch (Exception ex)
             {
-                // Ein Fehler mit der INI-Datei ist fatal, da hier z.B. der Connection-String für die DB herkommt.
+                // Ein Fehler beim Korrigieren der INI-Datei ist nicht fatal, da die Einstellungen bereits gelesen wurden.
                 Log.Error(ex, "Fehler beim Überprüfen der Einstellungsdatei (" + settingsFilePath + ")");
-                return false;
             }
 
             return true;
