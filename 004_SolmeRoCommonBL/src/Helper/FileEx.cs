@@ -171,6 +171,11 @@ namespace SolmeRo.CommonBL.Helper
                     result = action();
 
                     res = check?.Invoke() ?? true;
+
+                    if (!res)
+                    {
+                        throw new IOException("The file operation could not be verified.");
+                    }
                 }
                 catch (Exception ex)
                 {
