@@ -22,6 +22,7 @@ public class LocalSettingServiceJson : ILocalSettingsService
     private string? _directory = null;
     
     private bool isFileLoaded = false;
+    private bool _loadFailed = false;
     
     
     public string? GetValue(string key, string? defaultValue = "")
@@ -131,14 +132,25 @@ public class LocalSettingServiceJson : ILocalSettingsService
             var jsonString = File.ReadAllText(GetSettingFilePath());
             _settings = JsonConvert.DeserializeObject<List<Settings>>(jsonString) ?? new List<Settings>();
         }
-        catch (Exception)
+        catch (Exception e)
         {
             _settings = new List<Settings>();
+            if (e is not FileNotFoundException && e is not DirectoryNotFoundException)
+            {
+                Log.Error(e, "Fehler beim Laden der Settings");
+                _loadFailed = true;
+            }
         }
     }
     
     private void SaveSettingsFile()
     {
+        if (_loadFailed)
+        {
+            Log.Error("Settings wurden nicht gespeichert, da die Settings-Datei nicht geladen werden konnte");
+            return;
+        }
+
         try
         {
             var jsonString = JsonConvert.SerializeObject(_settings, Formatting.Indented);
