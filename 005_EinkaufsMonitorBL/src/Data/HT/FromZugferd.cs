@@ -419,15 +419,17 @@ public static class FromZugferd
                 };
             }
 
-            // For credit notes, amounts become negative whatever their sign in the XML. Values
-            // that are already negative, and zero, stay as they are.
+            // For credit notes, the item's amounts become negative whatever their sign in the XML.
+            // Values that are already negative, and zero, stay as they are.
             if (beleg.BelegArt == BelegArtHandler.FromBelegArt(BelegArt.Gutschrift))
             {
+                decimal zeilenSumme = pos.NettoBetragGesamt + (aufAbschlagPos?.NettoBetragGesamt ?? 0);
                 pos.NettoBetragGesamt = EnsureNegativeValue(pos.NettoBetragGesamt);
                 pos.NettoBetragEinzelpreisJePE = EnsureNegativeValue(pos.NettoBetragEinzelpreisJePE);
                 if (aufAbschlagPos != null)
                 {
-                    aufAbschlagPos.NettoBetragGesamt = EnsureNegativeValue(aufAbschlagPos.NettoBetragGesamt);
+                    // Item and surcharge position together keep the negated line total.
+                    aufAbschlagPos.NettoBetragGesamt = EnsureNegativeValue(zeilenSumme) - pos.NettoBetragGesamt;
                 }
             }
 
