@@ -231,6 +231,7 @@ public class GenericKwpAccess2<T> : IKwpAccess<T> where T : class, new()
             {
                 var err = "Fehler bei DB-Zugriff (Delete: T)";
                 Log.Error(e, err);
+                throw new DbException(err, e);
             }
         }
     }
