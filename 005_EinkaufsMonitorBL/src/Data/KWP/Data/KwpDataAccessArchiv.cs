@@ -126,10 +126,10 @@ namespace EinkaufsMonitorBL.Data.KWP.Data
                 // Parameter für Verbindung holen
                 string[] werte = ergebnis.Pfad.Split('|');
                 // Fewer than six fields would make the index reads below throw, so this logs the
-                // raw Pfad and stops with a clear message.
+                // field count and stops with a clear message.
                 if (werte.Length < 6)
                 {
-                    string message = "Die Anzahl der Verbindungsparameter zu 'KWP-ArchivDateiBlob' aus der Tabelle Archive ist ungültig. Bitte prüfen! " + ergebnis.Pfad;
+                    string message = "Die Anzahl der Verbindungsparameter zu 'KWP-ArchivDateiBlob' aus der Tabelle Archive ist ungültig. Bitte prüfen! Anzahl: " + werte.Length;
                     Log.Error(message);
                     throw new Exception(message);
                 }
