@@ -455,7 +455,7 @@ namespace EinkaufsMonitorBL.Data.KWP.Utilities
             // Check for specific xx- pattern validation
             for (int i = 0; i < format.Length - 2; i++)
             {
-                if (format[i] == 'x' && format[i + 1] == 'x' && format[i + 2] == '-')
+                if (format[i] == 'x' && format[i + 1] == 'x' && format[i + 2] == '-' && (i == 0 || format[i - 1] != 'x'))
                 {
                     // Check if this xx- pattern is properly preceded by at least one capital letter
                     bool hasPrecedingCapitalLetter = false;
