@@ -76,7 +76,9 @@ namespace EinkaufsMonitorBL.Data.KWP.Workflow
                     }
 
                     // der kurze Betreff, falls alte Suche noch verwendet wird
-                    var betreff = maxLength($"Eingangsrechnung vom {belegNew.BelegDatum:dd.MM.yyyy} Rech.-Nr {belegNew.BelegNummer}", 255);
+                    var betreff = (belegNew.BelegArt == "LS" || belegNew.BelegArt == "LF")
+                        ? maxLength($"Lieferschein vom {belegNew.BelegDatum:dd.MM.yyyy} Beleg-Nr {belegNew.BelegNummer}", 255)
+                        : maxLength($"Eingangsrechnung vom {belegNew.BelegDatum:dd.MM.yyyy} Rech.-Nr {belegNew.BelegNummer}", 255);
                     if (header.Betreff != betreff)
                     {
                         header.Betreff = betreff;
