@@ -131,7 +131,7 @@ public class KwpBestellungHelper
         var bestellung = new Bestellung
         {
             BestellNr = "   " + newBestellNummer,
-            UserCreate = _currentUser,
+            UserCreate = _currentUser.MaxLength(8),
             DateCreate = DateTime.Now
         };
         _bestellungAccess.Save(bestellung);
