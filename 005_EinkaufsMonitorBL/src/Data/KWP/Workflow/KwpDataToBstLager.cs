@@ -620,10 +620,10 @@ namespace EinkaufsMonitorBL.Data.KWP.Workflow
 
                     //Wartung
                     KWP.Types.Projekt pool;
-                    // Only a null AnlagenNummer selects the Regie pool; an empty string selects
-                    // the maintenance pool, unlike the IsNullOrEmpty test in
+                    // A null or empty AnlagenNummer selects the Regie pool, like the
+                    // IsNullOrEmpty test in
                     // CheckProjectNumberInDb.
-                    if (regie.AnlagenNummer == null)
+                    if (String.IsNullOrEmpty(regie.AnlagenNummer))
                     {
                         // Regie and maintenance Belege are booked onto one pooled project found by
                         // category and AuftragStatus 8; the first match is used if several exist.
