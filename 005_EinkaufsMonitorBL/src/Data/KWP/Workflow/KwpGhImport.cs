@@ -111,7 +111,7 @@ namespace EinkaufsMonitorBL.Data.KWP.Workflow
 					// and a missing VAT ID; its connection data stays from the account.
 					if (gh is not null)
 					{
-						gh.ZugFerdDownloadDirectory = meldaviaAdresse.FTPOrdner;
+						gh.ZugFerdDownloadDirectory = !string.IsNullOrEmpty(meldaviaAdresse.SFTPServer) ? meldaviaAdresse.SFTPOrdner : meldaviaAdresse.FTPOrdner;
 						if (string.IsNullOrEmpty(gh.UsStId))
 						{
 							gh.UsStId = usStId;
