@@ -75,7 +75,7 @@ namespace EinkaufsMonitorBL.Data.Types.ZUGFeRD
     public class TradeLine : Base
     {
         // Abteilung 1
-        public string LineID;
+        public string LineID { get; set; }
         public Guid InvoiceId { get; set; }
         public string SellerAssignedID { get; set; }
         public string BuyerAssignedID { get; set; }
