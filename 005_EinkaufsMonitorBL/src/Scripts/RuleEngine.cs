@@ -105,9 +105,13 @@ namespace EinkaufsMonitorBL.Scripts
             if (!prop.CanWrite)
                 throw new InvalidOperationException($"Field '{targetFieldName}' in '{targetClassName}' is read-only.");
 
-            // Convert.ChangeType does not handle Nullable<T> property types or a null value for
-            // value types, and throws in those cases, which fails the rule.
-            var converted = Convert.ChangeType(value, prop.PropertyType);
+            // Nullable<T> property types are converted to their underlying type, and a null value
+            // leaves them null; Convert.ChangeType throws for a null value on other value types,
+            // which fails the rule.
+            var underlyingType = Nullable.GetUnderlyingType(prop.PropertyType);
+            var converted = underlyingType != null && value == null
+                ? null
+                : Convert.ChangeType(value, underlyingType ?? prop.PropertyType);
             prop.SetValue(target, converted);
         }
 
