@@ -238,7 +238,7 @@ namespace EinkaufsMonitorBL.Services
                 catch (Exception ex)
                 {
                     Serilog.Log.Error(ex, "Fehler beim Verbinden der KWP-Datenbank.");
-                    return lieferanten;
+                    throw;
                 }
 
                 IKwpAccess<adrAdressen> adrAccess = ds.Adressen.AdrAdressenAccess;
@@ -360,9 +360,9 @@ namespace EinkaufsMonitorBL.Services
 
                 if (!string.IsNullOrEmpty(ci.LieferantenInfo.FilterADR_Benutzerfeld1))
                 {
-                    // This filter also checks KST for emptiness, so entries without a KST stay
-                    // whatever Benutzerfeld1 holds.
-                    return kwpLieferanten.Where(l => string.IsNullOrEmpty(l.KST) || l.Benutzerfeld1 == ci.LieferantenInfo.FilterADR_Benutzerfeld1).ToList();
+                    // Entries without a Benutzerfeld1 are kept; only entries with a different
+                    // Benutzerfeld1 are removed.
+                    return kwpLieferanten.Where(l => string.IsNullOrEmpty(l.Benutzerfeld1) || l.Benutzerfeld1 == ci.LieferantenInfo.FilterADR_Benutzerfeld1).ToList();
                 }
 
                 return kwpLieferanten;
@@ -429,6 +429,7 @@ namespace EinkaufsMonitorBL.Services
                 // anyway.
                 _getLieferantenActive = false;
                 Serilog.Log.Error(ex, "Fehler beim EM-Lieferantenabruf.");
+                throw;
             }
 
             return result;
