@@ -127,12 +127,13 @@ public class EmailService(ISettingsService settingsService, ISysLogService sysLo
             return;
         }
 
-        // Deletes any files left in the temp folder from an earlier run before downloading.
-        // Leftovers are never moved to intake.
+        // Files left in the temp folder from an earlier run are moved to intake before downloading.
         if (!CheckAndCleanDownloadDirectory(dirSuffix))
         {
             return;
         }
+
+        MoveFiles(targetDirName);
 
         if (_emailProtokol == TransferKeys.EmailProtoPop3)
         {
@@ -607,6 +608,7 @@ public class EmailService(ISettingsService settingsService, ISysLogService sysLo
         catch (Exception e)
         {
             _sysLogService.Error(EMAIL, "Fehler beim Speichern der Datei: " + (part.FileName ?? "unknown"), ExHelper.GetExtendedMessage("", e));
+            throw;
         }
     }
 
@@ -753,15 +755,10 @@ public class EmailService(ISettingsService settingsService, ISysLogService sysLo
     {
         try
         {
-            // Temp folder under the system temp path, per suffix; it is emptied at the start of
-            // every run.
+            // Temp folder under the system temp path, per suffix; leftovers are moved to intake
+            // by the caller at the start of every run.
             _attachmentDirectory = Path.Combine(Path.GetTempPath(), "SolmeRo", "Einkausfsmonitor", "EMail", dirSuffix);
             FileEx.EnsureDirectoryExists(_attachmentDirectory);
-            var temporaryfiles = Directory.EnumerateFiles(_attachmentDirectory, "*", SearchOption.TopDirectoryOnly);
-            foreach (var file in temporaryfiles)
-            {
-                FileEx.Delete(file);
-            }
 
             // One archive folder per mailbox suffix and per day, named in the pattern yyyyMMdd.
             _archivDirectory = Path.Combine(_mainDir, "Transfer", dirSuffix, "Download", DateTime.Now.ToString("yyyyMMdd"));
