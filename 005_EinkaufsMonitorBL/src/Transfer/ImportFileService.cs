@@ -552,7 +552,7 @@ namespace EinkaufsMonitorBL.Transfer
         /// </summary>
         private string RemoveNotAllowedCharsForFilename(string fileName)
         {
-            char[] notAllowed = new char[] { ',', '.', '/', '\\', '*', '+', '?', '%', '&', '#', '|', '<', '>', '^', '°' };
+            char[] notAllowed = new char[] { ',', '.', '/', '\\', '*', '+', '?', '%', '&', '#', '|', '<', '>', '^', '°', ':', '"' };
             var replaceWith = '_';
 
             var newFileName = fileName;
