@@ -146,9 +146,11 @@ namespace EinkaufsMonitorBL.UGL.Processor
         public static string WriteUglDatenNummer(decimal uglWert, UglFeld uglFeld)
         {
             // The cast to int truncates extra decimals and overflows above int.MaxValue; negative
-            // values get a leading minus in front of the padding.
+            // values take the minus as the first character within the field width.
             var zahl = (int)(uglWert * (decimal)Math.Pow(10, uglFeld.Nachkommastellen));
             var format = $"D{uglFeld.Laenge}";
+            if (zahl < 0)
+                return "-" + (-(long)zahl).ToString($"D{uglFeld.Laenge - 1}");
             return zahl.ToString(format);
         }
 
