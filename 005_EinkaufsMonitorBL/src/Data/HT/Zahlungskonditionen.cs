@@ -18,8 +18,8 @@ namespace EinkaufsMonitorBL.Data.HT
 		/// <param name="lieferantenService"></param>
 		public static void ZkAusLieferantenstamm(Beleg beleg, ILieferantenService lieferantenService)
 		{
-			// Any exception is logged with the document number and swallowed, so fields set before
-			// the failure keep their new values.
+			// Any exception is logged with the document number and swallowed; the document then
+			// keeps its terms unchanged.
 			try
 			{
 				if(string.IsNullOrEmpty(beleg.LieferantAdressKuerzel))
@@ -34,48 +34,51 @@ namespace EinkaufsMonitorBL.Data.HT
 					return;
 				if(lieferantInfos.KwpKonditionenVorhanden)
 				{
-					beleg.Abbuchung = lieferantInfos.Abbuchung;
-
 					var skontoProzent1 = lieferantInfos.Skonto;
 
 					var skontoVonTagen = lieferantInfos.SkontoTage;
 
 					var nettoTage = lieferantInfos.NettoTage;
 
+					DateTime faelligkeitsDatum;
+					DateTime skontoDatum1;
+					switch(lieferantInfos.SkontoArt)
+					{
+						case (int)KwpSkontoArt.KalendertageBilanzStichtag:
+							faelligkeitsDatum = beleg.BelegDatum.AddDays(nettoTage);
+							skontoDatum1 = beleg.BelegDatum.AddDays(skontoVonTagen);
+							break;
+						case (int)KwpSkontoArt.TagImMonat:
+							faelligkeitsDatum = beleg.BelegDatum.DayInMonth(nettoTage);
+							skontoDatum1 = beleg.BelegDatum.DayInMonth(skontoVonTagen);
+							break;
+						case (int)KwpSkontoArt.Arbeitstage:
+							faelligkeitsDatum = beleg.BelegDatum.AddWorkinDays(nettoTage);
+							skontoDatum1 = beleg.BelegDatum.AddWorkinDays(skontoVonTagen);
+							break;
+						case (int)KwpSkontoArt.TagImFolgemonat:
+							faelligkeitsDatum = beleg.BelegDatum.DayInNextMonth(nettoTage);
+							skontoDatum1 = beleg.BelegDatum.DayInNextMonth(skontoVonTagen);
+							break;
+						case (int)KwpSkontoArt.TagImFolgenachfolgemonat:
+							faelligkeitsDatum = beleg.BelegDatum.DayInNextNextMonth(nettoTage);
+							skontoDatum1 = beleg.BelegDatum.DayInNextNextMonth(skontoVonTagen);
+							break;
+						// Unknown discount kinds are treated like calendar days.
+						default:
+							faelligkeitsDatum = beleg.BelegDatum.AddDays(nettoTage);
+							skontoDatum1 = beleg.BelegDatum.AddDays(skontoVonTagen);
+							break;
+					}
+
+					beleg.Abbuchung = lieferantInfos.Abbuchung;
 					// The discount base is the gross total, so the discount amount below is a
 					// share of the gross total.
 					beleg.SkontoBasis = beleg.BruttoGesamtBetrag;
 
 					beleg.SkontoProzent1 = skontoProzent1;
-
-					switch(lieferantInfos.SkontoArt)
-					{
-						case (int)KwpSkontoArt.KalendertageBilanzStichtag:
-							beleg.FaelligkeitsDatum = beleg.BelegDatum.AddDays(nettoTage);
-							beleg.SkontoDatum1 = beleg.BelegDatum.AddDays(skontoVonTagen);
-							break;
-						case (int)KwpSkontoArt.TagImMonat:
-							beleg.FaelligkeitsDatum = beleg.BelegDatum.DayInMonth(nettoTage);
-							beleg.SkontoDatum1 = beleg.BelegDatum.DayInMonth(skontoVonTagen);
-							break;
-						case (int)KwpSkontoArt.Arbeitstage:
-							beleg.FaelligkeitsDatum = beleg.BelegDatum.AddWorkinDays(nettoTage);
-							beleg.SkontoDatum1 = beleg.BelegDatum.AddWorkinDays(skontoVonTagen);
-							break;
-						case (int)KwpSkontoArt.TagImFolgemonat:
-							beleg.FaelligkeitsDatum = beleg.BelegDatum.DayInNextMonth(nettoTage);
-							beleg.SkontoDatum1 = beleg.BelegDatum.DayInNextMonth(skontoVonTagen);
-							break;
-						case (int)KwpSkontoArt.TagImFolgenachfolgemonat:
-							beleg.FaelligkeitsDatum = beleg.BelegDatum.DayInNextNextMonth(nettoTage);
-							beleg.SkontoDatum1 = beleg.BelegDatum.DayInNextNextMonth(skontoVonTagen);
-							break;
-						// Unknown discount kinds are treated like calendar days.
-						default:
-							beleg.FaelligkeitsDatum = beleg.BelegDatum.AddDays(nettoTage);
-							beleg.SkontoDatum1 = beleg.BelegDatum.AddDays(skontoVonTagen);
-							break;
-					}
+					beleg.FaelligkeitsDatum = faelligkeitsDatum;
+					beleg.SkontoDatum1 = skontoDatum1;
 
 					// Rounded to two places with banker's rounding, the Math.Round default: base
 					// 1234.50 at 2 % gives 24.69.
