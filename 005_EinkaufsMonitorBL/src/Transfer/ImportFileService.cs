@@ -408,9 +408,17 @@ namespace EinkaufsMonitorBL.Transfer
                 _sysLogService.Error(IMPORT, "Fehler bei Kostenträgeranalyse UGL", ExHelper.GetExtendedMessage("", ex));
             }
                 
-            // Save first, then archive, then drop the temp copy. If the save throws, the inbox
-            // file stays for the next run.
-            _belegDbService.SaveBelegToDB(beleg, true);
+            // Save first, then archive, then drop the temp copy. If the save throws, the UGL copy
+            // is removed and the inbox file stays for the next run.
+            try
+            {
+                _belegDbService.SaveBelegToDB(beleg, true);
+            }
+            catch (System.Exception)
+            {
+                FileEx.Delete(System.IO.Path.Combine(_uglDir, beleg.DateiNameNeu));
+                throw;
+            }
             MoveFileToArchivDir(filePath);
             FileEx.Delete(tempFilePath);
 
