@@ -236,10 +236,9 @@ public class DtoToUgl
             throw new DataException($"Zeilenlänge überschreitet erlaubtes Maximum von {length}");
         }
 
-        // Left-aligns the record in length - 1 characters and appends a space, so the result is
-        // exactly length characters long. Example with length 200: a 150-character record becomes
-        // 150 characters, then 49 pad spaces, then the final space.
-        return string.Format($"{{0,-{length - 1}}} ", zeile);
+        // Left-aligns the record and pads it with spaces to exactly length characters. Example
+        // with length 200: a 150-character record becomes 150 characters, then 50 pad spaces.
+        return string.Format($"{{0,-{length}}}", zeile);
     }
 
     private static string SetString(string wert, UglFeld uglFeld)
