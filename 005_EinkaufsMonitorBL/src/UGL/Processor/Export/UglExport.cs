@@ -81,8 +81,8 @@ public static class UglExport
     }
 
     /// <summary>
-    /// Each item record is followed by at most one surcharge record and one text record, the first
-    /// ones whose PosNrGH matches. Matching is by PosNrGH only.
+    /// Each item record is followed by all surcharge records and then all text records whose
+    /// PosNrGH matches. Matching is by PosNrGH only.
     /// </summary>
     private static void HandlePositionsSaetze(Kopf kop, List<string> uglList, Version version)
     {
@@ -92,15 +92,13 @@ public static class UglExport
         foreach (var poa in kop.Positionsdaten)
         {
             uglList.Add(DtoToUgl.DtoToPoa(poa, version));
-            var zuschlag = kop.Positionzuschlagsdaten.FirstOrDefault(p => p.PosNrGH == poa.PosNrGH);
-            if (zuschlag != null)
+            foreach (var zuschlag in kop.Positionzuschlagsdaten.Where(p => p.PosNrGH == poa.PosNrGH))
             {
                 uglList.Add(DtoToUgl.DtoToPoz(zuschlag, version));
                 usedZuschlag.Add(zuschlag.PosNrGH);
             }
 
-            var text = kop.Positiontextdaten.FirstOrDefault(p => p.PosNrGH == poa.PosNrGH);
-            if (text != null)
+            foreach (var text in kop.Positiontextdaten.Where(p => p.PosNrGH == poa.PosNrGH))
             {
                 uglList.Add(DtoToUgl.DtoToPot(text, version));
                 usedText.Add(text.PosNrGH);
