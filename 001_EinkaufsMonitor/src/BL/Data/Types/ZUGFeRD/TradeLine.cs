@@ -12,11 +12,7 @@ namespace EinkaufsMonitor.BL.Data.Types.ZUGFeRD
     {
         public Guid InvoiceId { get; set; }
 
-        /// <summary>
-        /// LineID is a field, not a property; SqlSugar maps properties only, so this value is not
-        /// stored as a column.
-        /// </summary>
-        public string LineID;
+        public string LineID { get; set; }
         public string SellerAssignedID { get; set; }
         public string BuyerAssignedID { get; set; }
         public string Name { get; set; }
