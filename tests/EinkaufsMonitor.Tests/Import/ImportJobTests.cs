@@ -156,6 +156,27 @@ public class ImportJobTests : IDisposable
         Assert.Equal("Kupferzuschlag", nachher.Kopfdaten[0].Positionzuschlagsdaten[0].Zuschlagsbezeichnung);
     }
 
+    [Fact]
+    public void A_copper_deduction_and_a_position_text_of_two_lines_stand_unchanged_in_the_UGL_copy()
+    {
+        GrosshaendlerAbc();
+        var zweiteTextzeile = Satz((1, "POT"), (4, "0000000001"), (14, "0000000010"), (24, "2. OG, Treppenhaus"));
+        var original = UglLieferschein().Replace("00000000500", "-0000000350")
+            .Replace("\r\nEND", "\r\n" + zweiteTextzeile + "\r\nEND");
+        _w.Drop("lf_1001.ugl", original);
+
+        _w.NewImportFileService().ImportFiles();
+
+        var beleg = _w.Stored(b => b.VorgangsNummer == "V-1001");
+        var geschrieben = File.ReadAllLines(Path.Combine(_w.DatenDir, "UGL", beleg.DateiNameNeu), Encoding.UTF8);
+        var service = new UglProcessService();
+        var vorher = service.GetUglDataFromFile("vorher.ugl", original.Split("\r\n", StringSplitOptions.RemoveEmptyEntries));
+        var nachher = service.GetUglDataFromFile("nachher.ugl", geschrieben);
+        Assert.Equal(Inhalt(vorher), Inhalt(nachher));
+        Assert.Equal((-3.50m, "2. OG, Treppenhaus"),
+            (nachher.Kopfdaten[0].Positionzuschlagsdaten[0].NettoPositionswert, nachher.Kopfdaten[0].Positiontextdaten[1].Infotext1));
+    }
+
     /// <summary>What a UGL file says, without the record ids and creation times.</summary>
     private static string Inhalt(UglDaten daten)
     {
