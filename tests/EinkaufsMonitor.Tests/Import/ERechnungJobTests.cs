@@ -213,6 +213,24 @@ public class ERechnungJobTests : IDisposable
         Assert.False(File.Exists(inbox));
     }
 
+    [Fact]
+    public void The_positions_of_a_credit_note_with_a_line_discount_add_up_to_its_net_total()
+    {
+        GrosshaendlerAbc();
+        var gutschrift = Rechnung(nummer: "G-2025-004").Replace("<ram:TypeCode>380</ram:TypeCode>", "<ram:TypeCode>381</ram:TypeCode>")
+            .Replace("<ram:SpecifiedTradeSettlementLineMonetarySummation>",
+                "<ram:SpecifiedTradeAllowanceCharge><ram:ChargeIndicator><udt:Indicator>false</udt:Indicator></ram:ChargeIndicator>"
+                + "<ram:ActualAmount>5.00</ram:ActualAmount><ram:Reason>Rabatt</ram:Reason></ram:SpecifiedTradeAllowanceCharge>"
+                + "<ram:SpecifiedTradeSettlementLineMonetarySummation>");
+        _w.Drop("G-2025-004.xml", gutschrift);
+
+        _w.NewImportFileService().ImportFiles();
+
+        var beleg = _w.Stored(b => b.BelegNummer == "G-2025-004");
+        Assert.Equal(-105.00m, Assert.Single(beleg.Positionen, p => p.PositionsArt == PositionsArt.Normal).NettoBetragGesamt);
+        Assert.Equal((-100.00m, -100.00m), (beleg.NettoGesamtBetrag, beleg.Positionen.Sum(p => p.NettoBetragGesamt)));
+    }
+
     /// <summary>An XRechnung in UBL of 200.00 net: a cable line and a line of 100.00 that carries a copper surcharge of 5.00.</summary>
     private const string UblRechnung = """
         <?xml version="1.0" encoding="UTF-8"?>
