@@ -981,14 +981,13 @@ namespace EinkaufsMonitorBL.Data.KWP.Workflow
 
             try
             {
-                // The flag is saved to the document database before the file is written. If the
-                // write fails, the flag stays set and later calls treat the document as under
-                // review.
-                beleg.SetKwpErechnungskontrolleFlag(true);
-                _belegDbService.SaveBelegToDB(beleg, false);
-
+                // The flag is saved to the document database only after the file is written, so
+                // a failed write leaves the document unflagged and it is placed again later.
                 FileEx.EnsureDirectoryExists(erechnungskontrolleDir);
                 File.WriteAllBytes(Path.Combine(erechnungskontrolleDir, beleg.DateiNameNeu), beleg.Datei.DateiDaten);
+
+                beleg.SetKwpErechnungskontrolleFlag(true);
+                _belegDbService.SaveBelegToDB(beleg, false);
 
                 _sysLogService.Info("KWP", $"KWP eRechnungskontrolle! Datei {beleg.DateiNameNeu};Nr:{beleg.BelegNummer} im Verzeichnis für KWP eRechnungskontrolle gespeichert.", "");
             }
