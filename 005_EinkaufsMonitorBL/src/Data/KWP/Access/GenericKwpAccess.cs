@@ -215,10 +215,6 @@ public class GenericKwpAccess<T> : IKwpAccess<T> where T : class, new()
     }
 
 
-    /// <summary>
-    /// Unlike the reads, a failed delete is only logged and never thrown, so the caller cannot tell
-    /// whether the row was removed.
-    /// </summary>
     public void Delete(T data)
     {
         lock (_dbLock)
@@ -233,6 +229,7 @@ public class GenericKwpAccess<T> : IKwpAccess<T> where T : class, new()
             {
                 var err = "Fehler bei DB-Zugriff (Delete: T)";
                 Log.Error(e, err);
+                throw new DbException(err, e);
             }
         }
     }
