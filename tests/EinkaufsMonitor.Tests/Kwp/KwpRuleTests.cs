@@ -145,6 +145,41 @@ public class KwpRuleTests : IDisposable
     }
 
     [Fact]
+    public void An_e_invoice_whose_review_folder_cannot_be_written_is_placed_again_once_the_folder_can_be_written()
+    {
+        var ordner = Path.Combine(_db.Folder, "eRechnungskontrolle");
+        File.WriteAllText(ordner, "");
+        _db.Seed(new Projekt { ProjNr = "P-100" });
+        var gh = new Grosshaendler { AdrKuerzel = "GC", KWP_eRechnungskontrolle = true };
+        var service = _db.NewErService();
+        var rechnung = KwpTestDb.Rechnung("R-18", projekt: "P-100");
+        rechnung.SetDatei("<Invoice/>"u8.ToArray(), "XRechnung", "r18.xml", "20250314_GC_R-18.xml");
+        _db.Belege.SaveBelegToDB(rechnung);
+
+        _db.Settings.SetValue(KwpKeys.KwpeRechnungskontrolleDir, ordner);
+        Assert.False(service.HandleBeleg(rechnung, gh));
+        Assert.False(_db.Belege.GetRechnung("R-18").GetKwpErechnungskontrolleFlag());
+
+        File.Delete(ordner);
+        Assert.True(service.HandleBeleg(rechnung, gh));
+        Assert.Equal("<Invoice/>", File.ReadAllText(Path.Combine(ordner, "20250314_GC_R-18.xml")));
+    }
+
+    [Fact]
+    public void An_order_number_format_with_the_counter_before_the_year_numbers_the_orders_on()
+    {
+        _db.Settings.SetValue(EmKeys.BestellNrFormat, "Bxxxx-jj");
+        var helper = new KwpBestellungHelper(_db.NewKwpDataService(), _db.Settings);
+        var erste = new BelegData(KwpTestDb.Rechnung("R-19", projekt: "P-100"));
+        var zweite = new BelegData(KwpTestDb.Rechnung("R-20", projekt: "P-100"));
+
+        Assert.True(helper.CreateBestellung(erste, "MM"));
+        Assert.True(helper.CreateBestellung(zweite, "MM"));
+
+        Assert.Equal(($"B0001-{DateTime.Now:yy}", $"B0002-{DateTime.Now:yy}"), (erste.BestellNummer, zweite.BestellNummer));
+    }
+
+    [Fact]
     public void An_order_with_delivery_starts_its_numbers_anew_each_year_and_books_each_position_as_delivered()
     {
         _db.Settings.SetValue(EmKeys.BestellNrFormat, "Bjjjj-xxxx");
@@ -245,6 +280,21 @@ public class KwpRuleTests : IDisposable
         var kopf = Assert.Single(_db.Rows<BstLagerBeleg>());
         Assert.Equal(("POOL-W         R-200", "POOL-W", "R-200"), (kopf.ProjektBeleg, kopf.ProjNr, kopf.BelegNr));
         Assert.Equal("POOL-W", Assert.Single(_db.Rows<BstLagerBuchung>()).ProjNr);
+    }
+
+    [Fact]
+    public async Task A_Regie_document_whose_job_has_an_empty_plant_number_is_booked_onto_the_Regie_pool_project()
+    {
+        _db.Login("MM");
+        _db.Seed(new Regie { ProjNr = "R-300", AnlagenNummer = "" });
+        _db.Seed(new Projekt { ProjNr = "POOL-R", Kategorie = "XRE", AuftragStatus = 8 }, new Projekt { ProjNr = "POOL-W", Kategorie = "XWA", AuftragStatus = 8 });
+        var beleg = KwpTestDb.Rechnung("R-21", projekt: "R-300");
+        beleg.SetKwpProjektTyp("R");
+        beleg.Positionen = new List<BelegPosition> { KwpTestDb.Position(beleg, 10, "ROHR-15", 5m, 10m) };
+
+        Assert.True(await new KwpDataToBstLager(_db.Belege, _db.Users, _db.NewKwpDataService(), _db.Notifications, _db.Settings).Book(beleg, silent: true));
+
+        Assert.Equal("POOL-R", Assert.Single(_db.Rows<BstLagerBeleg>()).ProjNr);
     }
 
     [Fact]
