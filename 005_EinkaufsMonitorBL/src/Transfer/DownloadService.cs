@@ -281,6 +281,7 @@ namespace EinkaufsMonitorBL.Transfer
                 if (ftpDownloadFileList == null || ftpDownloadFileList.Count <= 0) {
                     return;
                 }
+                ftpDownloadFileList = GetFileListNotDownloadedYet(ftpDownloadFileList, localDownloadDirectory);
 
                 if (ftpDownloadFileList.Count > 0)
                 {
@@ -347,7 +348,7 @@ namespace EinkaufsMonitorBL.Transfer
         }
 
         /// <summary>
-        /// Unlike ZUGFeRD, files are filtered against the import database before downloading.
+        /// As for ZUGFeRD, files are filtered against the import database before downloading.
         /// </summary>
         private void HandleFtpUglFiles(out DownloadInfo downloadInfo)
         {
