@@ -650,6 +650,7 @@ public class EmailService(ISettingsService settingsService, ISysLogService sysLo
                 catch (Exception)
                 {
                     _sysLogService.Error(EMAIL, "Fehler beim Speichern einer eingebetteten E-Mail");
+                    throw;
                 }
             }
     }
