@@ -105,6 +105,23 @@ public class EmailServiceTests : TransferTestBase
         Assert.Equal((0, 2), Count("imapuser"));
     }
 
+    [ServerFact("EM_IMAP_PORT")]
+    public async Task An_attachment_that_could_not_be_put_into_the_inbox_arrives_there_on_the_next_run()
+    {
+        Deliver("imapuser", Mail("Rechnung 4", "RE-4.pdf"));
+        MailSettings(TransferKeys.EmailProtoImap, "EM_IMAP_PORT", "imapuser");
+        // a file in the way: the inbox folder cannot be made on the first run
+        Directory.CreateDirectory(DataDir);
+        File.WriteAllText(Path.Combine(DataDir, "Belegeingang"), "");
+
+        await _email.HandleEMail();
+        File.Delete(Path.Combine(DataDir, "Belegeingang"));
+        await _email.HandleEMail();
+
+        Assert.Equal(new[] { "RE-4.pdf" }, FilesIn("Belegeingang"));
+        Assert.Equal((0, 1), Count("imapuser"));
+    }
+
     [ServerFact("EM_POP3_PORT", "EM_IMAP_PORT")]
     public async Task Pop3_saves_an_invoice_with_its_XML_as_one_PDF_into_the_inbox_and_delivery_notes_of_the_second_mailbox_into_LS_Erfassung_and_deletes_the_mails()
     {
