@@ -16,6 +16,7 @@ namespace SolmeRo.Common.Data
     public class LocalSettingServiceJson : ILocalSettingsService
     {
         private List<Settings> _settings;
+        private bool _loadFailed = false;
 
         public event EventHandler<SettingsChangedArgs>? SettingChanged;
 
@@ -118,6 +119,11 @@ namespace SolmeRo.Common.Data
             catch (Exception e)
             {
                 _settings = [];
+                if (e is not FileNotFoundException && e is not DirectoryNotFoundException)
+                {
+                    Log.Error(e, "Fehler beim Laden der Settings");
+                    _loadFailed = true;
+                }
             }
 
         }
@@ -128,6 +134,12 @@ namespace SolmeRo.Common.Data
         /// </summary>
         private void SaveSettingsFile()
         {
+            if (_loadFailed)
+            {
+                Log.Error("Settings wurden nicht gespeichert, da die Settings-Datei nicht geladen werden konnte");
+                return;
+            }
+
             try
             {
                 var text = JsonConvert.SerializeObject(_settings, Formatting.Indented);
