@@ -141,6 +141,8 @@ public static class FileEx
             {
                 result = action();
                 success = check == null || check();
+                if (!success)
+                    throw new IOException("The file operation could not be verified.");
             }
             catch (Exception e)
             {
