@@ -70,8 +70,8 @@ internal partial class UserMasterDetailViewModel : MasterDetailViewModel<User, U
 
     protected override async Task<bool> BeforeSave()
     {
-        // Uniqueness is checked in both insert and edit mode.
-        if (Mode is VMMode.Create or VMMode.Edit && !_userService.IsUniqueUserName(CurrentViewModel.Model.UserName))
+        // Uniqueness is checked in insert, edit and copy mode.
+        if (Mode is VMMode.Create or VMMode.Edit or VMMode.Copy && !_userService.IsUniqueUserName(CurrentViewModel.Model.UserName))
         {
             await ShowMessage("Fehler", "Der Benutzername ist bereits vergeben.", "Schließen");
             return false;
