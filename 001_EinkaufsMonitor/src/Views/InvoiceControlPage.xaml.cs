@@ -50,7 +50,8 @@ public sealed partial class InvoiceControlPage : Page
     // Doppelklick - Edit
     private async void DataGrid_OnDoubleTapped(object sender, DoubleTappedRoutedEventArgs e)
     {
-        // A double tap with no row selected, such as on the header or empty space, does nothing.
+        // A double tap on the header or on empty space hits no row and does nothing.
+        if (!VisualTreeHelper.FindElementsInHostCoordinates(e.GetPosition(null), RechnungDataGrid).Any(c => c.GetType() == typeof(DataGridRow))) return;
         if (ViewModel.SelectedRechnung == null) return;
         await ViewModel.SetStatus();
     }
