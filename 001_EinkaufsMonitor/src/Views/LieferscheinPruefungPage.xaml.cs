@@ -82,6 +82,8 @@ public sealed partial class LieferscheinPruefungPage : Page
 
     private async void DataGrid_OnDoubleTapped(object sender, DoubleTappedRoutedEventArgs e)
     {
+        // A double tap on the header or on empty space hits no row and does nothing.
+        if (!VisualTreeHelper.FindElementsInHostCoordinates(e.GetPosition(null), LieferscheinDataGrid).Any(el => el is DataGridRow)) return;
         if (ViewModel.SelectedLieferschein == null) return;
         await ViewModel.SetStatus();
     }
