@@ -267,7 +267,7 @@ public static class SelectLieferanten {
         }
         catch (Exception ex) {
           Log.Error(ex, $"Fehler beim Verbinden der KWP-Datenbank.");
-          return ret;
+          throw;
         }
 
         //AdressArt 1: Lieferantenkonto
