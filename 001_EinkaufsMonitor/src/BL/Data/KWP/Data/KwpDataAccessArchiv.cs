@@ -137,7 +137,7 @@ public class KwpDataAccessArchiv : KwpDataAccessBase
             if (teile.Length < 6)
             {
                 var message = $"Die Anzahl der Verbindungsparameter zu 'KWP-ArchivDateiBlob' aus " +
-                              $"der Tabelle Archive ist ungültig. Bitte prüfen! {archivPfad}";
+                              $"der Tabelle Archive ist ungültig. Bitte prüfen! Anzahl: {teile.Length}";
 
                 Log.Error(message);
                 throw new Exception(message);
