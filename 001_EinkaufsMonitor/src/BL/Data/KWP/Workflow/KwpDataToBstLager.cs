@@ -456,7 +456,7 @@ namespace EinkaufsMonitor.BL.Data.KWP.Workflow
 
                     Projekt poolProjekt;
 
-                    if (regieProjekt.AnlagenNummer == null)
+                    if (string.IsNullOrEmpty(regieProjekt.AnlagenNummer))
                     {
                         // A service job without an AnlagenNummer goes to the pool in category
                         // "XRE", and one with an AnlagenNummer goes to the pool in "XWA". In both
