@@ -98,9 +98,9 @@ namespace EinkaufsMonitor.BL.Data.KWP.Workflow
           Grosshaendler? existGH = ghList.FirstOrDefault(g => g.AdrKuerzel == meldaviaAdresse.AdrKuerzel);
           if (existGH != null)
           {
-            // For a supplier already known from the UGL accounts, the FTPOrdner value always
-            // overwrites the document directory, even when it is empty.
-            existGH.ZugFerdDownloadDirectory = meldaviaAdresse.FTPOrdner;
+            // For a supplier already known from the UGL accounts, the SFTP folder, or else the
+            // FTP folder, overwrites the document directory, even when it is empty.
+            existGH.ZugFerdDownloadDirectory = !string.IsNullOrEmpty(meldaviaAdresse.SFTPServer) ? meldaviaAdresse.SFTPOrdner : meldaviaAdresse.FTPOrdner;
             if (string.IsNullOrEmpty(existGH.UsStId))
             {
               existGH.UsStId = ustIdNr;
