@@ -688,6 +688,7 @@ public class EmailService : IEmailService
             catch (Exception)
             {
                 _sysLogService.Error(EMAIL, "Fehler beim Speichern einer eingebetteten E-Mail");
+                throw;
             }
         }
     }
@@ -796,13 +797,6 @@ public class EmailService : IEmailService
             _attachmentDirectory = Path.Combine(Path.GetTempPath(), "SolmeRo", "Einkausfsmonitor",
                 "EMail", _emailProtokol);
             FileEx.EnsureDirectoryExists(_attachmentDirectory);
-
-            // Purge Warenbegleitscheine from previous deliveries
-            var files = Directory.EnumerateFiles(_attachmentDirectory, "*", SearchOption.TopDirectoryOnly);
-            foreach (var file in files)
-            {
-                FileEx.Delete(file);
-            }
 
             // Check if the archive directory exists
             _archivDirectory = Path.Combine(_mainDir, "Transfer", _emailProtokol, "Download", DateTime.Now.ToString("yyyyMMdd"));
