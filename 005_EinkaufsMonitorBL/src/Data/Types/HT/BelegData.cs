@@ -36,7 +36,7 @@ namespace EinkaufsMonitorBL.Data.Types.HT
                 string Quelle;
                 // The status text is the enum name, with the hint appended after ": " only when
                 // there is one. The third item passes on the source unchanged.
-                PruefungStatus status = BelegExtensions.GetSachlichStatus((Beleg)this, out Hinweis,out Quelle);
+                PruefungStatus status = BelegExtensions.GetSachlichStatus(this, out Hinweis,out Quelle);
                 string statusText = status.ToString();
                 if (!string.IsNullOrEmpty(Hinweis))
                     statusText += ": " + Hinweis;
@@ -49,7 +49,7 @@ namespace EinkaufsMonitorBL.Data.Types.HT
                 var status = value.Item1;
                 var hinweis = value.Item2;
                 var quelle = value.Item3;
-                BelegExtensions.SetSachlichStatus((Beleg)this, status, hinweis,quelle);
+                BelegExtensions.SetSachlichStatus(this, status, hinweis,quelle);
             }
 
         }
@@ -62,7 +62,7 @@ namespace EinkaufsMonitorBL.Data.Types.HT
             {
                 string Hinweis;
                 string Quelle;
-                PruefungStatus status = BelegExtensions.GetFachlichStatus((Beleg)this, out Hinweis, out Quelle);
+                PruefungStatus status = BelegExtensions.GetFachlichStatus(this, out Hinweis, out Quelle);
                 string statusText = status.ToString();
                 if (!string.IsNullOrEmpty(Hinweis))
                     statusText += ": " + Hinweis;
@@ -73,7 +73,7 @@ namespace EinkaufsMonitorBL.Data.Types.HT
                 PruefungStatus status = value.Item1;
                 string hinweis = value.Item2;
                 string quelle = value.Item3;
-                BelegExtensions.SetFachlichStatus((Beleg)this, status, hinweis, quelle);
+                BelegExtensions.SetFachlichStatus(this, status, hinweis, quelle);
             }
         }
 
@@ -95,11 +95,11 @@ namespace EinkaufsMonitorBL.Data.Types.HT
                     return string.Empty;
                 // Joins only the non-empty parts, for example contact "Meier" with date 05.03.2024
                 // gives "Meier, 05.03.2024", and a missing date gives just "Meier".
-                var subtext= string.Join(", ", (IEnumerable<string>)new string[2]
+                var subtext= string.Join(", ", new string[2]
                 {
                 kontakt,
                 faelligkeitsdatum.HasValue ? faelligkeitsdatum.GetValueOrDefault().ToString("dd.MM.yyyy") : null
-                }.Where<string>((Func<string, bool>)(t => !string.IsNullOrEmpty(t))));
+                }.Where<string>(t => !string.IsNullOrEmpty(t)));
                 // The brackets are left out entirely when neither contact nor date is present.
                 string kltext = (string.IsNullOrEmpty(subtext)) ? "In Klärung" : ("In Klärung (" + subtext + ")");
                 if (!string.IsNullOrEmpty(hinweis))
@@ -115,7 +115,7 @@ namespace EinkaufsMonitorBL.Data.Types.HT
             {
                 string hinweis;
                 string quelle;
-                LieferscheinPruefungStatus lieferscheinPruefungStatus = BelegExtensions.GetLieferscheinStatus((Beleg)this, out hinweis, out quelle);
+                LieferscheinPruefungStatus lieferscheinPruefungStatus = BelegExtensions.GetLieferscheinStatus(this, out hinweis, out quelle);
                 string str = lieferscheinPruefungStatus.ToString();
                 if (!string.IsNullOrEmpty(hinweis))
                     str = str + ": " + hinweis;
@@ -123,7 +123,7 @@ namespace EinkaufsMonitorBL.Data.Types.HT
             }
             // Item2 is passed on as the hint, while the getter's Item2 is the composed display
             // text, so getter output should not be written back unchanged.
-            set => BelegExtensions.SetLieferscheinStatus((Beleg)this, value.Item1, value.Item2,value.Item3);
+            set => BelegExtensions.SetLieferscheinStatus(this, value.Item1, value.Item2,value.Item3);
         }
 
         public Tuple<BestellungAbgleichStatus, string, string> StatusAbgleich
@@ -132,18 +132,18 @@ namespace EinkaufsMonitorBL.Data.Types.HT
             {
                 string hinweis;
                 string quelle;
-                BestellungAbgleichStatus lieferscheinPruefungStatus = BelegExtensions.GetAbgleichStatus((Beleg)this, out hinweis, out quelle);
+                BestellungAbgleichStatus lieferscheinPruefungStatus = BelegExtensions.GetAbgleichStatus(this, out hinweis, out quelle);
                 string str = lieferscheinPruefungStatus.ToString();
                 if (!string.IsNullOrEmpty(hinweis))
                     str = str + ": " + hinweis;
                 return new Tuple<BestellungAbgleichStatus, string, string>(lieferscheinPruefungStatus, str, quelle);
             }
-            set => BelegExtensions.SetAbgleichStatus((Beleg)this, value.Item1, value.Item2, value.Item3);
+            set => BelegExtensions.SetAbgleichStatus(this, value.Item1, value.Item2, value.Item3);
         }
 
-        public bool KwpBstGebucht => KwpBelegExtensions.GetKwpBstBooked((Beleg)this);
+        public bool KwpBstGebucht => KwpBelegExtensions.GetKwpBstBooked(this);
 
-        public bool KwpOhneBuchungAbgeschlossen => KwpBelegExtensions.GetKwpOhneBuchungAbgeschlossen((Beleg)this);
+        public bool KwpOhneBuchungAbgeschlossen => KwpBelegExtensions.GetKwpOhneBuchungAbgeschlossen(this);
 
         /// <summary>
         /// Closing without posting is offered only while the order is neither posted nor already
@@ -159,30 +159,30 @@ namespace EinkaufsMonitorBL.Data.Types.HT
 
         public bool KwpLieferungGebucht
         {
-            get => KwpBelegExtensions.GetKwpLieferungGebucht((Beleg)this);
-            set => KwpBelegExtensions.SetKwpLieferungGebucht((Beleg)this, value);
+            get => KwpBelegExtensions.GetKwpLieferungGebucht(this);
+            set => KwpBelegExtensions.SetKwpLieferungGebucht(this, value);
         }
 
-        public bool KwpErbUebertragen => KwpBelegExtensions.GetKwpErTransfered((Beleg)this);
+        public bool KwpErbUebertragen => KwpBelegExtensions.GetKwpErTransfered(this);
 
-        public string KwpErNr => KwpBelegExtensions.GetKwpErNummer((Beleg)this);
+        public string KwpErNr => KwpBelegExtensions.GetKwpErNummer(this);
 
         public string KwpSachbearbeiter
         {
-            get => KwpBelegExtensions.GetKwpSachbearb((Beleg)this);
-            set => KwpBelegExtensions.SetKwpSachbearb((Beleg)this, value);
+            get => KwpBelegExtensions.GetKwpSachbearb(this);
+            set => KwpBelegExtensions.SetKwpSachbearb(this, value);
         }
 
-        public string KwpAbtNr => KwpBelegExtensions.GetKwpAbtNr((Beleg)this);
+        public string KwpAbtNr => KwpBelegExtensions.GetKwpAbtNr(this);
 
-        public string KwpProjektTyp => KwpBelegExtensions.GetKwpProjektTyp((Beleg)this);
+        public string KwpProjektTyp => KwpBelegExtensions.GetKwpProjektTyp(this);
 
-        public bool KwpProjektValid => KwpBelegExtensions.GetKwpProjektValid((Beleg)this);
+        public bool KwpProjektValid => KwpBelegExtensions.GetKwpProjektValid(this);
 
         /// <summary>
         /// returns true, if the belegart is a Bestellung OR if we dont have a BestellNummer at all, which we also consider to be valid, since we didnt expect anything.
         /// </summary>
-        public bool KwpBestellungValid => KwpBelegExtensions.GetKwpIsBestellung((Beleg)this) || string.IsNullOrEmpty(this.BestellNummer);
+        public bool KwpBestellungValid => KwpBelegExtensions.GetKwpIsBestellung(this) || string.IsNullOrEmpty(this.BestellNummer);
 
 
         public bool HasNoBestellNummer => string.IsNullOrEmpty(this.BestellNummer);
