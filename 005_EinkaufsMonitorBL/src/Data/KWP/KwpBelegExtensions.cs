@@ -70,7 +70,7 @@ namespace EinkaufsMonitorBL.Data.KWP
         {
             beleg.GetStatus(KWP, KwpArchivEintragErfolgt, out var val);
             // Any stored text other than "true", such as "1" or "yes", reads as false.
-            return !string.IsNullOrEmpty(val) ? (bool?)val.ToLower().Trim().Equals("true") : null;
+            return !string.IsNullOrEmpty(val) ? val.ToLower().Trim().Equals("true") : null;
         }
 
         public static bool GetKwpIsBestellung(this Beleg beleg)

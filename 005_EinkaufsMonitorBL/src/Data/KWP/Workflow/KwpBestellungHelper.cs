@@ -354,7 +354,7 @@ public class KwpBestellungHelper
             var newBestKey = KwpUtilities.FormatPrimaryKey(bestellNr, newLfd);
 
             // The effective quantity wins when present; otherwise the ordered quantity is used.
-            var menge = (float)((decimal?)lsPosition.EffektiveMenge ?? lsPosition.Menge);
+            var menge = (float)(lsPosition.EffektiveMenge ?? lsPosition.Menge);
 
             var kwpPos = new BestellPos
             {
