@@ -23,11 +23,10 @@ namespace EinkaufsMonitorBL.Data
             {
                 try
                 {
-                    var qlist = Scope.Queryable<Beleg>()
+                    return Scope.Queryable<Beleg>()
                         .Where(beleg => beleg.BelegDatum.Date == date.Date)
                         .OrderBy(b => b.BelegDatum, OrderByType.Asc)
                         .ToList();
-                    return qlist;
                 }
                 catch (Exception ex)
                 {

@@ -112,8 +112,7 @@ namespace EinkaufsMonitorBL.Transfer.FTP
         {
             ftpSubDirectory = EnsureSlashesAndHomeDot(ftpSubDirectory);
 
-            var res = _session.ListDirectory(ftpSubDirectory).Files.Where(fi => !fi.IsDirectory).Select(fi => fi.Name).ToArray();
-            return res;
+            return _session.ListDirectory(ftpSubDirectory).Files.Where(fi => !fi.IsDirectory).Select(fi => fi.Name).ToArray();
         }
 
         public void UploadFile(string localFilePath, string ftpSubDirectory)

@@ -366,9 +366,7 @@ namespace EinkaufsMonitorBL.Data.KWP.Workflow
 
             if (archivHeaderLast == null) return 1;
 
-            var newChildOfflineSyncId = archivHeaderLast.Child_Offline_Sync_Id + 1;
-
-            return newChildOfflineSyncId;
+            return archivHeaderLast.Child_Offline_Sync_Id + 1;
         }
 
         private static ArchivFilesRevision GetArchivFilesRevision(Beleg beleg, ArchivFiles archivFiles)

@@ -243,9 +243,8 @@ public class KwpBestellungHelper
     {
         // Keys are built from a 20-character order number and a 9-digit running number into a
         // 30-character key.
-        var bestKey = KwpUtilities.FormatPrimaryKey(bestellnummer, positionsNummer, totalLength: 30,
+        return KwpUtilities.FormatPrimaryKey(bestellnummer, positionsNummer, totalLength: 30,
             orderNumberWidth: 20, positionWidth: 9);
-        return bestKey;
     }
 
 

@@ -561,8 +561,7 @@ namespace EinkaufsMonitorBL.Data.KWP.Workflow
         private bool IsBaustellenlager()
         {
             // An unset setting reads as an empty string, which never equals Option1.
-            bool ret = _settingsService.GetValue(KwpKeys.Materialverbuchung, "") == KwpKeys.Materialverbuchung_Option1;
-            return ret;
+            return _settingsService.GetValue(KwpKeys.Materialverbuchung, "") == KwpKeys.Materialverbuchung_Option1;
         }
 
         private bool SetProjektBelegInfos(Beleg beleg, BstLagerBeleg bstBeleg)
