@@ -62,9 +62,9 @@ namespace EinkaufsMonitorBL.Transfer
                 // inbox are built from _mainDir.
                 SetMainDirectory();
 
-                var gStates = _ghService.EnabledGHs;
+                var enabledGhs = _ghService.EnabledGHs;
 
-                foreach (var gh in gStates)
+                foreach (var gh in enabledGhs)
                 {
                     try
                     {

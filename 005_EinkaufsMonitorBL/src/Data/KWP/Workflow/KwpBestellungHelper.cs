@@ -172,12 +172,12 @@ public class KwpBestellungHelper
                     continue;
                 }
                 var bestellPos = new BestellPos();
-                var belegNummer = belegPosition.PositionsNummerLieferant;
+                var positionsNummer = belegPosition.PositionsNummerLieferant;
                 // The supplier position number is also the running number, so two positions with
                 // the same number produce the same key.
-                var bestKey = FormatPrimaryKey(beleg.BestellNummer, (int)belegNummer);
+                var bestKey = FormatPrimaryKey(beleg.BestellNummer, (int)positionsNummer);
                 bestellPos.BestKey = bestKey;
-                bestellPos.BestLfdNr = (int)belegNummer;
+                bestellPos.BestLfdNr = (int)positionsNummer;
                 bestellPos.BestellNr = beleg.BestellNummer;
                 bestellPos.ProjNr = beleg.ProjektNummer.MaxLength(25);
                 // The key and match status are written back onto the document position so it stays
@@ -185,8 +185,8 @@ public class KwpBestellungHelper
                 belegPosition.BestKey = bestKey;
                 belegPosition.AbgleichStatus = PositionAbgleichStatus.Uebereinstimmung;
 
-                bestellPos.PosNr = belegNummer.ToString();
-                bestellPos.PosNrGH = belegNummer.ToString();
+                bestellPos.PosNr = positionsNummer.ToString();
+                bestellPos.PosNrGH = positionsNummer.ToString();
                 bestellPos.ArtKat = beleg.LieferantKatalogName.MaxLength(10);
 
                 bestellPos.ArtNr = belegPosition.ArtikelNummerLieferant.MaxLength(25);
@@ -198,7 +198,7 @@ public class KwpBestellungHelper
                 bestellPos.Einheit = belegPosition.Mengeneinheit;
                 bestellPos.NettoEP = belegPosition.NettoBetragEinzelpreisJePE;
                 bestellPos.NNettoEP = belegPosition.NettoBetragEinzelpreisJePE;
-                bestellPos.PreisEH = ClampPreisEH(belegPosition.PreiseinheitMenge, $"Bestellung {beleg.BestellNummer}, Position {belegNummer}");
+                bestellPos.PreisEH = ClampPreisEH(belegPosition.PreiseinheitMenge, $"Bestellung {beleg.BestellNummer}, Position {positionsNummer}");
                 bestellPos.Rabatt1 = (float)belegPosition.Rabatt1;
                 bestellPos.Rabatt2 = (float)belegPosition.Rabatt2;
                 bestellPos.Rabatt3 = 0;

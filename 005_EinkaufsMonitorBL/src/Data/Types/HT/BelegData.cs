@@ -132,11 +132,11 @@ namespace EinkaufsMonitorBL.Data.Types.HT
             {
                 string hinweis;
                 string quelle;
-                BestellungAbgleichStatus lieferscheinPruefungStatus = BelegExtensions.GetAbgleichStatus(this, out hinweis, out quelle);
-                string str = lieferscheinPruefungStatus.ToString();
+                BestellungAbgleichStatus abgleichStatus = BelegExtensions.GetAbgleichStatus(this, out hinweis, out quelle);
+                string str = abgleichStatus.ToString();
                 if (!string.IsNullOrEmpty(hinweis))
                     str = str + ": " + hinweis;
-                return new Tuple<BestellungAbgleichStatus, string, string>(lieferscheinPruefungStatus, str, quelle);
+                return new Tuple<BestellungAbgleichStatus, string, string>(abgleichStatus, str, quelle);
             }
             set => BelegExtensions.SetAbgleichStatus(this, value.Item1, value.Item2, value.Item3);
         }
