@@ -835,22 +835,19 @@ namespace EinkaufsMonitor.ViewModels
 				{
 					return;
 				}
-				BelegData belegData = (string.IsNullOrEmpty(ziel.ProjektNummer) ? ziel : ziel);
 				// Order, project and order-text fields on the target are filled from the source
 				// only where they are empty; existing values are kept.
-				if (string.IsNullOrEmpty(belegData.ProjektNummer) && !string.IsNullOrEmpty(quelle.ProjektNummer))
+				if (string.IsNullOrEmpty(ziel.ProjektNummer) && !string.IsNullOrEmpty(quelle.ProjektNummer))
 				{
-					belegData.ProjektNummer = quelle.ProjektNummer;
+					ziel.ProjektNummer = quelle.ProjektNummer;
 				}
-				BelegData belegData2 = (string.IsNullOrEmpty(ziel.BestellNummer) ? ziel : ziel);
-				if (string.IsNullOrEmpty(belegData2.BestellNummer) && !string.IsNullOrEmpty(quelle.BestellNummer))
+				if (string.IsNullOrEmpty(ziel.BestellNummer) && !string.IsNullOrEmpty(quelle.BestellNummer))
 				{
-					belegData2.BestellNummer = quelle.BestellNummer;
+					ziel.BestellNummer = quelle.BestellNummer;
 				}
-				BelegData belegData3 = (string.IsNullOrEmpty(ziel.KundenauftragsText) ? ziel : ziel);
-				if (string.IsNullOrEmpty(belegData3.KundenauftragsText) && !string.IsNullOrEmpty(quelle.KundenauftragsText))
+				if (string.IsNullOrEmpty(ziel.KundenauftragsText) && !string.IsNullOrEmpty(quelle.KundenauftragsText))
 				{
-					belegData3.KundenauftragsText = quelle.KundenauftragsText;
+					ziel.KundenauftragsText = quelle.KundenauftragsText;
 				}
 				// The target is saved before merging, so the fields taken over are not lost when
 				// the source is deleted.
