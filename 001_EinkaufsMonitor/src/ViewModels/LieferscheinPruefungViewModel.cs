@@ -1205,20 +1205,20 @@ namespace EinkaufsMonitor.ViewModels
 
 		private void GetLocalSettings()
 		{
-			string text = _localSettingsService.GetValue("LieferscheinPruefungViewModel_StatusFilter", "");
+			string text = _localSettingsService.GetValue(statusFilterSettingKey, "");
 			if (!string.IsNullOrEmpty(text))
 			{
 				// The status filter is stored by its display text, while the other settings are
 				// stored by enum name.
 				SelectedStatusFilter = StatusFilterList.FirstOrDefault((LieferscheinStatusFilter sf) => sf.Text == text);
 			}
-			string text2 = _localSettingsService.GetValue("LieferscheinPruefungViewModel_DateiTypFilter", "");
+			string text2 = _localSettingsService.GetValue(dateiTypFilterSettingKey, "");
 			// An unknown or missing saved file-type filter falls back to "Alle"; a missing status
 			// filter stays null and is set in NavigatedTo.
 			SelectedDateiTypFilter = ((!string.IsNullOrEmpty(text2)) ? (DateiTypFilterList.FirstOrDefault((LieferscheinDateiTypFilter f) => f.FilterType.ToString() == text2) ?? DateiTypFilterList.FirstOrDefault((LieferscheinDateiTypFilter f) => f.FilterType == LieferscheinDateiTypFilterType.Alle)) : DateiTypFilterList.FirstOrDefault((LieferscheinDateiTypFilter f) => f.FilterType == LieferscheinDateiTypFilterType.Alle));
-			SortByLieferant = _localSettingsService.GetBoolValue("LieferscheinPruefungViewModel_SortByLieferant");
-			SucheMitFilter = _localSettingsService.GetBoolValue("LieferscheinPruefungViewModel_SucheMitFilter");
-			string text3 = _localSettingsService.GetValue("LieferscheinPruefungViewModel_SelectedSearch", "");
+			SortByLieferant = _localSettingsService.GetBoolValue(sortByLieferantSettingKey);
+			SucheMitFilter = _localSettingsService.GetBoolValue(sucheMitFilterSettingKey);
+			string text3 = _localSettingsService.GetValue(selectedSearchSettingKey, "");
 			// The search type defaults to delivery-note number when nothing usable is saved.
 			SelectedSearch = ((!string.IsNullOrEmpty(text3)) ? (SearchList.FirstOrDefault((RechnungSearchListItem s) => s.Typ.ToString() == text3) ?? SearchList.FirstOrDefault((RechnungSearchListItem s) => s.Typ == RechnungSearchType.Lieferscheinnummer)) : SearchList.FirstOrDefault((RechnungSearchListItem s) => s.Typ == RechnungSearchType.Lieferscheinnummer));
 		}
@@ -1229,17 +1229,17 @@ namespace EinkaufsMonitor.ViewModels
 			{
 				if (SelectedStatusFilter != null)
 				{
-					_localSettingsService.SetValue("LieferscheinPruefungViewModel_StatusFilter", SelectedStatusFilter.Text);
+					_localSettingsService.SetValue(statusFilterSettingKey, SelectedStatusFilter.Text);
 				}
 				if (SelectedDateiTypFilter != null)
 				{
-					_localSettingsService.SetValue("LieferscheinPruefungViewModel_DateiTypFilter", SelectedDateiTypFilter.FilterType.ToString());
+					_localSettingsService.SetValue(dateiTypFilterSettingKey, SelectedDateiTypFilter.FilterType.ToString());
 				}
-				_localSettingsService.SetBoolValue("LieferscheinPruefungViewModel_SortByLieferant", SortByLieferant);
-				_localSettingsService.SetBoolValue("LieferscheinPruefungViewModel_SucheMitFilter", SucheMitFilter);
+				_localSettingsService.SetBoolValue(sortByLieferantSettingKey, SortByLieferant);
+				_localSettingsService.SetBoolValue(sucheMitFilterSettingKey, SucheMitFilter);
 				if (SelectedSearch != null)
 				{
-					_localSettingsService.SetValue("LieferscheinPruefungViewModel_SelectedSearch", SelectedSearch!.Typ.ToString());
+					_localSettingsService.SetValue(selectedSearchSettingKey, SelectedSearch!.Typ.ToString());
 				}
 			}
 		}
