@@ -733,8 +733,8 @@ namespace EinkaufsMonitor.ViewModels
                 }
                 if (SelectedLieferschein != null && SelectedLieferschein.ID == lieferschein.ID)
 				{
-					Workflow.BestellungAbgleichResult result2 = _bestellungAbgleichService.LadeAbgleichZustand(SelectedLieferschein);
-					BefuelleAbgleichAnzeige(result2);
+					Workflow.BestellungAbgleichResult zustand = _bestellungAbgleichService.LadeAbgleichZustand(SelectedLieferschein);
+					BefuelleAbgleichAnzeige(zustand);
 				}
 				string text = $"{bresult.Gebucht} Position(en) gebucht.";
 				if (bstGebucht > 0)
@@ -819,17 +819,17 @@ namespace EinkaufsMonitor.ViewModels
 				{
 					ka.DateiKategorien = (alleKategorien.TryGetValue(ka.ID, out HashSet<DateiKategorie>? k) ? k : null);
 				}
-				List<BelegData> list2 = list.Where((BelegData b) => b.HasStrukturiert).ToList();
-				List<BelegData> list3 = list.Where((BelegData b) => b.HasAnschauung && !b.HasStrukturiert).ToList();
+				List<BelegData> strukturierte = list.Where((BelegData b) => b.HasStrukturiert).ToList();
+				List<BelegData> nurPdf = list.Where((BelegData b) => b.HasAnschauung && !b.HasStrukturiert).ToList();
 				// Exactly one structured note (target) and one PDF-only note (source) are needed;
 				// two structured or two PDF notes are refused.
-				if (list2.Count != 1 || list3.Count != 1)
+				if (strukturierte.Count != 1 || nurPdf.Count != 1)
 				{
 					await ModalView.MessageDialogAsync(SolmeRo.Common.AppCommon.MainRoot, "Zusammenführen nicht möglich", "Es muss genau ein Beleg mit strukturierten Daten (UGL) und ein reiner PDF-Beleg ausgewählt sein.");
 					return;
 				}
-				BelegData ziel = list2[0];
-				BelegData quelle = list3[0];
+				BelegData ziel = strukturierte[0];
+				BelegData quelle = nurPdf[0];
 				bool? antwort = await ModalView.ConfirmationDialogAsync(SolmeRo.Common.AppCommon.MainRoot, "Belege zusammenführen", $"Die Datei(en) des Belegs '{quelle.BelegNummer}' werden dem Beleg " + $"'{ziel.BelegNummer}' (mit UGL-Daten) zugeordnet. Der PDF-Beleg wird " + "anschließend gelöscht.\n\nFortfahren?", "Zusammenführen", "", "Abbrechen");
 				if (antwort != true)
 				{
@@ -1054,8 +1054,8 @@ namespace EinkaufsMonitor.ViewModels
                 Dictionary<Guid, HashSet<DateiKategorie>> dateiKategorienVonBelegenIds = _belegDbService.GetDateiKategorienForBelegIds(_fullLieferscheinList.Select(b => b.ID));
                 foreach (BelegData item in _fullLieferscheinList)
                 {
-                    item.DateiTyp = (dateiTypenVonBelegenIds.TryGetValue(item.ID, out string? value) ? value : null);
-                    item.DateiKategorien = (dateiKategorienVonBelegenIds.TryGetValue(item.ID, out HashSet<DateiKategorie>? value2) ? value2 : null);
+                    item.DateiTyp = (dateiTypenVonBelegenIds.TryGetValue(item.ID, out string? dateiTyp) ? dateiTyp : null);
+                    item.DateiKategorien = (dateiKategorienVonBelegenIds.TryGetValue(item.ID, out HashSet<DateiKategorie>? dateiKategorien) ? dateiKategorien : null);
                 }
             }
             catch (Exception ex)
@@ -1205,22 +1205,22 @@ namespace EinkaufsMonitor.ViewModels
 
 		private void GetLocalSettings()
 		{
-			string text = _localSettingsService.GetValue(statusFilterSettingKey, "");
-			if (!string.IsNullOrEmpty(text))
+			string statusFilterText = _localSettingsService.GetValue(statusFilterSettingKey, "");
+			if (!string.IsNullOrEmpty(statusFilterText))
 			{
 				// The status filter is stored by its display text, while the other settings are
 				// stored by enum name.
-				SelectedStatusFilter = StatusFilterList.FirstOrDefault((LieferscheinStatusFilter sf) => sf.Text == text);
+				SelectedStatusFilter = StatusFilterList.FirstOrDefault((LieferscheinStatusFilter sf) => sf.Text == statusFilterText);
 			}
-			string text2 = _localSettingsService.GetValue(dateiTypFilterSettingKey, "");
+			string dateiTypFilterText = _localSettingsService.GetValue(dateiTypFilterSettingKey, "");
 			// An unknown or missing saved file-type filter falls back to "Alle"; a missing status
 			// filter stays null and is set in NavigatedTo.
-			SelectedDateiTypFilter = ((!string.IsNullOrEmpty(text2)) ? (DateiTypFilterList.FirstOrDefault((LieferscheinDateiTypFilter f) => f.FilterType.ToString() == text2) ?? DateiTypFilterList.FirstOrDefault((LieferscheinDateiTypFilter f) => f.FilterType == LieferscheinDateiTypFilterType.Alle)) : DateiTypFilterList.FirstOrDefault((LieferscheinDateiTypFilter f) => f.FilterType == LieferscheinDateiTypFilterType.Alle));
+			SelectedDateiTypFilter = ((!string.IsNullOrEmpty(dateiTypFilterText)) ? (DateiTypFilterList.FirstOrDefault((LieferscheinDateiTypFilter f) => f.FilterType.ToString() == dateiTypFilterText) ?? DateiTypFilterList.FirstOrDefault((LieferscheinDateiTypFilter f) => f.FilterType == LieferscheinDateiTypFilterType.Alle)) : DateiTypFilterList.FirstOrDefault((LieferscheinDateiTypFilter f) => f.FilterType == LieferscheinDateiTypFilterType.Alle));
 			SortByLieferant = _localSettingsService.GetBoolValue(sortByLieferantSettingKey);
 			SucheMitFilter = _localSettingsService.GetBoolValue(sucheMitFilterSettingKey);
-			string text3 = _localSettingsService.GetValue(selectedSearchSettingKey, "");
+			string selectedSearchText = _localSettingsService.GetValue(selectedSearchSettingKey, "");
 			// The search type defaults to delivery-note number when nothing usable is saved.
-			SelectedSearch = ((!string.IsNullOrEmpty(text3)) ? (SearchList.FirstOrDefault((RechnungSearchListItem s) => s.Typ.ToString() == text3) ?? SearchList.FirstOrDefault((RechnungSearchListItem s) => s.Typ == RechnungSearchType.Lieferscheinnummer)) : SearchList.FirstOrDefault((RechnungSearchListItem s) => s.Typ == RechnungSearchType.Lieferscheinnummer));
+			SelectedSearch = ((!string.IsNullOrEmpty(selectedSearchText)) ? (SearchList.FirstOrDefault((RechnungSearchListItem s) => s.Typ.ToString() == selectedSearchText) ?? SearchList.FirstOrDefault((RechnungSearchListItem s) => s.Typ == RechnungSearchType.Lieferscheinnummer)) : SearchList.FirstOrDefault((RechnungSearchListItem s) => s.Typ == RechnungSearchType.Lieferscheinnummer));
 		}
 
 		private void SaveLocalSettings()
@@ -1338,20 +1338,20 @@ namespace EinkaufsMonitor.ViewModels
 					// The file name is the first 12 hex characters of the SHA-256 of the bytes, so
 					// identical content maps to one file and is written only once; 12 hex
 					// characters are 48 bits of the hash.
-					string text = BitConverter.ToString(algorithm.ComputeHash(dateiDaten)).Replace("-", "").ToLower().Substring(0, 12);
+					string hashName = BitConverter.ToString(algorithm.ComputeHash(dateiDaten)).Replace("-", "").ToLower().Substring(0, 12);
 					string tempPdfDir = GetTempPdfDir();
 					if (!System.IO.Directory.Exists(tempPdfDir))
 					{
 						SolmeRo.CommonBL.Helper.FileEx.EnsureDirectoryExists(tempPdfDir);
 					}
-					string text2 = System.IO.Path.Combine(tempPdfDir, text + ".pdf");
+					string pdfPath = System.IO.Path.Combine(tempPdfDir, hashName + ".pdf");
 					// An existing file with this hash name already holds these bytes, so it is
 					// reused rather than rewritten.
-					if (!System.IO.File.Exists(text2))
+					if (!System.IO.File.Exists(pdfPath))
 					{
-						System.IO.File.WriteAllBytes(text2, dateiDaten);
+						System.IO.File.WriteAllBytes(pdfPath, dateiDaten);
 					}
-					PdfWebViewSource = new Uri(text2);
+					PdfWebViewSource = new Uri(pdfPath);
 				}
 			}
 			catch (Exception ex)
