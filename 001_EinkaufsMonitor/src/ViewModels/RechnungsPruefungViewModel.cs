@@ -562,19 +562,19 @@ public partial class RechnungsPruefungViewModel : ViewModelBase
         {
             var historyList = new List<String>();
 
-            var statusFachlich = SelectedRechnung.GetPruefungsStatusHistory("Sachlich");
-            if (statusFachlich.Count > 0)
+            var sachlichHistorie = SelectedRechnung.GetPruefungsStatusHistory("Sachlich");
+            if (sachlichHistorie.Count > 0)
             {
                 historyList.Add("Sachlich");
-                historyList.AddRange(statusFachlich);
+                historyList.AddRange(sachlichHistorie);
             }
-            var statusSachlich = SelectedRechnung.GetPruefungsStatusHistory("Fachlich");
-            if (statusSachlich.Count > 0)
+            var fachlichHistorie = SelectedRechnung.GetPruefungsStatusHistory("Fachlich");
+            if (fachlichHistorie.Count > 0)
             {
                 if (historyList.Count > 0)
                     historyList.Add(String.Empty);
                 historyList.Add("Fachlich");
-                historyList.AddRange(statusSachlich);
+                historyList.AddRange(fachlichHistorie);
             }
             var msg = string.Join(Environment.NewLine, historyList);
             await ModalView.MessageScrollDialogAsync(AppCommon.MainRoot, "Prüfungs-Historie", msg, "Schließen");
@@ -893,12 +893,12 @@ public partial class RechnungsPruefungViewModel : ViewModelBase
             }
 
             // Suche
-            bool searchHasResult = false;
+            bool isSearchActive = false;
             // A search text that is too short counts as no search, so the list stays unsearched
             // until the minimum length is reached.
             if (IsValidSearchText(SearchText) && !string.IsNullOrWhiteSpace(SearchText))
             {
-                searchHasResult = true;
+                isSearchActive = true;
                 filteredList = SelectedSearch.Func(filteredList);
             }
 
@@ -948,7 +948,7 @@ public partial class RechnungsPruefungViewModel : ViewModelBase
             if (SelectedStatusFilterFachlich.StatusFilterType != StatusFilterTypes.Alle)
             {
                 // Mit Suche und ohne SucheMitFilter => nicht mit Filter einschränken
-                if (!searchHasResult || SucheMitFilter)
+                if (!isSearchActive || SucheMitFilter)
                 {
                     switch (SelectedStatusFilterFachlich.StatusFilterType)
                     {
@@ -975,7 +975,7 @@ public partial class RechnungsPruefungViewModel : ViewModelBase
             if (SelectedStatusFilterSachlich.StatusFilterType != StatusFilterTypes.Alle)
             {
                 // Mit Suche und ohne SucheMitFilter => nicht mit Filter einschränken
-                if (!searchHasResult || SucheMitFilter)
+                if (!isSearchActive || SucheMitFilter)
                 {
                     switch (SelectedStatusFilterSachlich.StatusFilterType)
                     {
@@ -1005,7 +1005,7 @@ public partial class RechnungsPruefungViewModel : ViewModelBase
             if (SelectedGSFilter.GSFilterType != GSFilterTypes.Alle)
             {
                 // Mit Suche und ohne SucheMitFilter => nicht mit Filter einschränken
-                if (!searchHasResult || SucheMitFilter)
+                if (!isSearchActive || SucheMitFilter)
                 {
                     switch (SelectedGSFilter.GSFilterType)
                     {
