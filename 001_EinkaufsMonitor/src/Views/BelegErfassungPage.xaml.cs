@@ -20,8 +20,8 @@ namespace EinkaufsMonitor.Views
         {
             InitializeComponent();
             AppCommon.OnAppWindowClosing += OnAppWindowClosing;
-            ViewModel = ((IComponentContext)AppCommon.Container).Resolve<BelegErfassungViewModel>();
-            _belegDbService = ((IComponentContext)AppCommon.Container).Resolve<IBelegDbService>();
+            ViewModel = AppCommon.Container.Resolve<BelegErfassungViewModel>();
+            _belegDbService = AppCommon.Container.Resolve<IBelegDbService>();
             DataContext = ViewModel;
             if (!ViewModel.PdfWebViewSource.Equals(new Uri("about:blank")))
             {
