@@ -692,7 +692,7 @@ namespace EinkaufsMonitor.Views
 
             // ✅ Lese Test-Werte aus der TextBox (Format: Beleg.NettoGesamtBetrag=75000)
             var testParamsText = TextBoxTestParameter.Text;
-            // Empty lines are dropped by the split; the check on 702 additionally skips lines
+            // Empty lines are dropped by the split; the check in the loop also skips lines
             // holding only whitespace.
             var lines = testParamsText.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
     
