@@ -139,7 +139,7 @@ namespace EinkaufsMonitor
                 AppCommon.Shell.RegisterMenuItemFromSymbol(MENU_TEXT_LS_ERFASSUNG, $"{AppInfo.AppNamespace}.Views.LieferscheinErfassungPage", Symbol.Document, false);
             }
             AppCommon.Shell.RegisterMenuItemFromSymbol("Beleg-Erfassung", $"{AppInfo.AppNamespace}.Views.BelegErfassungPage", Symbol.Scan, false);
-            AppCommon.Shell.RegisterMenuItemFromSymbol("Rechnungseingang", $"{AppInfo.AppNamespace}.Views.RechnungsEingangPage", Symbol.Add, false);
+            AppCommon.Shell.RegisterMenuItemFromSymbol(MENU_TEXT_RECHNUNGSEINGANG, $"{AppInfo.AppNamespace}.Views.RechnungsEingangPage", Symbol.Add, false);
             AppCommon.Shell.RegisterMenuItemFromSymbol(MENU_TEXT_RECHNUNGSPRUEFUNG, $"{AppInfo.AppNamespace}.Views.InvoiceControlPage", Symbol.Accept, false);
             if (GetPreiskontrolleEnabled())
             {
