@@ -134,36 +134,36 @@ public sealed partial class SetRechnungStatusDialog : ContentDialog
             // only when the receipt's department is in their own list.
             if (isAg || User.UserRoles.Contains("Abteilungsleitung") && depslist.Contains(abt))
             {
-                OptionsControl2.IsEnabled = true;
-                TextBox2.IsEnabled = true;
+                OptionsControlFachlich.IsEnabled = true;
+                TextBoxGrundFachlich.IsEnabled = true;
             }
             else
             {
-                OptionsControl2.IsEnabled = false;
-                TextBox2.IsEnabled = false;
+                OptionsControlFachlich.IsEnabled = false;
+                TextBoxGrundFachlich.IsEnabled = false;
                 _allowFachlichText = false;
             }
         }
 
         bool allowSachlich = _settingsService.GetBoolValue(EmKeys.AbtLeitungFreigabeSachlich);
         // A department head without the project lead role may not edit the technical approval
-        // unless the setting allows it. _allowSachlichText stays false so that Group1_Checked
-        // cannot re-enable TextBox1 later.
+        // unless the setting allows it. _allowSachlichText stays false so that GroupSachlich_Checked
+        // cannot re-enable TextBoxGrundSachlich later.
         if (User.UserRoles.Contains("Abteilungsleitung") && !User.UserRoles.Contains("Projektleitung") && !allowSachlich)
         {
-            OptionsControl1.IsEnabled = false;
-            TextBox1.IsEnabled = false;
+            OptionsControlSachlich.IsEnabled = false;
+            TextBoxGrundSachlich.IsEnabled = false;
             _allowSachlichText = false;
         }
         else
         {
-            OptionsControl1.IsEnabled = true;
-            TextBox1.IsEnabled = true;
+            OptionsControlSachlich.IsEnabled = true;
+            TextBoxGrundSachlich.IsEnabled = true;
         }
 
         // Sachlich
         _orgSachlichStatus = _belegData.GetSachlichStatus(out _orgSachlichGrund, out var _);
-        // Setting IsChecked raises Group1_Checked, which clears TextBox1 for "Nicht geprüft" and
+        // Setting IsChecked raises GroupSachlich_Checked, which clears TextBoxGrundSachlich for "Nicht geprüft" and
         // "Freigegeben". The reason is therefore assigned after the radio button, and
         // _allowSachlichText must already be set above.
         switch (_orgSachlichStatus)
@@ -173,11 +173,11 @@ public sealed partial class SetRechnungStatusDialog : ContentDialog
                 break;
             case PruefungStatus.NichtFreigegeben:
                 NichtFreigegebenSachlich.IsChecked = true;
-                TextBox1.Text = _orgSachlichGrund;
+                TextBoxGrundSachlich.Text = _orgSachlichGrund;
                 break;
             case PruefungStatus.FreigegebenMitAnmerkung:
                 FreigegebenSachlichMitAnmerkung.IsChecked = true;
-                TextBox1.Text = _orgSachlichGrund;
+                TextBoxGrundSachlich.Text = _orgSachlichGrund;
                 break;
             case PruefungStatus.Freigegeben:
                 FreigegebenSachlich.IsChecked = true;
@@ -195,11 +195,11 @@ public sealed partial class SetRechnungStatusDialog : ContentDialog
                 break;
             case PruefungStatus.NichtFreigegeben:
                 NichtFreigegebenFachlich.IsChecked = true;
-                TextBox2.Text = _orgFachlichGrund;
+                TextBoxGrundFachlich.Text = _orgFachlichGrund;
                 break;
             case PruefungStatus.FreigegebenMitAnmerkung:
                 FreigegebenFachlichMitAnmerkung.IsChecked = true;
-                TextBox2.Text = _orgFachlichGrund;
+                TextBoxGrundFachlich.Text = _orgFachlichGrund;
                 break;
             case PruefungStatus.Freigegeben:
                 FreigegebenFachlich.IsChecked = true;
@@ -263,7 +263,7 @@ public sealed partial class SetRechnungStatusDialog : ContentDialog
         if (NichtFreigegebenSachlich.IsChecked == true)
         {
             statusS = PruefungStatus.NichtFreigegeben;
-            gruendeS = TextBox1.Text;
+            gruendeS = TextBoxGrundSachlich.Text;
         }
 
         // The radio buttons share one group, so at most one of these checks matches. A status
@@ -271,7 +271,7 @@ public sealed partial class SetRechnungStatusDialog : ContentDialog
         if (FreigegebenSachlichMitAnmerkung.IsChecked == true)
         {
             statusS = PruefungStatus.FreigegebenMitAnmerkung;
-            gruendeS = TextBox1.Text;
+            gruendeS = TextBoxGrundSachlich.Text;
         }
 
         if (FreigegebenSachlich.IsChecked == true)
@@ -292,13 +292,13 @@ public sealed partial class SetRechnungStatusDialog : ContentDialog
         if (NichtFreigegebenFachlich.IsChecked == true)
         {
             statusF = PruefungStatus.NichtFreigegeben;
-            gruendeF = TextBox2.Text;
+            gruendeF = TextBoxGrundFachlich.Text;
         }
 
         if (FreigegebenFachlichMitAnmerkung.IsChecked == true)
         {
             statusF = PruefungStatus.FreigegebenMitAnmerkung;
-            gruendeF = TextBox2.Text;
+            gruendeF = TextBoxGrundFachlich.Text;
         }
 
         if (FreigegebenFachlich.IsChecked == true)
@@ -314,12 +314,12 @@ public sealed partial class SetRechnungStatusDialog : ContentDialog
         }
     }
 
-    private void Group1_Checked(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
+    private void GroupSachlich_Checked(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
     {
         if(sender == NichtFreigegebenSachlich || sender == FreigegebenSachlichMitAnmerkung )
         {
-            TextBox1.IsReadOnly = false;
-            TextBox1.IsEnabled = _allowSachlichText;
+            TextBoxGrundSachlich.IsReadOnly = false;
+            TextBoxGrundSachlich.IsEnabled = _allowSachlichText;
 
 
         }
@@ -327,9 +327,9 @@ public sealed partial class SetRechnungStatusDialog : ContentDialog
         {
             // Choosing a status without a reason empties and locks the text box, so an old reason
             // is not saved with it.
-            TextBox1.IsReadOnly = true;
-            TextBox1.IsEnabled = false;
-            TextBox1.Text = string.Empty;
+            TextBoxGrundSachlich.IsReadOnly = true;
+            TextBoxGrundSachlich.IsEnabled = false;
+            TextBoxGrundSachlich.Text = string.Empty;
         }
         CheckValid();
     }
@@ -340,19 +340,19 @@ public sealed partial class SetRechnungStatusDialog : ContentDialog
         {
             // A reason is required only while its text box is enabled. A disabled or locked box
             // never blocks the primary button.
-            bool v1 = !TextBox1.IsEnabled || TextBox1.IsEnabled && !string.IsNullOrEmpty(TextBox1.Text);
-            bool v2 = !TextBox2.IsEnabled || TextBox2.IsEnabled && !string.IsNullOrEmpty(TextBox2.Text);
-            bool v3 = true;
+            bool sachlichValid = !TextBoxGrundSachlich.IsEnabled || TextBoxGrundSachlich.IsEnabled && !string.IsNullOrEmpty(TextBoxGrundSachlich.Text);
+            bool fachlichValid = !TextBoxGrundFachlich.IsEnabled || TextBoxGrundFachlich.IsEnabled && !string.IsNullOrEmpty(TextBoxGrundFachlich.Text);
+            bool gutschriftValid = true;
             // An amount is required only when a credit note is requested. A lone "," passes the
             // input filter but fails parsing here, so the button stays disabled.
             if (GutschriftStatusComboBox.SelectedIndex == 1)
             {
                 if (decimal.TryParse(TextBoxGutschriftBetrag.Text, NumberStyles.Any, new CultureInfo("de"), out var _) == false)
                 {
-                    v3 = false;
+                    gutschriftValid = false;
                 }
             }
-            IsPrimaryButtonEnabled = v1 && v2 && v3;
+            IsPrimaryButtonEnabled = sachlichValid && fachlichValid && gutschriftValid;
         }
         catch (Exception e)
         {
@@ -361,29 +361,29 @@ public sealed partial class SetRechnungStatusDialog : ContentDialog
 
     }
 
-    private void Group1_Unchecked(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
+    private void GroupSachlich_Unchecked(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
     {
     }
 
-    private void Group2_Checked(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
+    private void GroupFachlich_Checked(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
     {
         if (sender == NichtFreigegebenFachlich || sender == FreigegebenFachlichMitAnmerkung)
         {
             // As with the technical check, the reason box is enabled for statuses that need a
             // reason only when the user may edit it.
-            TextBox2.IsReadOnly = false;
-            TextBox2.IsEnabled = _allowFachlichText;
+            TextBoxGrundFachlich.IsReadOnly = false;
+            TextBoxGrundFachlich.IsEnabled = _allowFachlichText;
         }
         else
         {
-            TextBox2.IsReadOnly = true;
-            TextBox2.IsEnabled = false;
-            TextBox2.Text = string.Empty;
+            TextBoxGrundFachlich.IsReadOnly = true;
+            TextBoxGrundFachlich.IsEnabled = false;
+            TextBoxGrundFachlich.Text = string.Empty;
         }
         CheckValid();
     }
 
-    private void Group2_Unchecked(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
+    private void GroupFachlich_Unchecked(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
     {
     }
 
