@@ -343,9 +343,9 @@ public static class SelectLieferanten {
             liefer.KatalogName = katalogName;
 
             var ort = string.Empty;
-            var orte2 = orte.FirstOrDefault(o => o.OrtID == liefKwp.Ort);
-            if (orte2 is not null) {
-              ort = orte2.Ort;
+            var kwpOrt = orte.FirstOrDefault(o => o.OrtID == liefKwp.Ort);
+            if (kwpOrt is not null) {
+              ort = kwpOrt.Ort;
             }
             liefer.Ort = ort;
 
