@@ -168,7 +168,7 @@ namespace EinkaufsMonitor.Views.Dialog
                 var projLtg = settings.GetValue(KwpKeys.KwpQuelleProjektleitung, "");
                 var plAusSachbearb = projLtg.Equals(KwpKeys.Quelle_Option1);
                 var plAusVertrieb = projLtg.Equals(KwpKeys.Quelle_Option2);
-                var list1 = projekte.Select(p => new ProjektInfo
+                var projektInfos = projekte.Select(p => new ProjektInfo
                     {
                         ProjektNr = p.ProjNr,
                         Bezeichnung = p.ProjBezeichnung,
@@ -176,7 +176,7 @@ namespace EinkaufsMonitor.Views.Dialog
                         Kunde = adressen.FirstOrDefault(a => a.AdrNrGes == p.ProjAdr)?.Name
                     })
                     .ToList();
-                var list2 = regieListe.Select(r => new ProjektInfo
+                var regieInfos = regieListe.Select(r => new ProjektInfo
                     {
                         ProjektNr = r.ProjNr,
                         Bezeichnung = r.ProjBezeichnung,
@@ -185,8 +185,8 @@ namespace EinkaufsMonitor.Views.Dialog
                     })
                     .ToList();
 
-                projInfoList.AddRange(list1);
-                projInfoList.AddRange(list2);
+                projInfoList.AddRange(projektInfos);
+                projInfoList.AddRange(regieInfos);
             }
             finally
             {
