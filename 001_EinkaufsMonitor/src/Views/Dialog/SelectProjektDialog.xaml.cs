@@ -301,10 +301,10 @@ namespace EinkaufsMonitor.Views.Dialog
             dialogResult = await dialog.ShowAsync();
             // Double-tap path: Hide() yields a non-primary result, so the selection is read from
             // Tag.
-            if (dialog.Tag is ProjektInfo projektSachbearb)
+            if (dialog.Tag is ProjektInfo projektInfo)
             {
-                Sachbearbeiter = projektSachbearb.Sachbearbeiter;
-                projektNr = projektSachbearb.ProjektNr.Trim();
+                Sachbearbeiter = projektInfo.Sachbearbeiter;
+                projektNr = projektInfo.ProjektNr.Trim();
             }
             // Primary is enabled only while a row is selected, so SelectedProjekt is set when this
             // branch runs.
