@@ -467,8 +467,7 @@ namespace EinkaufsMonitor
         /// <returns>Wenn keine Einstellung für FolderMonitoring abgelegt wurde, gibt es auch keinen Vorschlag für den Verzeichnispfad</returns>
         private string GetBelegErfassungDirectory()
         {
-            string directory = Path.Combine(_settingService.GetValue(EinkaufsMonitorBL.Data.HT.EmKeys.DatenVerzeichnis, ""), "Erfassung");
-            return directory;
+            return Path.Combine(_settingService.GetValue(EinkaufsMonitorBL.Data.HT.EmKeys.DatenVerzeichnis, ""), "Erfassung");
         }
 
         /// <summary>
