@@ -314,7 +314,7 @@ namespace EinkaufsMonitor.ViewModels
             {
                 // if the dict for the lieferant is not there, we have to get all conditions for the lieferant
                 List<Beleg> preisreferenzen = _belegDbService.GetPreisreferenzForLieferant(lieferant);
-                List<Preisreferenz> projektPreisreferenzen = new List<Preisreferenz>();
+                List<Preisreferenz> lieferantPreisreferenzen = new List<Preisreferenz>();
                 foreach (var p in preisreferenzen)
                 {
                     foreach (BelegPosition pos in p.Positionen)
@@ -322,7 +322,7 @@ namespace EinkaufsMonitor.ViewModels
                         // Only the first price met per article number is kept, so the order in
                         // which the service returns the Belege and their positions decides which
                         // price becomes the reference.
-                        if (!projektPreisreferenzen.Any(r => r.Artikelnummer == pos.ArtikelNummerLieferant))
+                        if (!lieferantPreisreferenzen.Any(r => r.Artikelnummer == pos.ArtikelNummerLieferant))
                         {
                             Preisreferenz r = new Preisreferenz()
                             {
@@ -332,11 +332,11 @@ namespace EinkaufsMonitor.ViewModels
                                 ReferenzArt = "L",
                                 Preis = pos.NettoBetragEinzelpreisJePE,
                             };
-                            projektPreisreferenzen.Add(r);
+                            lieferantPreisreferenzen.Add(r);
                         }
                     }
                 }
-                _lieferantPreisreferenzDict.Add(lieferant, projektPreisreferenzen);
+                _lieferantPreisreferenzDict.Add(lieferant, lieferantPreisreferenzen);
             }
             return _lieferantPreisreferenzDict[lieferant].FirstOrDefault(pr => pr.Artikelnummer == artikelNr);
 
