@@ -154,7 +154,7 @@ namespace SolmeRo.Common.ViewModels
         [RelayCommand(CanExecute = nameof(CanSave))]
         private async Task Save()
         {
-            Log.Debug($"Speichern {nameof(T)} gestartet. ID " + (CurrentViewModel as DataViewModelBase<T>)?.Model!.ID);
+            Log.Debug($"Speichern {nameof(T)} gestartet. ID " + CurrentViewModel?.Model!.ID);
 
             // A derived class can veto the save. Returning false leaves the mode and data
             // unchanged.
@@ -166,7 +166,7 @@ namespace SolmeRo.Common.ViewModels
 
             try
             {
-                Access.Save(((DataViewModelBase<T>)CurrentViewModel!).Model!);
+                Access.Save(CurrentViewModel!.Model!);
             }
             catch (Exception ex)
             {
@@ -214,7 +214,7 @@ namespace SolmeRo.Common.ViewModels
             // The dialog is skipped only when an original snapshot exists and either nothing is
             // selected or its properties still match the edited model. In Create mode
             // _originalModel is null, so discarding always asks.
-            if (!(_originalModel is not null && (CurrentViewModel is null || _originalModel.CheckProperties(((DataViewModelBase<T>)CurrentViewModel!).Model!))))
+            if (!(_originalModel is not null && (CurrentViewModel is null || _originalModel.CheckProperties(CurrentViewModel!.Model!))))
             {
                 bool? result = await ShowConfirmationDialog("Verwerfen - Achtung", "Änderungen werden nicht gespeichert! Sind Sie sicher?", "OK", "Bearbeiten fortsetzen");
                 if (!result.HasValue || !result.Value)
@@ -228,12 +228,12 @@ namespace SolmeRo.Common.ViewModels
                 case VMMode.Edit:
                     if (_originalModel is not null)
                     {
-                        ((DataViewModelBase<T>)CurrentViewModel!).Model = _originalModel;
+                        CurrentViewModel!.Model = _originalModel;
                     }
                     break;
                 case VMMode.Copy:
                 case VMMode.Create:
-                    ((DataViewModelBase<T>)CurrentViewModel!).Model = default;
+                    CurrentViewModel!.Model = default;
                     // Clearing the selection hides the detail pane, because the unsaved new item
                     // was never added to the list.
                     CurrentViewModel = null;
@@ -255,7 +255,7 @@ namespace SolmeRo.Common.ViewModels
                 return;
             }
 
-            Access.Delete(((DataViewModelBase<T>)CurrentViewModel!).Model!);
+            Access.Delete(CurrentViewModel!.Model!);
 
             CurrentViewModel = null;
             Mode = VMMode.View;
@@ -265,10 +265,9 @@ namespace SolmeRo.Common.ViewModels
         }
 
         /// <summary>
-        /// The null-conditional after the cast turns a missing selection into false instead of
-        /// throwing.
+        /// The null-conditional turns a missing selection into false instead of throwing.
         /// </summary>
-        private bool CanDelete() => Mode == VMMode.View && ((DataViewModelBase<T>)CurrentViewModel!)?.Model != null && CurrentViewModelDeleteAllowed;
+        private bool CanDelete() => Mode == VMMode.View && CurrentViewModel?.Model != null && CurrentViewModelDeleteAllowed;
 
         [RelayCommand(CanExecute = nameof(CanEdit))]
         private void Edit()
@@ -278,19 +277,19 @@ namespace SolmeRo.Common.ViewModels
             // The view-model edits a fresh copy with the same ID, while _originalModel keeps the
             // untouched instance. That lets Cancel restore the original by swapping the reference
             // back.
-            _originalModel = ((DataViewModelBase<T>)CurrentViewModel!).Model;
+            _originalModel = CurrentViewModel!.Model;
             T temp = new T();
             if (_originalModel is not null)
             {
                 temp.CopyProperties(_originalModel);
                 temp.ID = _originalModel.ID;
             }
-            ((DataViewModelBase<T>)CurrentViewModel!).Model = temp;
+            CurrentViewModel!.Model = temp;
 
             OnEdit();
         }
 
-        private bool CanEdit() => Mode == VMMode.View && ((DataViewModelBase<T>)CurrentViewModel!)?.Model != null;
+        private bool CanEdit() => Mode == VMMode.View && CurrentViewModel?.Model != null;
 
         [RelayCommand(CanExecute = nameof(CanCreate))]
         private async Task Create()
@@ -327,7 +326,7 @@ namespace SolmeRo.Common.ViewModels
             }
 
             Mode = VMMode.Copy;
-            _originalModel = ((DataViewModelBase<T>)CurrentViewModel!).Model;
+            _originalModel = CurrentViewModel!.Model;
             if (_originalModel is null)
             {
                 return;
@@ -347,7 +346,7 @@ namespace SolmeRo.Common.ViewModels
             OnCopied();
         }
 
-        private bool CanCopy() => Mode == VMMode.View && ((DataViewModelBase<T>)CurrentViewModel!)?.Model != null;
+        private bool CanCopy() => Mode == VMMode.View && CurrentViewModel?.Model != null;
 
         private void SetModeText(VMMode value)
         {

@@ -55,7 +55,7 @@ public class SystemLockingDbService : ISystemLockingDbService
                 }
                 else
                 {
-                    var lockTime = (DateTime)currentLocked.LockDateTime;
+                    var lockTime = currentLocked.LockDateTime;
                     if (DateTime.Now - lockTime < timeout)
                     {
                         // service is currently locked by other instance
