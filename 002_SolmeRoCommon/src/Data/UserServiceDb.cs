@@ -70,20 +70,17 @@ public class UserServiceDb : IUserService
 
     public List<User> GetAllUser()
     {
-        var users = _access.GetItemsWhereOrderBy(u => true, u => u.UserName);
-        return users;
+        return _access.GetItemsWhereOrderBy(u => true, u => u.UserName);
     }
 
     public User Load(Guid id)
     {
-        var user = _access.GetItem(id);
-        return user;
+        return _access.GetItem(id);
     }
 
     public User Load(string userName)
     {
-        var user = _access.GetItemsWhereOrderBy(u => u.UserName.Equals(userName), u => u.UserName).FirstOrDefault();
-        return user;
+        return _access.GetItemsWhereOrderBy(u => u.UserName.Equals(userName), u => u.UserName).FirstOrDefault();
     }
 
     public void Save(User user)

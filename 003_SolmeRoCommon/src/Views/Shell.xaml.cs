@@ -330,8 +330,7 @@ public sealed partial class Shell : Window, INavigation
 
     public NavigationViewItem? GetCurrentNavigationViewItem()
     {
-        var item = NavigationView.SelectedItem as NavigationViewItem;
-        return item;
+        return NavigationView.SelectedItem as NavigationViewItem;
     }
 
     public void SetCurrentPage(Type type)

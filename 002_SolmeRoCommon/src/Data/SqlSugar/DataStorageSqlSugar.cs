@@ -168,8 +168,7 @@ public class DataStorageSqlSugar : IDataStorage
     {
         // Every access object shares the same lock object, so access from all types is serialised
         // through one monitor.
-        var access = (GenericAccessSqlSugar<T>)Activator.CreateInstance(typeof(GenericAccessSqlSugar<T>), this, _dbLock);
-        return access;
+        return (GenericAccessSqlSugar<T>)Activator.CreateInstance(typeof(GenericAccessSqlSugar<T>), this, _dbLock);
     }
 
     /// <summary>
@@ -181,8 +180,7 @@ public class DataStorageSqlSugar : IDataStorage
     {
         // TAccess needs a constructor taking (DataStorageSqlSugar, object). Without one,
         // CreateInstance throws at runtime.
-        var access = (TAccess)Activator.CreateInstance(typeof(TAccess), this, _dbLock);
-        return access;
+        return (TAccess)Activator.CreateInstance(typeof(TAccess), this, _dbLock);
     }
 
     /// <summary>

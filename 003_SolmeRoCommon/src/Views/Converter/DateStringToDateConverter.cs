@@ -25,8 +25,7 @@ namespace SolmeRo.Common.Views.Converter
                 string y = date.Substring(0, 4);
                 string m = date.Substring(4, 2);
                 string d = date.Substring(6, 2);
-                string result = $"{d}.{m}.{y}";
-                return result;
+                return $"{d}.{m}.{y}";
             }
 
             return string.Empty;

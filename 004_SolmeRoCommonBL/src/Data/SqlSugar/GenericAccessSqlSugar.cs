@@ -163,8 +163,7 @@ namespace SolmeRo.CommonBL.Data.SqlSugar
                         return new List<T>();
                     }
 
-                    List<T>? list = Scope.Queryable<T>().Where(whereExpression).ToList();
-                    return list;
+                    return Scope.Queryable<T>().Where(whereExpression).ToList();
                 }
                 catch (Exception e)
                 {
@@ -183,8 +182,7 @@ namespace SolmeRo.CommonBL.Data.SqlSugar
                 {
                     // The projection builds new T objects. If it omits ID, reading ID on a result
                     // yields a fresh random Guid rather than the stored key.
-                    List<T>? list = Scope.Queryable<T>().Where(whereExpression).Select(selectExpression).ToList();
-                    return list;
+                    return Scope.Queryable<T>().Where(whereExpression).Select(selectExpression).ToList();
                 }
                 catch (Exception e)
                 {
@@ -201,8 +199,7 @@ namespace SolmeRo.CommonBL.Data.SqlSugar
             {
                 try
                 {
-                    List<T>? list = Scope.Queryable<T>().Where(whereExpression).OrderBy(orderByExpression).ToList();
-                    return list;
+                    return Scope.Queryable<T>().Where(whereExpression).OrderBy(orderByExpression).ToList();
                 }
                 catch (Exception e)
                 {
@@ -220,8 +217,7 @@ namespace SolmeRo.CommonBL.Data.SqlSugar
         {
             try
             {
-                var data = Scope.Queryable<T>().First(it => it.ID == id);
-                return data;
+                return Scope.Queryable<T>().First(it => it.ID == id);
             }
             catch (Exception e)
             {
