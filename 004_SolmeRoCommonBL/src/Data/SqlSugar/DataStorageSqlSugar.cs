@@ -82,7 +82,6 @@ namespace SolmeRo.CommonBL.Data.SqlSugar
                 };
             }
 
-            var databaseType = this.ConnectionConfig.DbType.ToString();
             this.Scope = new SqlSugarScope(this.ConnectionConfig);
 
             // 10 seconds, matching Connect Timeout=10 in the connection string.

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
-using SolmeRo.CommonBL.Helper;
 using SolmeRo.CommonBL.Services.License;
 using SolmeRo.CommonBL.Services.Version.Info;
 using Newtonsoft.Json;
@@ -84,7 +83,6 @@ public class VersionService : IVersionService
         {
             IsUpdateActive = false;
             const string msgError = "Fehler beim Update!";
-            var msg = ExHelper.GetExtendedMessage(msgError, ex);
             Log.Error(ex, msgError);
             throw new UpdateAppException(msgError, ex);
         }
