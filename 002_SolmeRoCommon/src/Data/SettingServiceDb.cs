@@ -90,15 +90,15 @@ namespace SolmeRo.Common.Data
                     _access.Save(setting);
                 }
                 //neue Instanz in den Cache legen
-                var settingx = _settingsCache.FirstOrDefault(s => s.Key == setting.Key);
+                var cachedSetting = _settingsCache.FirstOrDefault(s => s.Key == setting.Key);
                 // An entry already cached is kept, not replaced by the fresh database row.
-                if (settingx == null)
+                if (cachedSetting == null)
                 {
                     _settingsCache.Add(setting);
-                    settingx = setting;
+                    cachedSetting = setting;
                 }
                 
-                SettingChanged?.Invoke(this, new SettingsChangedArgs{Setting=settingx});
+                SettingChanged?.Invoke(this, new SettingsChangedArgs{Setting=cachedSetting});
                 // Recorded only on success, so a key whose ensure step failed is removed by
                 // RemoveUnusedSettings.
                 _validSettings.Add(defaultSetting.Key);
@@ -178,19 +178,19 @@ namespace SolmeRo.Common.Data
                     setting = list[0];
                 }
 
-                var settingindic = _settingsCache.FirstOrDefault(s => s.Key == setting.Key);  
-                if (settingindic == null)
+                var cachedSetting = _settingsCache.FirstOrDefault(s => s.Key == setting.Key);  
+                if (cachedSetting == null)
                 {
                     _settingsCache.Add(setting);
-                    settingindic = setting;
+                    cachedSetting = setting;
                 }
                 else
                 {
                     // The cached entry is a separate object from the database row, so its value is
                     // updated by hand.
-                    settingindic.Value = value;
+                    cachedSetting.Value = value;
                 }
-                return settingindic;
+                return cachedSetting;
             }
             catch (Exception e)
             {
