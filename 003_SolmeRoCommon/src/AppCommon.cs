@@ -909,12 +909,12 @@ namespace SolmeRo.Common
                 .MinimumLevel.ControlledBy(_logLevelSwitch)
                 .CreateLogger();
 
-            var ii = $"Programm gestartet, Version {_parameter.AppVersion}";
+            var logString = $"Programm gestartet, Version {_parameter.AppVersion}";
             if (!string.IsNullOrEmpty(_parameter.AppBeta))
             {
-                ii += " Beta-" + _parameter.AppBeta;
+                logString += " Beta-" + _parameter.AppBeta;
             }
-            Log.Information(ii);
+            Log.Information(logString);
         }
 
         private static void SetupGlobalExceptionHandlers()
