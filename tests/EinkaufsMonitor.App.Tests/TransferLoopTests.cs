@@ -9,7 +9,7 @@ using SolmeRo.CommonBL.Services;
 namespace EinkaufsMonitor.App.Tests;
 
 /// <summary>
-/// B1: the timed transfer loop (001 Services/BackgroundTransferService). A pass begins 30 s after
+/// The timed transfer loop (001 Services/BackgroundTransferService). A pass begins 30 s after
 /// StartBackgroundTask, takes the TRANSFER_SERVICE lock, waits out an update, and works only with a
 /// valid licence. Without the maker's signed licence no licence is valid here (the trial date is read
 /// from the Windows registry), so the pass is refused at the licence; its steps are tested through

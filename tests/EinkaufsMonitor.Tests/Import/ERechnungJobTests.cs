@@ -13,8 +13,8 @@ using s2industries.ZUGFeRD;
 namespace EinkaufsMonitor.Tests.Import;
 
 /// <summary>
-/// B4 for e-invoices (XRechnung XML, ZUGFeRD PDF, plain PDF) with the visualisation PDF and the
-/// Kostenträger analysis, and B6 (supplier assigned later). One class: the supplier list of
+/// The Datei-Import of e-invoices (XRechnung XML, ZUGFeRD PDF, plain PDF) with the visualisation PDF and the
+/// Kostenträger analysis, and the supplier assigned later. One class: the supplier list of
 /// LieferantenService is a static cache.
 /// </summary>
 public class ERechnungJobTests : IDisposable

@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 namespace EinkaufsMonitor.Tests.Import;
 
 /// <summary>
-/// B4 Datei-Import of UGL files and the UGL export it writes, run through ImportFileService as the transfer loop calls it.
+/// The Datei-Import of UGL files and the UGL export it writes, run through ImportFileService as the transfer loop calls it.
 /// </summary>
 public class ImportJobTests : IDisposable
 {

@@ -12,7 +12,7 @@ using SolmeRo.CommonBL.Services;
 namespace EinkaufsMonitor.Tests.Transfer;
 
 /// <summary>
-/// B7: DailyMailNotificationService as the transfer loop calls it (ShouldSendNotifications, then
+/// DailyMailNotificationService as the transfer loop calls it (ShouldSendNotifications, then
 /// SendDailyNotificationsAsync), sending through EmailSendService to the local SMTP server (aiosmtpd, STARTTLS),
 /// which stores every mail as a file.
 /// </summary>

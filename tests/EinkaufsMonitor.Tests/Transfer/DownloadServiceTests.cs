@@ -8,7 +8,7 @@ using EinkaufsMonitorBL.Transfer.FTP;
 namespace EinkaufsMonitor.Tests.Transfer;
 
 /// <summary>
-/// B2: DownloadService.HandleDownload with FTPService, WinScpClient and the WinSCP stand-in against the
+/// DownloadService.HandleDownload with FTPService, WinScpClient and the WinSCP stand-in against the
 /// local FTP (pyftpdlib, port 21) and SFTP (openssh, port 22) servers; the suppliers' FTP fields point at them.
 /// </summary>
 public class DownloadServiceTests : TransferTestBase

@@ -9,7 +9,7 @@ using SolmeRo.CommonBL.Services;
 namespace EinkaufsMonitor.Tests.Transfer;
 
 /// <summary>
-/// B3: EmailService.HandleEMail against the local dovecot (IMAP and POP3 with STARTTLS); the mail settings
+/// EmailService.HandleEMail against the local dovecot (IMAP and POP3 with STARTTLS); the mail settings
 /// point at it. The tests put their mails into the users' mailboxes by IMAP APPEND.
 /// </summary>
 public class EmailServiceTests : TransferTestBase
