@@ -112,7 +112,7 @@ public class ERechnungJobTests : IDisposable
     {
         GrosshaendlerAbc();
         var xml = Rechnung();
-        var inbox = _w.Drop("R-2025-001.xml", xml);
+        var inboxFile = _w.Drop("R-2025-001.xml", xml);
 
         _w.NewImportFileService().ImportFiles();
 
@@ -124,7 +124,7 @@ public class ERechnungJobTests : IDisposable
         Assert.Equal(xml, new StreamReader(PDFtoXML.GetXmlStreamFromByteArray(pdf)).ReadToEnd());
         var dokument = PdfSharp.Pdf.IO.PdfReader.Open(new MemoryStream(pdf), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import);
         Assert.Equal("Rechnung R-2025-001", dokument.Info.Title);
-        Assert.False(File.Exists(inbox));
+        Assert.False(File.Exists(inboxFile));
         Assert.Single(Directory.GetFiles(Path.Combine(_w.DatenDir, "Archiv"), "R-2025-001.xml", SearchOption.AllDirectories));
     }
 
@@ -205,12 +205,12 @@ public class ERechnungJobTests : IDisposable
         var xml = Rechnung(nummer: "R-2025-009", ustId: "DE999888777");
         _w.Drop("R-2025-009.xml", xml);
         _w.NewImportFileService().ImportFiles();
-        var inbox = _w.Drop("R-2025-009.xml", xml);
+        var inboxFile = _w.Drop("R-2025-009.xml", xml);
 
         _w.NewImportFileService().ImportFiles();
 
         Assert.Equal("", Assert.Single(_w.Belege.GetAllBelege()).LieferantAdressKuerzel);
-        Assert.False(File.Exists(inbox));
+        Assert.False(File.Exists(inboxFile));
     }
 
     [Fact]

@@ -44,7 +44,7 @@ public class ImportJobTests : IDisposable
     {
         GrosshaendlerAbc();
         _w.Kwp.Insertable(new Projekt { ProjNr = "P24-0815" }).ExecuteCommand();
-        var inbox = _w.Drop("lf_1001.ugl", UglLieferschein());
+        var inboxFile = _w.Drop("lf_1001.ugl", UglLieferschein());
 
         _w.NewImportFileService().ImportFiles();
 
@@ -58,7 +58,7 @@ public class ImportJobTests : IDisposable
         Assert.Equal(5.00m, Assert.Single(beleg.Positionen, p => p.PositionsArt == PositionsArt.Zuschlag).NettoBetragGesamt);
         Assert.Equal("Lieferung an Baustelle", Assert.Single(beleg.Positionen, p => p.PositionsArt == PositionsArt.Text).Infotext1);
         Assert.Equal("UGL", Assert.Single(beleg.Dateien).DateiTyp);
-        Assert.False(File.Exists(inbox));
+        Assert.False(File.Exists(inboxFile));
         Assert.True(File.Exists(Path.Combine(_w.DatenDir, "UGL", beleg.DateiNameNeu)), _w.LogText());
     }
 
@@ -92,13 +92,13 @@ public class ImportJobTests : IDisposable
         var import = _w.NewImportFileService();
         var neu = Path.Combine(_w.DatenDir, "..", "DatenNeu");
         _w.Settings.SetValue(EmKeys.DatenVerzeichnis, neu);
-        var inbox = Path.Combine(Directory.CreateDirectory(Path.Combine(neu, "Belegeingang")).FullName, "lf_1001.ugl");
-        File.WriteAllText(inbox, UglLieferschein());
+        var inboxFile = Path.Combine(Directory.CreateDirectory(Path.Combine(neu, "Belegeingang")).FullName, "lf_1001.ugl");
+        File.WriteAllText(inboxFile, UglLieferschein());
 
         import.ImportFiles();
 
         Assert.Equal("LF", _w.Stored(b => b.VorgangsNummer == "V-1001").BelegArt);
-        Assert.False(File.Exists(inbox));
+        Assert.False(File.Exists(inboxFile));
         Assert.True(Directory.Exists(Path.Combine(neu, "Archiv")));
     }
 
