@@ -282,11 +282,9 @@ namespace EinkaufsMonitor.ViewModels
 
                 // The file is always rewritten with this document's data, so two documents sharing
                 // an original file name each show their own content.
-                {
-                    var pdfBytes = beleg.Datei.DateiDaten;
-                    PdfWebViewSource = new Uri("about:blank");
-                    File.WriteAllBytes(filepath, pdfBytes);
-                }
+                var pdfBytes = beleg.Datei.DateiDaten;
+                PdfWebViewSource = new Uri("about:blank");
+                File.WriteAllBytes(filepath, pdfBytes);
                 PdfWebViewSource = new Uri(filepath);
             }
             catch (Exception ex)
