@@ -128,7 +128,7 @@ public class EmailService(ISettingsService settingsService, ISysLogService sysLo
         }
 
         // Files left in the temp folder from an earlier run are moved to intake before downloading.
-        if (!CheckAndCleanDownloadDirectory(dirSuffix))
+        if (!CheckDownloadDirectory(dirSuffix))
         {
             return;
         }
@@ -752,7 +752,7 @@ public class EmailService(ISettingsService settingsService, ISysLogService sysLo
 
     #endregion
 
-    private bool CheckAndCleanDownloadDirectory(string dirSuffix)
+    private bool CheckDownloadDirectory(string dirSuffix)
     {
         try
         {

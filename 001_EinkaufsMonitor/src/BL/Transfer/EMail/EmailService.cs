@@ -134,7 +134,7 @@ public class EmailService : IEmailService
                 return;
 
             // save
-            if (!CheckAndCleanDownloadDirectory())
+            if (!CheckDownloadDirectory())
                 return;
 
             // With an unknown protocol no mail is fetched, but files still present in the download
@@ -786,10 +786,10 @@ public class EmailService : IEmailService
     }
 
     /// <summary>
-    /// Prüft & bereinigt das Verzeichnis für die Downloads
+    /// Prüft das Verzeichnis für die Downloads
     /// </summary>
     /// <returns></returns>
-    private bool CheckAndCleanDownloadDirectory()
+    private bool CheckDownloadDirectory()
     {
         try
         {
