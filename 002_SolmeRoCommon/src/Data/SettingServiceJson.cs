@@ -20,6 +20,7 @@ namespace SolmeRo.Common.Data
         /// machine.
         /// </summary>
         private List<Settings> _settings;
+        private bool _loadFailed = false;
 
         public event EventHandler<SettingsChangedArgs>? SettingChanged;
         private readonly List<string> _validSettings = [];
@@ -303,12 +304,23 @@ namespace SolmeRo.Common.Data
             catch (Exception e)
             {
                 _settings = new List<Settings>();
+                if (e is not FileNotFoundException && e is not DirectoryNotFoundException)
+                {
+                    Log.Error(e, "Fehler beim Laden der Settings");
+                    _loadFailed = true;
+                }
             }
 
         }
 
         private void SaveSettingsFile()
         {
+            if (_loadFailed)
+            {
+                Log.Error("Settings wurden nicht gespeichert, da die Settings-Datei nicht geladen werden konnte");
+                return;
+            }
+
             try
             {
                 // Written without indentation, unlike the local settings file.
