@@ -112,10 +112,10 @@ public static class FileEx
             var fileInfo = new FileInfo(filePath);
             var fileSecurity = fileInfo.GetAccessControl();
 
-            var securityIdentifier = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+            var securityIdentifier = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
             var fileSystemAccessRule = new FileSystemAccessRule(
                 securityIdentifier,
-                FileSystemRights.FullControl,
+                FileSystemRights.Modify,
                 InheritanceFlags.None,
                 PropagationFlags.NoPropagateInherit,
                 AccessControlType.Allow);

@@ -140,7 +140,7 @@ namespace SolmeRo.CommonBL.Helper
         }
 
         /// <summary>
-        /// Allow total access for all users.
+        /// Allow all signed-in users to read, change and delete the file.
         /// </summary>
         private static void SetFilePermissions(string filePath)
         {
@@ -148,8 +148,8 @@ namespace SolmeRo.CommonBL.Helper
             {
                 FileInfo fileInfo = new FileInfo(filePath);
                 FileSecurity security = fileInfo.GetAccessControl();
-                SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                security.AddAccessRule(new FileSystemAccessRule(everyone, FileSystemRights.FullControl, InheritanceFlags.None, PropagationFlags.NoPropagateInherit, AccessControlType.Allow));
+                SecurityIdentifier authenticatedUsers = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
+                security.AddAccessRule(new FileSystemAccessRule(authenticatedUsers, FileSystemRights.Modify, InheritanceFlags.None, PropagationFlags.NoPropagateInherit, AccessControlType.Allow));
                 fileInfo.SetAccessControl(security);
             }
             catch (Exception)
