@@ -228,12 +228,12 @@ namespace EinkaufsMonitor.Views
                         InfoTextBlockZuordnung.Text = $"Überprüfte Belege: {index}/{belegeOhneZuordnung.Count}";
                     });
 
-                    // The file content is loaded before analysis because the analysis works on the
-                    // document file.
-                    belegeDb.LoadDatei(beleg);
-
                     try
                     {
+                        // The file content is loaded before analysis because the analysis works on
+                        // the document file.
+                        belegeDb.LoadDatei(beleg);
+
                         if (IstERechnung(beleg))
                         {
                             analyse.AnalyzeZugferd(beleg);
